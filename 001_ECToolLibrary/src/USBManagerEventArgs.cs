@@ -1,0 +1,8 @@
+using System;
+
+namespace ECToolLibrary
+{
+    public class USBManagerEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,147 @@
+using ECToolLibrary;
+using System;
+using Windows.Foundation;
+using Windows.Foundation.Collections;
+using Windows.UI.Popups;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Controls.Primitives;
+using Windows.UI.Xaml.Data;
+using Windows.UI.Xaml.Input;
+using Windows.UI.Xaml.Media;
+using Windows.UI.Xaml.Navigation;
+
+// 空白ページの項目テンプレートについては、次の URL を参照してください: https://go.microsoft.com/fwlink/?LinkId=234238
+
+namespace ECToolSetup.Pages
+{
+    /// <summary>
+    /// それ自体で使用できる空白ページまたはフレーム内に移動できる空白ページ。
+    /// </summary>
+    public sealed partial class FunctionSettingPage : Page
+    {
+        #region ボタンイベント
+        /// <summary>
+        /// [ 機能設定読出し ]ボタン 押下
+        /// </summary>
+        async private void btnRead_Click(object sender, RoutedEventArgs e)
+        {
+            // Unlike Page_Loaded, this path does not check the connection first, and a failed read
+            // changes nothing on screen.
+            ShowLoadingScreen(true);
+            //// ※通信処理 ここから ※
+
+            bool b_ret = false;
+            b_ret = GetFunctionSettings();
+            if (b_ret == true)
+            {
+                //// 読み出したデータを画面へ反映
+                PopulateData();
+            }
+
+            //// ※通信処理 ここまで ※
+            ShowLoadingScreen(false);
+        }
+        #endregion
+
+        #region チェックボックスイベント
+        /// <summary>
+        /// レディ確認なし => [チェック無し]固定
+        /// </summary>
+        private void chkReadyComfirm_Checked(object sender, RoutedEventArgs e)
+        {
+            // Any attempt to check this box is undone at once, so it always stays unchecked.
+            this.chkReadyComfirm.IsChecked = false;
+        }
+        /// <summary>
+        /// エラー分類 => [チェック有り]固定
+        /// </summary>
+        private void chkErrClassify_Unchecked(object sender, RoutedEventArgs e)
+        {
+            // Any attempt to uncheck this box is undone at once, so it always stays checked.
+            this.chkErrClassify.IsChecked = true;
+        }
+        #endregion
+
+        #region ドロップダウンリストイベント
+        /// <summary>
+        /// 動作モードドロップダウン 選択変更
+        /// </summary>
+        async private void ddlOperationMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            //----- 動作モードの確認
+            ComboBoxItem cboitemOperationMode = (ComboBoxItem)ddlOperationMode.SelectedItem;
+            //動作モードが自動運転選択時...
+            if (cboitemOperationMode != null && cboitemOperationMode.Tag.ToString() == "1")
+            {
+                // Mode tag "1" disables the result lock toggle and shows a notice on every
+                // selection, including when PopulateData calls this on load.
+                await Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
+                 () =>
+                 {
+                     //// 検査結果ロックモードを無効
+                     toggleLockMode.IsEnabled = false;
+                 });
+
+                //メッセージ表示
+                var dialog = new MessageDialog(
+                   "Navi Setは検査ポイント情報等の設定を、PCから ECtool へ送信する必要があります。" +
+                   "Navi PageまたはCockpitアプリの起動に通信ケーブルを接続する際は、ケーブルを接続した状態でPCを起動してください。", "ECtool Setup");
+                await dialog.ShowAsync();
+            }
+            else
+            {
+                await Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
+                 () =>
+                 {
+                     //// 検査結果ロックモードを有効
+                     toggleLockMode.IsEnabled = true;
+                 });
+            }
+        }
+
+        /// <summary>
+        /// 自動OFF時間表示更新(イベント)
+        /// </summary>
+        private void txtNoInputTime_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            var changeTime = 0;
+            //// 動作モードの判定
+            ComboBoxItem cboitemOperationMode = (ComboBoxItem)ddlOperationMode.SelectedItem;
+            //手動動作モードの場合
+            if (cboitemOperationMode != null && cboitemOperationMode.Tag.ToString() == "0")
+            {
+                // An empty box counts as 0 minutes; non-numeric text makes Convert.ToInt32 throw.
+                if (txtNoInputTime.Text != "")
+                {
+                    ///1分の値へ変換
+                    changeTime = Convert.ToInt32(txtNoInputTime.Text) / 60;
+                }
+                if (changeTime == 0)
+                {
+                    changeTime = 1;
+                }
+                ///この設定時間の2倍の時間に変換する
+                changeTime = changeTime * 2;
+                ///「( 最大・分)」に値をセットする
+                this.txtNoInputTime_View.Text = changeTime.ToString();
+            }
+            else
+            {
+                ///「( 最大・分)」を表示する動作モード以外は0をセットする
+                this.txtNoInputTime_View.Text = "0";
+            }
+        }
+        #endregion
+
+        #region その他
+        /// <summary>
+        /// [データ入力]画面へ遷移
+        /// </summary>
+        private void btnOpenDataRegister_Click(object sender, RoutedEventArgs e)
+        {
+            this.Frame.Navigate(typeof(DataRegisterPage));
+        }
+        #endregion
+    }
+}
