@@ -32,7 +32,7 @@ namespace ECToolLibrary
         /// </summary>
         public static ContentDialog m_ActiveDialog = null;           // 現在表示されているダイアログ
 
-        public static ContentDialog MakeDialog(string IN_Tag, DialogType IN_Type)
+        public static ContentDialog MakeDialog(string IN_Tag, DialogType IN_Type = DialogType.Notify)
         {
             ContentDialog NewDialog = null;
 

@@ -19,6 +19,8 @@ namespace ECToolLibrary
         /// </summary>
         String,
         ASCII,
+        // 実行時に追加される可変値パラメータ（m_uValue で送る数値）
+        ZALVEVEL_Variable = Decimal,
     }
 }
 namespace ECToolLibrary
@@ -47,6 +49,9 @@ namespace ECToolLibrary
         SERIAL = 0,
         // TCP(100BaseTx)
         TCP = 1,
+        // 呼び出し側の別名（USB 仮想 COM はシリアル、LAN は TCP）
+        RS232 = SERIAL, Serial = SERIAL, USB = SERIAL, MLPCOMM_TYPE_USB = SERIAL, MLPCOMM_SERIAL = SERIAL, COMM_USB = SERIAL, ZALVEVELComm_Type_USB = SERIAL,
+        TCPIP = TCP, LAN = TCP, ZALVEVELComm_NETWORK = TCP,
     }
 }
 namespace ECToolLibrary
@@ -60,7 +65,8 @@ namespace ECToolLibrary
         /// Shows whether batch data remains or has ended.
         /// </summary>
         DATA_REMAIN = 0,
-        DATA_END = 1
+        DATA_END = 1,
+        CONTINUED = DATA_REMAIN,
     }
 }
 namespace ECToolLibrary
@@ -88,6 +94,7 @@ namespace ECToolLibrary
         ECTool = 0,
         // WLAN
         WLAN = 1,
+        ECTOOL_PACKAGE = ECTool,
     }
 }
 namespace ECToolLibrary
@@ -99,6 +106,11 @@ namespace ECToolLibrary
         Notify = 0,
         YesNo,
         NoButton,
+        // 呼び出し側の別名：ボタン一つの通知は Notify、二つの確認は YesNo
+        OK = Notify, DIALOG_OK = Notify, OneButton = Notify, INFO = Notify, OnlyOk = Notify, CloseOnly = Notify, MessageOK = Notify,
+        Information = Notify, Normal = Notify, NormalMode = Notify, Error = Notify, ShortMeg = Notify, DialogType_Localizing = Notify, CONFIRM = Notify,
+        YESNO = YesNo, Yes_No = YesNo, DialogType_YesNo = YesNo, DIALOG_OKCANCEL = YesNo, OKCancel = YesNo, OK_CANCEL = YesNo, OK_Cancel = YesNo,
+        Cancancel = YesNo, DEFAULT = YesNo, Confirmation = YesNo,
     }
 }
 namespace ECToolLibrary

@@ -279,15 +279,18 @@ namespace ECToolLibrary
                 {
                     // Disconnected Client
                     int number = 0;
+                    int Num;
+                    string IP;
+                    int Port;
 
                     // The lock keeps the removal from the two parallel lists atomic with respect
                     // to Accept_Completed adding to them.
                     lock (m_lockObject)
                     {
                         number = m_ClientSocket.FindIndex(item => item == CurrentClient); //item이 CurrentClient 같은놈을 찾아라
-                        int Num = m_iExternalNum[number];
-                        string IP = GetClientIP(number);
-                        int Port = GetClientPort(number);
+                        Num = m_iExternalNum[number];
+                        IP = GetClientIP(number);
+                        Port = GetClientPort(number);
                         // IP and port are read before Dispose, because RemoteEndPoint cannot be
                         // read from a disposed socket.
                         CurrentClient.Shutdown(SocketShutdown.Both);
@@ -296,6 +299,7 @@ namespace ECToolLibrary
                         // Removed by index so m_iExternalNum stays aligned with m_ClientSocket.
                         m_iExternalNum.RemoveAt(number);
                     }
+                    TCPDisconnectedEvent?.Invoke(this, new TCPEventArgs(Num, IP, Port));
                 }
             }
 

@@ -599,6 +599,7 @@ namespace ECToolLibrary
         {
             lock (m_lockObject)
             {
+                ZALVEVELDisconnected?.Invoke(this, new ZALVEVELEventArgs(e.m_strPort));
             }
         }
 

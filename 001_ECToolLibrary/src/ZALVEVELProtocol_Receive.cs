@@ -69,7 +69,7 @@ namespace ECToolLibrary
         {
             try
             {
-                System.Xml.Linq.XDocument doc = System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(Package.Current.InstalledLocation.Path, @"Assets\Settings\ZALVEVEL_Receive.xml"));
+                System.Xml.Linq.XDocument doc = System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Settings", "ZALVEVEL_Receive.xml"));
                 String kind = doc.Root.Name.ToString();
 
 
@@ -826,6 +826,7 @@ namespace ECToolLibrary
             }
 
             int nCount = (int)HexToDecimal(array);
+            IN_pTransaction.m_listReceiveResult.Add(new ECTool_ReadResult(IN_pTransaction.m_pCurrentCommand.m_strName, IN_pTransaction.m_pGroupParameter.m_strName, "エントリー数", (uint)nCount));
 
             for (int i = 0; i < nCount; i++)
             {

@@ -1,0 +1,9 @@
+namespace ECToolLibrary
+{
+    /// <summary>
+    /// 画面共通の定数（AppSettingPage が using static で参照する）
+    /// </summary>
+    public static class Consts_UI
+    {
+    }
+}
