@@ -49,9 +49,9 @@ namespace ECToolLibrary
         SERIAL = 0,
         // TCP(100BaseTx)
         TCP = 1,
-        // 呼び出し側の別名（USB 仮想 COM はシリアル、LAN は TCP）
+        // 呼び出し側の別名（USB 仮想 COM はシリアル、LAN は TCP。設定アプリの ZALVEVELComm_NETWORK は USB 接続の機器）
         RS232 = SERIAL, Serial = SERIAL, USB = SERIAL, MLPCOMM_TYPE_USB = SERIAL, MLPCOMM_SERIAL = SERIAL, COMM_USB = SERIAL, ZALVEVELComm_Type_USB = SERIAL,
-        TCPIP = TCP, LAN = TCP, ZALVEVELComm_NETWORK = TCP,
+        ZALVEVELComm_NETWORK = SERIAL, TCPIP = TCP, LAN = TCP,
     }
 }
 namespace ECToolLibrary
