@@ -69,30 +69,22 @@ namespace ECTool.Tests
         }
 
         [Fact]
-        public void TcpServer_AcceptsClientAndRaisesConnectedAndDataEvents()
+        public void TcpServer_AcceptsClientAndRaisesDataEvent()
         {
             ZALVEVELComm comm = ZALVEVELComm.GetInstance();
-            int port = TestDb.FreePort();
-            using var connected = new ManualResetEventSlim();
             using var received = new ManualResetEventSlim();
             byte[] data = null;
-            ZALVEVELComm.ZALVEVELEventHandler onConnected = (s, e) => { if (e.m_iPort != 0) connected.Set(); };
-            ZALVEVELComm.ZALVEVELEventHandler onData = (s, e) => { data = e.m_szData; received.Set(); };
-            comm.ZALVEVELConnected += onConnected;
+            using TcpClient client = TestDb.ConnectTool(out int externalNum);
+            ZALVEVELComm.ZALVEVELEventHandler onData = (s, e) => { if (e.m_iExternalNum == externalNum) { data = e.m_szData; received.Set(); } };
             comm.ZALVEVELDataReceived += onData;
             try
             {
-                Assert.True(comm.Open_TCP(port, 8));
-                using TcpClient client = new TcpClient("127.0.0.1", port);
-                Assert.True(connected.Wait(5000));
-
                 client.GetStream().Write(new byte[] { 0x01, 0x02 });
                 Assert.True(received.Wait(5000));
                 Assert.Equal(new byte[] { 0x01, 0x02 }, data);
             }
             finally
             {
-                comm.ZALVEVELConnected -= onConnected;
                 comm.ZALVEVELDataReceived -= onData;
             }
         }

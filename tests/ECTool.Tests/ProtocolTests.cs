@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using ECToolLibrary;
+using Xunit;
+
+namespace ECTool.Tests
+{
+    /// <summary>
+    /// Requests built from the shipped send table and responses parsed with the receive table, through ZALVEVELComm.
+    /// </summary>
+    public class ProtocolTests
+    {
+        private const string c_strConnect = "(ZALVEVEL システム仕様) Connect Request";
+        private const string c_strWLAN = "(ZALVEVEL システム仕様) WLAN Configuration Update Request";
+
+        private readonly ZALVEVELComm m_hComm = ZALVEVELComm.GetInstance();
+
+        [Fact]
+        public void FixedLengthRequest_CarriesItsTwoDataBytes()
+        {
+            using TcpClient tool = TestDb.ConnectTool(out int externalNum);
+            m_hComm.ParameterDictionary[c_strConnect][1].List_ItemValue = "3";
+
+            m_hComm.SendProtocol_TCP(externalNum, c_strConnect);
+
+            Assert.Equal(TestDb.Hex("4D4C00000101 0003"), TestDb.ReadBytes(tool, 8));
+        }
+
+        [Fact]
+        public void VariableLengthRequest_ComputesLengthsPadsStringsAndSkipsDisabled()
+        {
+            List<ECTool_Parameter> wlan = m_hComm.ParameterDictionary[c_strWLAN];
+            using TcpClient tool = TestDb.ConnectTool(out int externalNum);
+            try
+            {
+                wlan[5].List_ItemValue = "01";
+                wlan[6].List_ItemValue = "04";
+                wlan[8].List_ItemValue = "AB";
+                m_hComm.SendProtocol_TCP(externalNum, c_strWLAN);
+                string withoutKey = "4D4C00000B01 0028 0502 01 00 01 04 02 4142" + new string('0', 60) + " 00";
+                Assert.Equal(TestDb.Hex(withoutKey), TestDb.ReadBytes(tool, 48));
+
+                wlan[10].m_bEnabled = true;
+                wlan[10].List_ItemValue = "key1";
+                m_hComm.SendProtocol_TCP(externalNum, c_strWLAN);
+                string withKey = "4D4C00000B01 002C 0502 01 00 01 04 02 4142" + new string('0', 60) + " 04 6B657931";
+                Assert.Equal(TestDb.Hex(withKey), TestDb.ReadBytes(tool, 52));
+            }
+            finally
+            {
+                wlan[10].m_bEnabled = false;
+                wlan[10].List_ItemValue = "";
+                wlan[8].List_ItemValue = "";
+            }
+        }
+
+        [Fact]
+        public void ResponseFromTcpTool_BecomesNamedResults()
+        {
+            using TcpClient tool = TestDb.ConnectTool(out int externalNum);
+            List<ECTool_ReadResult> results = null;
+            using var received = new ManualResetEventSlim();
+            ZALVEVELComm.ZALVEVELEventHandler handler = (s, e) => { if (e.m_iExternalNum == externalNum) { results = e.m_listReadResult; received.Set(); } };
+            m_hComm.ZALVEVELTransactionReceived += handler;
+            try
+            {
+                // Sequence data Upload Response: result, sequence handle "SEQ", parameters, a job list of two entries.
+                tool.GetStream().Write(TestDb.Hex("4D4C00011702003C 0001 0000 0401 1001 03 534551" + new string('0', 58)
+                    + " 0402 01 000A 0014 0403 0002 0007 0003 0008 0001"));
+                Assert.True(received.Wait(5000));
+            }
+            finally
+            {
+                m_hComm.ZALVEVELTransactionReceived -= handler;
+            }
+
+            Assert.All(results, r => Assert.Equal("(ZALVEVEL EC tool メッセージ仕様) Sequence data Upload Response", r.m_strCommandName));
+            Assert.Equal("SEQ", results.Single(r => r.m_strName == "Description").m_strData);
+            Assert.Equal(2u, results.Single(r => r.m_strGroupName == "Job list" && r.m_strName == "エントリー数").m_uData);
+            Assert.Equal(new uint[] { 7, 8 }, results.Where(r => r.m_strGroupName == "Job list" && r.m_strName == "ID").Select(r => r.m_uData));
+        }
+
+        [Fact]
+        public void ResponseFramedOnSerial_BecomesNamedResult()
+        {
+            List<ECTool_ReadResult> results = null;
+            ZALVEVELComm.ZALVEVELEventHandler handler = (s, e) => results = e.m_listReadResult;
+            m_hComm.ZALVEVELTransactionReceived += handler;
+            try
+            {
+                byte[] frame = UARTFramer.PackFrame(TestDb.Hex("4D4C00000102 0000"));
+                m_hComm.CollectPacket(new SerialEventArgs("COM3", frame.Take(5).ToArray()));
+                m_hComm.CollectPacket(new SerialEventArgs("COM3", frame.Skip(5).ToArray()));
+            }
+            finally
+            {
+                m_hComm.ZALVEVELTransactionReceived -= handler;
+            }
+
+            ECTool_ReadResult result = Assert.Single(results);
+            Assert.Equal("(ZALVEVEL システム仕様) Connect Response", result.m_strCommandName);
+            Assert.Equal(0u, result.m_uData);
+        }
+
+        [Fact]
+        public void ToolThatDisconnects_RaisesDisconnected()
+        {
+            TcpClient tool = TestDb.ConnectTool(out int externalNum);
+            using var disconnected = new ManualResetEventSlim();
+            ZALVEVELComm.ZALVEVELEventHandler handler = (s, e) => { if (e.m_iExternalNum == externalNum) disconnected.Set(); };
+            m_hComm.ZALVEVELDisconnected += handler;
+            try
+            {
+                tool.Close();
+                Assert.True(disconnected.Wait(5000));
+            }
+            finally
+            {
+                m_hComm.ZALVEVELDisconnected -= handler;
+            }
+        }
+    }
+}
