@@ -83,6 +83,19 @@ namespace ECToolSetup.Pages
         }
 
         /// <summary>
+        /// イベントを解除する
+        /// </summary>
+        private void UnregisterEvent()
+        {
+            m_hUSBConnection.USBConnected -= OnUSBConnected;
+            m_hUSBConnection.USBDisconnected -= OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived -= OnBeaconReceived;
+            m_hZALVEVELComm.ZALVEVELTransactionReceived -= OnZALVEVELTransactionReceived;
+        }
+
+        /// <summary>
         /// USBが接続されたら発行されるビーコン
         /// </summary>
         /// <param name="sender"></param>

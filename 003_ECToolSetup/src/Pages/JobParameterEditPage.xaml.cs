@@ -215,6 +215,18 @@ namespace ECToolSetup.Pages
             m_hJobData.m_bFromJobParamEditPage = true;
             this.Frame.Navigate(typeof(JobParameterSettingPage));
         }
+
+        /// <summary>
+        /// イベントを解除する
+        /// </summary>
+        private void UnregisterEvent()
+        {
+            m_hUSBConnection.USBConnected -= OnUSBConnected;
+            m_hUSBConnection.USBDisconnected -= OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived -= OnBeaconReceived;
+        }
         void PopulateData()
         {
             m_pJobParamPage.PopulateData();

@@ -416,7 +416,7 @@ namespace ECToolSetup.Pages
                 // Jobコメント
                 lblJobDescription.Text = m_pJobParam.JobDescription;
                 // 積算角度トルク閾値
-                byte bFlags = m_pJobParam.m_uStepcmn_Flags;
+                byte bFlags = (byte)m_pJobParam.m_uStepcmn_Flags;
                 string strBinary = System.Convert.ToString(bFlags, 2).PadLeft(8, '0');
 
                 tbx_stpcmn_integ_agl_trq_thshd.Text = m_pJobParam.m_uStepcmn_Integration_Agl_Trq_Threshold.ToString();

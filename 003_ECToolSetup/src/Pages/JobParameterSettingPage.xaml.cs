@@ -106,6 +106,18 @@ namespace ECToolSetup.Pages
             UnregisterEvent();
         }
 
+        /// <summary>
+        /// イベントを解除する
+        /// </summary>
+        private void UnregisterEvent()
+        {
+            m_hUSBConnection.USBConnected -= OnUSBConnected;
+            m_hUSBConnection.USBDisconnected -= OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived -= OnBeaconReceived;
+        }
+
         private void LabelUpdate()
         {
             int num = 0;

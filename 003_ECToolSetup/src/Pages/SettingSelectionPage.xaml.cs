@@ -65,6 +65,19 @@ namespace ECToolSetup.Pages
             UnregisterEvent();
         }
 
+        /// <summary>
+        /// イベントを解除する
+        /// </summary>
+        private void UnregisterEvent()
+        {
+            m_hUSBConnection.USBConnected -= OnUSBConnected;
+            m_hUSBConnection.USBDisconnected -= OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived -= OnBeaconReceived;
+            m_hZALVEVELComm.ZALVEVELConnected -= OnZALVEVELConnected;
+        }
+
         //-----------------------------------------------------------------------
         // Function   : GetWindowHandle
         // Description: Main Window Handling initialization 
@@ -107,7 +120,7 @@ namespace ECToolSetup.Pages
         //---------------------------------------------------------------------------
         void InitDB()
         {
-            string path = Windows.Storage.ApplicationData.Current.LocalFolder.Path;
+            DBManager.m_strDBFolder = Windows.Storage.ApplicationData.Current.LocalFolder.Path;
 
             // Each query's reader is disposed right away because only the side effect of creating
             // the table is wanted.

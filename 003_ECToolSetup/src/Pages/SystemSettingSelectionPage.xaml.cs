@@ -36,6 +36,18 @@ namespace ECToolSetup.Pages
             UnregisterEvent();
         }
 
+        /// <summary>
+        /// イベントを解除する
+        /// </summary>
+        private void UnregisterEvent()
+        {
+            m_hUSBConnection.USBConnected -= OnUSBConnected;
+            m_hUSBConnection.USBDisconnected -= OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived -= OnBeaconReceived;
+        }
+
         private async void ShowLoadingScreen(bool IN_bVisible)
         {
             // Overlay toggles can come from USB events on any thread. Dispatching keeps control
