@@ -139,6 +139,16 @@ namespace ECToolManager.Codes
         TRANSIT_WAIT_TIME,
     }
 
+    /// <summary>
+    /// t_tightening_data の TRANSITDATA_STATUS（0 は未読込）
+    /// </summary>
+    public enum TransitionDataConstant
+    {
+        End = 1,
+        Read_Transition_Skip = 2,
+        Read_Transition_Error = 3
+    }
+
     public enum TransitionDataState
     {
         Read,
@@ -156,6 +166,7 @@ namespace ECToolManager.Codes
         TORQUE = 1,
         ANGLE = 2,
         SPEED = 4,
+        REVOLUTION = SPEED,
     }
 
     public enum ZALVEVELCommandType

@@ -18,7 +18,7 @@ namespace ECToolManager.Pages
     public sealed partial class ControlSettingPage : Page
 	{
 		public ControlSettingListPage m_pSettingListPage = null;
-		private MultiLanguageSupporter m_hMultiLanguage = new MultiLanguageSupporter();
+		private MultiLanguageSupporter m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
 		public ECToolPanel m_pPanel = null;
 
 

@@ -20,8 +20,6 @@ using ECToolLibrary;
 using ECToolManager.Codes;
 using Windows.Storage.Pickers;
 
-using Microsoft.Data.Sqlite;
-using Windows.Graphics.Printing3D;
 
 
 namespace ECToolManager.Pages

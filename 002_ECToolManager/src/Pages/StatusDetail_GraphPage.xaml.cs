@@ -42,6 +42,13 @@ namespace ECToolManager.Pages
             catch (Exception) { }
         }
 
+        /// <summary>
+        /// このページが登録するイベントは無い
+        /// </summary>
+        private void UnregisterEvent()
+        {
+        }
+
         private void btnShowSequence_Click(object sender, RoutedEventArgs e)
         {
             Visibility nVisible;

@@ -37,6 +37,13 @@ namespace ECToolManager.Pages
             }
             catch (Exception) { }
         }
+
+        /// <summary>
+        /// このページが登録するイベントは無い
+        /// </summary>
+        private void UnregisterEvent()
+        {
+        }
         #endregion
 
         // 상태창에서 툴 스테이터스 결과

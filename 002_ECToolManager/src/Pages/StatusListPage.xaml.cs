@@ -27,6 +27,11 @@ namespace ECToolManager.Pages
         Frame m_pSrcFrame = null;
         Frame m_pDestFrame = null;
 
+        public StatusListPage()
+        {
+            this.InitializeComponent();
+        }
+
         // ウィンドウサイズ
         private void MaximizeWindowOnLoad()
         {
@@ -76,6 +81,25 @@ namespace ECToolManager.Pages
                 UnregisterEvent();
             }
             catch (Exception) { }
+        }
+
+        /// <summary>
+        /// DeviceManager に登録したパネルイベントを外す
+        /// </summary>
+        private void UnregisterEvent()
+        {
+            m_hDeviceManager.PanelPopulateEvent -= OnPanelPopulate;
+            m_hDeviceManager.PanelSemiAutoFailureEvent -= OnPanelSemiAutoFailureEvent;
+            m_hDeviceManager.PanelOverEvent -= OnPanelOver;
+            m_hDeviceManager.CIDMissmatchEvent -= OnCIDMissmatch;
+            m_hDeviceManager.PanelDisconnectedEvent -= OnPanelDisconnected;
+        }
+
+        /// <summary>
+        /// StatusListPage.xaml の GotFocus。フォーカスで行うことは無い
+        /// </summary>
+        private void Page_GotFocus(object sender, RoutedEventArgs e)
+        {
         }
         private void PopulateData()
         {

@@ -12,7 +12,6 @@ namespace ECToolManager.Pages
     using Windows.UI.Xaml.Navigation;
     using Windows.UI.Xaml.Controls;
     using Windows.UI.Xaml.Media;
-    using ECToolLibrary.Forms;
     #endregion
 
     //Defines an item in a collection of type 'ECToolTighteningData'
