@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using ECToolLibrary;
+using ECToolManager.Codes;
+using Xunit;
+
+namespace ECTool.Tests
+{
+    /// <summary>
+    /// The manager's plain .NET jobs: storing tightening results and their curves, assembling a curve.
+    /// </summary>
+    [Collection("DB")]
+    public class ManagerTests
+    {
+        private const uint c_uController = 5;
+        private const uint c_uDevice = 12;
+
+        /// <summary>
+        /// A fresh DB folder holding one saved tightening result (ID 34) with one step and a pending curve.
+        /// </summary>
+        private static ECToolTighteningData SaveOneResult(ECToolDeviceManager hManager)
+        {
+            DBManager.m_strDBFolder = TestDb.NewFolder();
+            hManager.m_uApp_ControllerID = c_uController;
+            hManager.InitTighteningDB(c_uDevice, c_uController);
+            ECToolTighteningData data = new ECToolTighteningData
+            {
+                m_uTighteningID = 34, m_uDeviceID = c_uDevice, m_strJobDescription = "job", m_dFinalStatusTorque = 12.5,
+                m_bStepCmnIntegTMlowerErr = true, m_strTimeStamp = "2024/01/02 03:04:05",
+                m_uTransitDataInfo_SamplingCount = 250, m_uTransitDataInfo_SamplingPeriod = 2, m_uTransitDataInfo_DataType = 5
+            };
+            data.m_listTransitData.Add(new ECToolTransitData { m_bTransitStepCtrl = true, m_uTransitMotorDirection = 1, m_dTransitTRQupper = 9.5 });
+            hManager.m_listNewTighteningData.Add(data);
+            hManager.SaveNewTighteningData();
+            return data;
+        }
+
+        [Fact]
+        public void DeviceManager_SavesTighteningResultAndPendingCurve()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            ECToolTighteningData saved = SaveOneResult(hManager);
+
+            Assert.Empty(hManager.m_listNewTighteningData);
+            Assert.Equal(1, hManager.GetTransitionDataRequestCount(c_uDevice));
+            ECToolSensorTransitionData pending = Assert.Single(hManager.GetSensorTransitiondata(c_uDevice));
+            Assert.Equal((34, 250, 2, saved.m_uId), (pending.TIGHTENING_ID, pending.TOTAL_SAMPLING_COUNT, pending.SAMPLING_PERIOD, pending.DATA_ID));
+
+            // The device reads the history back by column position.
+            ECToolDevice hDevice = new ECToolDevice { m_uDeviceID = c_uDevice, m_uControllerID = c_uController };
+            hDevice.ReadTighteningData();
+            ECToolTighteningData read = Assert.Single(hDevice.m_listTighteningData);
+            Assert.Equal((34u, "job", 12.5, true, 0), (read.m_uTighteningID, read.m_strJobDescription, read.m_dFinalStatusTorque, read.m_bStepCmnIntegTMlowerErr, read.m_iTransitDataStatus));
+            ECToolTransitData step = Assert.Single(read.m_listTransitData);
+            Assert.Equal((true, 1u, 9.5), (step.m_bTransitStepCtrl, step.m_uTransitMotorDirection, step.m_dTransitTRQupper));
+        }
+
+        [Fact]
+        public void DeviceManager_EndedOrSkippedCurvesAreNoLongerPending()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            ECToolTighteningData saved = SaveOneResult(hManager);
+
+            hManager.UpdateTighteningStat((int)c_uDevice, 34, saved.m_uId, (int)TransitionDataConstant.Read_Transition_Error);
+            Assert.Equal(1, hManager.GetTransitionDataRequestCount(c_uDevice));
+            hManager.UpdateTighteningStat((int)c_uDevice, 34, saved.m_uId, (int)TransitionDataConstant.End);
+
+            Assert.Equal((int)TransitionDataConstant.End, hManager.GetTighteningStat((int)c_uDevice, 34, saved.m_uId));
+            Assert.Equal(0, hManager.GetTransitionDataRequestCount(c_uDevice));
+            Assert.Empty(hManager.GetSensorTransitiondata(c_uDevice));
+        }
+
+        [Fact]
+        public void TransitionDataList_AssemblesCurveFromInterleavedBlocks()
+        {
+            ECToolTransitionDataList list = new ECToolTransitionDataList();
+            // Two upload blocks of torque/speed pairs, as the Sensor Transition Data responses deliver them.
+            foreach (uint[] block in new[] { new uint[] { 100, 7, 250, 8 }, new uint[] { 300, 9 } })
+            {
+                list.Type[0] = (uint)TransitionDataType.TORQUE;
+                list.Type[1] = (uint)TransitionDataType.SPEED;
+                foreach (uint value in block) list.SetDataValue(value);
+            }
+
+            Assert.Equal(5u, list.GetDataType());
+            Assert.Equal(new short[] { 100, 250, 300 }, list.GetTypeValue(TransitionDataType.TORQUE));
+            Assert.Equal(new short[] { 7, 8, 9 }, list.GetTypeValue(TransitionDataType.SPEED));
+            Assert.Null(list.GetTypeValue(TransitionDataType.ANGLE));
+
+            ECToolSensorTransitionData stored = new ECToolSensorTransitionData();
+            stored.SetSensorTransitionData((int)c_uDevice, 34, 1, list);
+            Assert.Equal(new ushort[] { 100, 250, 300 }, Enumerable.Range(0, 3).Select(i => BitConverter.ToUInt16(stored.TORQUE_DATA, i * 2)));
+            Assert.Null(stored.ANGLE_DATA);
+        }
+    }
+}
