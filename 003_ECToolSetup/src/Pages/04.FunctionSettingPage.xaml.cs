@@ -1,5 +1,4 @@
 using ECToolLibrary;
-using ECToolSetup.Net;
 using System;
 using Windows.Foundation;
 using Windows.Foundation.Collections;

@@ -51,7 +51,7 @@ namespace ECToolSetup.Pages
             {
                 // The reply flag is read under the same lock as the receive side uses, so the loop
                 // sees a consistent value.
-                lock (m_objLock_Transaction)
+                lock (m_objLock)
                 {
                     // Operation mode状態通知[03](回答)を受信できたらループをぬける
                     requestResult = m_bOperationModeSettingCommOK;
@@ -77,64 +77,6 @@ namespace ECToolSetup.Pages
             // The request counts as successful only if a reply arrived and that reply reported
             // success; a timeout always returns false.
             return requestResult;
-        }
-
-        /// <summary>
-        /// Writing starts only after the tool accepts the operation mode request; if it does not,
-        /// the user is told how to change the mode and nothing is written.
-        /// </summary>
-        private async void CallWrite()
-        {
-            // 設定値変更画面を呼び出す
-            SettingChengePage_Function settingChenge = new SettingChengePage_Function(m_hSetupData, m_hZALVEVELComm);
-
-            // Operation mode状態通知[03](問合せ)を送信する
-            bool requestResult = OperationmodeSettingRequest();
-
-            if (requestResult == false)
-            {
-                NotifyWindow dlg_NotifyWindow = new NotifyWindow("NG", "OperationModeの状態が取得できなかった為、\n設定値を変更することができませんでした。\nSPIにてOperationModeの状態を\n強制的または調整モードに変更するか、\nOK画面の場合はスタートスイッチを\n再度ON-OFF操作してください。");
-                ContentDialogResult result = await dlg_NotifyWindow.ShowAsync();
-                return;
-            }
-
-            // 画面に表示している設定の値をECToolSetupDataのメンバ変数に反映する(View)
-            ChengeModelData();
-
-            // 設定値変更確認画面の設定ボタンを押下した場合は、ECToolへ設定を書き込む(Model)
-            if (m_hSetupData.m_uOperationMode == 0)
-            {
-                // 強制状態の場合は、サイクル番号をインクリメントさせて
-                // メンバ変数に格納する
-                m_hSetupData.m_uCycleCount += 1;
-                // In forced mode (operation mode 0) a write starts a new cycle, so the cycle count
-                // goes up by one and the pass and fail counts start again from zero before the
-                // confirmation dialog opens.
-                m_hSetupData.m_uPassCount = 0;
-                m_hSetupData.m_uFailCount = 0;
-            }
-            string strSendResult;
-            // The dialog returns "OK" on success; any other string, including a cancel, is shown
-            // as "Write NG".
-            strSendResult = await settingChenge.ShowAsync();
-            if (strSendResult == "OK")
-            {
-                NotifyLabel.Text = "Write OK";
-            }
-            else
-            {
-                // 設定結果を書き込む(View)
-                NotifyLabel.Text = "Write NG";
-            }
-
-            // 読込処理を呼び出し、値を最新化する
-            CallLoadData();
-        }
-
-        private void btnRead_Click(object sender, RoutedEventArgs e)
-        {
-            // 読み込み処理を呼び出し
-            CallLoadData();
         }
 
         private void btnWrite_Click(object sender, RoutedEventArgs e)
@@ -318,83 +260,6 @@ namespace ECToolSetup.Pages
             CommonUtil.CheckInputRangeOfDouble(sender, 0.1, 6553.5, 0.1);
         }
 
-        private async void btnExport_Click(object sender, RoutedEventArgs e)
-        {
-            SettingExportPage settingExport = new SettingExportPage(m_hSetupData, m_hZALVEVELComm);
-            ContentDialogResult result = await settingExport.ShowAsync();
-
-            if (result == ContentDialogResult.Primary)
-            {
-                // The power delay times are sent only when this item was ticked in the export
-                // dialog.
-                if (settingExport.m_bExportCheck_CalibSensorPowerPrimary == true) 
-                {
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][6].m_uValue = settingExport.m_uPowerONDelayTimePrimary;
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][6].m_bUseRealValue = true;
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][7].m_uValue = settingExport.m_uPowerOFFDelayTimePrimary;
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][7].m_bUseRealValue = true;
-
-                    ECToolLibrary.CommandInfo eci = new ECToolLibrary.CommandInfo("Calib_Sensor power Setting Request", "Calib_Sensor power Setting Response");
-                    // The checksum is generated before the command is logged, so the logged
-                    // command carries its checksum.
-                    m_hZALVEVELComm.GenerateChecksum(eci.CmdCode);
-                    m_hZALVEVELComm.ExportCommandLog(m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"], eci.RespCode);
-                }
-
-                // EXPORTフォルダのCSVファイルを取込み、ECToolに値を設定、DBに保存を行う
-                m_hSetupData.Import_ZALVEVEL_ECTool_API_DB_DataSet(true, settingExport.m_bExportCheck_CalibNormalMode, settingExport.m_bExportCheck_JudgeBuzzerVol,
-                    settingExport.m_bExportCheck_OKNGBuzzerSetting, settingExport.m_bExportCheck_NoinputTime, settingExport.m_bExportCheck_RestartDelayTime,
-                    settingExport.m_bExportCheck_ResumeBrightnessAdjTime, settingExport.m_bExportCheck_BuzzerFlag, settingExport.m_bExportCheck_SensorMotorReductionRatio,
-                    settingExport.m_bExportCheck_OutputSensorReductionRatio, settingExport.m_bExportCheck_CalibrationSubscription);
-
-                // 設定完了通知ダイアログを表示する
-                NotifyWindow dlg_NotifyWindow = new NotifyWindow("OK", "設定の取込みが完了しました。");
-                ContentDialogResult resultNotify = await dlg_NotifyWindow.ShowAsync();
-            }
-        }
-
-        private async void btnImport_Click(object sender, RoutedEventArgs e)
-        {
-            SettingImportGrid settingImportGrid = new SettingImportGrid(m_hSetupData, m_hZALVEVELComm);
-            ContentDialogResult result = await settingImportGrid.ShowAsync();
-
-            if (result == ContentDialogResult.Primary)
-            {
-                // A delay time of uint.MaxValue is treated as "no value", and the power command is
-                // skipped if either time has it.
-                if ((settingImportGrid.m_bImportCheck_CalibSensorPower == true) &&
-                    (settingImportGrid.m_uPowerONDelayTime != uint.MaxValue) &&
-                    (settingImportGrid.m_uPowerOFFDelayTime != uint.MaxValue))
-                {
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][6].m_uValue = settingImportGrid.m_uPowerONDelayTime;
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][6].m_bUseRealValue = true;
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][7].m_uValue = settingImportGrid.m_uPowerOFFDelayTime;
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"][7].m_bUseRealValue = true;
-
-                    ECToolLibrary.CommandInfo eci = new ECToolLibrary.CommandInfo("Calib_Sensor power Setting Request", "Calib_Sensor power Setting Response");
-                    // As with export, the checksum must be generated before the command log is
-                    // written.
-                    m_hZALVEVELComm.GenerateChecksum(eci.CmdCode);
-                    m_hZALVEVELComm.ExportCommandLog(m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) Calib_Sensor power Setting Request"], eci.RespCode);
-                }
-
-                // EXPORTフォルダのCSVファイルを取込み、ECToolに値を設定、DBに保存を行う
-                m_hSetupData.Import_Custum_ZALVEVEL_ECTool_API_DB_DataSet(true, settingImportGrid.m_bImportCheck_CalibNormalMode, settingImportGrid.m_bImportCheck_JudgeBuzzerVol,
-                    settingImportGrid.m_bImportCheck_OKNGBuzzer, settingImportGrid.m_bImportCheck_NoInputTime, settingImportGrid.m_bImportCheck_RestartDelayTime,
-                    settingImportGrid.m_bImportCheck_ResumeBrightnessAdjTime, settingImportGrid.m_bImportCheck_BuzzerFlag,
-                    settingImportGrid.m_bImportCheck_SensorMotorReductionRatio, settingImportGrid.m_bImportCheck_OutputSensorReductionRatio,
-                    settingImportGrid.m_bImportCheck_CalibrationSubscription,
-                    settingImportGrid.m_uCalibrationRatio, settingImportGrid.m_uNoInputTime, settingImportGrid.m_uRestartDelayTimeOK, settingImportGrid.m_uRestartDelayTimeNG,
-                    settingImportGrid.m_uResumeBrightnessAdjTime, settingImportGrid.m_uBuzzerFlag,
-                    settingImportGrid.m_uSensorMotorReductionRatio, settingImportGrid.m_uOutputSensorReductionRatio,
-                    0xFF, 1);
-
-                // 設定完了通知ダイアログを表示する
-                NotifyWindow dlg_NotifyWindow = new NotifyWindow("OK", "設定の取込みが完了しました。");
-                ContentDialogResult resultNotify = await dlg_NotifyWindow.ShowAsync();
-            }
-        }
-
         /// <summary>
         /// Clamps value into min to max in place, for example 70.0 with a range of 0.0 to 65.5
         /// becomes 65.5; NaN fails both comparisons and is left unchanged.
@@ -460,22 +325,6 @@ namespace ECToolSetup.Pages
         {
             // 入力ルールチェック
             CommonUtil.CheckInputRangeOfDouble(sender, 0.1, 25.5, 0.1);
-        }
-
-        private void txtNoInputTime_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            // 入力ルールチェック(数字以外が入力されていた場合は文字を削除する)
-            CommonUtil.CheckInputFormatOfInt(sender);
-
-            // 変更通知を上げる
-            if (txtNoInputTime.Text != m_hSetupData.m_uNoInputTime.ToString())
-            {
-                txtNoInputTime.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
-            }
-            else
-            {
-                txtNoInputTime.Background = new SolidColorBrush(Windows.UI.Colors.White);
-            }
         }
 
         private void txtNoInputTime_LostFocus(object sender, RoutedEventArgs e)
@@ -619,31 +468,6 @@ namespace ECToolSetup.Pages
             else
             {
                 ddlTorqueSensor.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
-            }
-        }
-
-        private void ddlOperationMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            // Operation modeの設定値を取得する
-            int iSelectIndex = 0;
-            // A stored mode other than 0 or 1 is treated as index 0, so it matches the first list
-            // entry.
-            if (m_hSetupData.m_uOperationMode == 0)
-            {
-                iSelectIndex = 0;
-            }
-            else if (m_hSetupData.m_uOperationMode == 1)
-            {
-                iSelectIndex = 1;
-            }
-
-            if (ddlOperationMode.SelectedIndex == iSelectIndex)
-            {
-                ddlOperationMode.Background = new SolidColorBrush(Windows.UI.Colors.White);
-            }
-            else
-            {
-                ddlOperationMode.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
             }
         }
 

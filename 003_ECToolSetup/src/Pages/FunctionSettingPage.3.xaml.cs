@@ -1,4 +1,3 @@
-using ECTool.Models;
 using Microsoft.Data.Sqlite;
 using Windows.Foundation;
 using Windows.UI.Core;

@@ -282,12 +282,5 @@ namespace ECToolSetup.Pages
 			m_hSetupData.ResetData();
 			EnableControls(false);
 		}
-		private async void RunInBackground()
-		{
-			await Task.Run(delegate
-			{
-				na();
-			});
-		}
 	}
 }

@@ -94,16 +94,16 @@ namespace ECToolSetup.Pages
 					toggleLockMode.IsOn.ToString()
 				});
 
-				// Type3 signals that every step succeeded and Type4 that at least one failed.
+				// The completion dialog means every step succeeded, the failure dialog that at least one failed.
 				if (result)
 				{
 					await this.Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
-						() => m_hEasterEgg.PlayEffect(ECToolLibrary.EasterEggType.Type3));
+						() => ShowExportCompletedDialog());
 				}
 				else
 				{
 					await this.Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
-						() => m_hEasterEgg.PlayEffect(ECToolLibrary.EasterEggType.Type4));
+						() => ShowExportFuncTitleErrorDlg(null));
 				}
 			}
 		}
@@ -122,7 +122,7 @@ namespace ECToolSetup.Pages
 
 			if (storageFile != null)
 			{
-				// A missing column or a non-numeric index throws and plays the failure effect.
+				// A missing column or a non-numeric index throws and shows the import failure dialog.
 				// Fields assigned before the throw keep their new values.
 				try
 				{
@@ -171,174 +171,13 @@ namespace ECToolSetup.Pages
 				catch (Exception)
 				{
 					await this.Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
-						() => m_hEasterEgg.PlayEffect(ECToolLibrary.EasterEggType.Type4));
+						() => ShowImportFuncTitleErrorDlg(null));
 				}
 			}
 		}
 
 		/// <summary>
-		/// Fills the controls from the controller database, one table at a time. If a table has no
-		/// rows, its controls keep their current values. If it has several rows, the last row wins.
-		/// </summary>
-		private async void CallLoadData()
-		{
-			await Task.Run(() =>
-			{
-				//SQL文を実行■
-				try
-				{
-					// The file name is the path, then the IP, then a suffix. For example, "dir\"
-					// and "ctl1" give "dir\ctl1_controller.db".
-					using (SqliteConnection hConnection = new SqliteConnection($"Data Source={m_sPath + m_sIP}_controller.db"))
-					{
-						hConnection.Open();
-
-						SqliteCommand hCommand = hConnection.CreateCommand();
-
-						SqliteDataReader reader;
-
-						//Screen_setting_table
-						hCommand.CommandText = "select * from Screen_setting_table;";
-
-						reader = hCommand.ExecuteReader();
-
-						while (reader.Read())
-						{
-							txtBrightness.Text				= reader.GetString(1);
-							txtContinueBrightnessTime.Text	= reader.GetString(2);
-						}
-
-						//Machine_behavior_settings_table
-						hCommand.CommandText = "select * from Machine_behavior_settings_table;";
-
-						reader = hCommand.ExecuteReader();
-
-						while (reader.Read())
-						{
-							// The database stores flags as "1", and any other text counts as off.
-							// This differs from the "true" text used in parameter files.
-							if (reader.GetString(1) == "1")
-								ToggleTriggerOffBreak.IsOn = true;
-							else
-								ToggleTriggerOffBreak.IsOn = false;
-
-							if (reader.GetString(2) == "1")
-								ToggleRestartDelayTimeOK.IsOn = true;
-							else
-								ToggleRestartDelayTimeOK.IsOn = false;
-
-							txtRestartDelayTimeOK.Text		= reader.GetString(3);
-
-							if (reader.GetString(4) == "1")
-								ToggleRestartDelayTimeNG.IsOn = true;
-							else
-								ToggleRestartDelayTimeNG.IsOn = false;
-
-							txtRestartDelayTimeNG.Text		= reader.GetString(5);
-
-							if (reader.GetString(6) == "1")
-								toggleBatteryMalfunctionPrevention.IsOn = true;
-							else
-								toggleBatteryMalfunctionPrevention.IsOn = false;
-
-							txtNoInputTime.Text = reader.GetString(7);
-						}
-
-						//Buzzer_settings
-						hCommand.CommandText = "select * from Buzzer_settings_table;";
-
-						reader = hCommand.ExecuteReader();
-
-						while (reader.Read())
-						{
-							// Column 2 holds the NG buzzer and column 1 the OK buzzer.
-							for (int i = 0; i < ddlNGBuzzer.Items.Count; i++)
-							{
-								// Matches the stored value against each item's Tag rather than its
-								// position. There is no break, so a duplicate Tag selects the last
-								// match, and no match leaves the selection unchanged.
-								if (Convert.ToInt16(((ComboBoxItem)ddlNGBuzzer.Items[i]).Tag) == Convert.ToInt16(reader.GetString(2)))
-								{
-									ddlNGBuzzer.SelectedIndex = i;
-								}
-							}
-							for (int i = 0; i < ddlOKBuzzer.Items.Count; i++)
-							{
-								if (Convert.ToInt16(((ComboBoxItem)ddlOKBuzzer.Items[i]).Tag) == Convert.ToInt16(reader.GetString(1)))
-								{
-									ddlOKBuzzer.SelectedIndex = i;
-								}
-							}
-						}
-
-						//AD_val_cut_value_table
-						hCommand.CommandText = "select * from AD_val_cut_value_table;";
-
-						reader = hCommand.ExecuteReader();
-
-						while (reader.Read())
-						{
-							txtSensor1.Text = reader.GetString(1);
-							txtSensor2.Text = reader.GetString(2);
-							txtTorque.Text	= reader.GetString(3);
-						}
-
-						//Sensor_settings_table
-						hCommand.CommandText = "select * from Sensor_settings_table;";
-
-						reader = hCommand.ExecuteReader();
-
-						while (reader.Read())
-						{
-							// Columns 1 to 4 map to rotation speed, angle sensor, torque sensor
-							// and operation mode, and column 5 holds the lock flag.
-							for (int i = 0; i < ddlRotationSpeed.Items.Count; i++)
-							{
-								if (Convert.ToInt16(((ComboBoxItem)ddlRotationSpeed.Items[i]).Tag) == Convert.ToInt16(reader.GetString(1)))
-								{
-									ddlRotationSpeed.SelectedIndex = i;
-								}
-							}
-							for (int i = 0; i < ddlAngleSensor.Items.Count; i++)
-							{
-								if (Convert.ToInt16(((ComboBoxItem)ddlAngleSensor.Items[i]).Tag) == Convert.ToInt16(reader.GetString(2)))
-								{
-									ddlAngleSensor.SelectedIndex = i;
-								}
-							}
-							for (int i = 0; i < ddlTorqueSensor.Items.Count; i++)
-							{
-								if (Convert.ToInt16(((ComboBoxItem)ddlTorqueSensor.Items[i]).Tag) == Convert.ToInt16(reader.GetString(3)))
-								{
-									ddlTorqueSensor.SelectedIndex = i;
-								}
-							}
-							for (int i = 0; i < ddlOperationMode.Items.Count; i++)
-							{
-								if (Convert.ToInt16(((ComboBoxItem)ddlOperationMode.Items[i]).Tag) == Convert.ToInt16(reader.GetString(4)))
-								{
-									ddlOperationMode.SelectedIndex = i;
-								}
-							}
-
-							if (reader.GetString(5) == "1")
-								toggleLockMode.IsOn = true;
-							else
-								toggleLockMode.IsOn = false;
-						}
-					}
-				}
-				catch (Exception)
-				{
-					// Any failure ends the load silently. Tables not yet read keep their previous
-					// values.
-					return;
-				}
-			});
-		}
-
-		/// <summary>
-		/// Both the success dialog and the failure dialog reload the settings from the database
+		/// Both the success dialog and the failure dialog reload the settings from the tool
 		/// when the primary button is chosen.
 		/// </summary>
 		private async void ShowWriteResult(bool result)

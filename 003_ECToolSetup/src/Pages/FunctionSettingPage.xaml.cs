@@ -518,249 +518,8 @@ namespace ECToolSetup.Pages
         /// <summary>イベントハンドラ: 戻る</summary>
         public void OnBackRequested(object sender, BackRequestedEventArgs e)
         {
+            UnregisterEvent();
             _ = Frame.Navigate(typeof(SettingSelectionPage));
-        }
-
-        /// <summary>
-        /// バックグラウンド処理: 初期表示時
-        /// </summary>
-        private async void PopulateData()
-        {
-            {//初回はセンサ送受信対象を変更する
-                // The sensor selection lists start disabled before the reads so they can't be
-                // changed while values load.
-                ddlRotationSpeed.IsEnabled = false;
-                ddlAngleSensor.IsEnabled = false;
-                ddlTorqueSensor.IsEnabled = false;
-            }
-
-            if (CommonUtil.g_bSimulation == false)
-            {//ツールシミュレーションモードを実施している場合はスキップ
-                bool bInformationSettingGet = true;
-                // Combined with a running true so further read steps can be added with the same
-                // pattern.
-                bInformationSettingGet &= GetFunctionSettings();
-
-                if (bInformationSettingGet)
-                {
-                    // The screen is filled from a copy so that later replies rewriting the shared
-                    // data can't change values halfway through.
-                    ToolSetupData hShowData = m_hSetupData.DeepCopy();
-
-                    {//設定値
-                        txtBrightness.Text = hShowData.m_uBrightness.ToString();
-                        txtContinueBrightnessTime.Text = hShowData.m_uContinueBrightnessTime.ToString();
-                        // Bit 0 of the trigger flag maps to trigger-off break, bit 1 to OK restart
-                        // delay and bit 2 to NG restart delay; the write path packs them in the
-                        // same positions.
-                        if ((hShowData.m_uTriggerOperationFlag & 0x01) == 0x01)
-                        {
-                            ToggleTriggerOffBreak.IsOn = true;
-                        }
-                        else
-                        {
-                            ToggleTriggerOffBreak.IsOn = false;
-                        }
-                        if ((hShowData.m_uTriggerOperationFlag & 0x02) == 0x02)
-                        {
-                            ToggleRestartDelayTimeOK.IsOn = true;
-                        }
-                        else
-                        {
-                            ToggleRestartDelayTimeOK.IsOn = false;
-                        }
-                        if ((hShowData.m_uTriggerOperationFlag & 0x04) == 0x04)
-                        {
-                            ToggleRestartDelayTimeNG.IsOn = true;
-                        }
-                        else
-                        {
-                            ToggleRestartDelayTimeNG.IsOn = false;
-                        }
-                        txtRestartDelayTimeOK.Text = hShowData.m_uRestartDelayTimeOK.ToString();
-                        txtRestartDelayTimeNG.Text = hShowData.m_uRestartDelayTimeNG.ToString();
-                        txtNoInputTime.Text = hShowData.m_uNoInputTime.ToString();
-                        // The upper nibble of the low 16 bits selects transparent mode only when
-                        // it equals 1; any other value shows it off.
-                        if ((hShowData.m_uOperationMode & 0xF000) == 0x1000)
-                        {
-                            toggleTransparent.IsOn = true;
-                        }
-                        else
-                        {
-                            toggleTransparent.IsOn = false;
-                        }
-                        // The second nibble must equal 1 for battery malfunction prevention to be
-                        // shown on.
-                        if ((hShowData.m_uOperationMode & 0x0F00) == 0x0100)
-                        {
-                            toggleBatteryMalfunctionPrevention.IsOn = true;
-                        }
-                        else
-                        {
-                            toggleBatteryMalfunctionPrevention.IsOn = false;
-                        }
-                        string sTmp = string.Empty;
-                        //　上位2BitとしてNG鳴動パターン
-                        sTmp = Convert.ToString((hShowData.m_uBuzzerFlag >> 2) & 0x03, 2).PadLeft(2, '0');
-                        ddlNGBuzzer.SelectedIndex = Convert.ToInt32(sTmp, 2);
-                        //　下位2BitとしてOK鳴動パターン
-                        sTmp = Convert.ToString(hShowData.m_uBuzzerFlag & 0x03, 2).PadLeft(2, '0');
-                        ddlOKBuzzer.SelectedIndex = Convert.ToInt32(sTmp, 2);
-                        txtTorque.Text = Convert.ToString(Math.Round(hShowData.m_uCalibrationRatio, 1));
-                    }
-
-                    {//ツール情報
-                        //  sensor1==センサ軸からセンサ見た方までと
-                        //  sensor2==センサからツール軸までの減速で、
-                        //  トルク算出用の減速で出すものであるが、
-                        //  このEC TOOLはトルク算出は簡素的に行うため減速比は出力軸から見た減速比のみで行う
-                        switch (hShowData.m_uOutputSensorReductionRatio)
-                        {
-                            case 25:
-                                {
-                                    txtOutputBoost.Text = "2.50";
-                                    break;
-                                }
-                            case 100:
-                                {
-                                    txtOutputBoost.Text = "10.00";
-                                    break;
-                                }
-                            case 20:
-                                {
-                                    txtOutputBoost.Text = "2.00";
-                                    break;
-                                }
-                            case 14:
-                                {
-                                    txtOutputBoost.Text = "1.40";
-                                    break;
-                                }
-                            default:
-                                {
-                                    txtOutputBoost.Text = Convert.ToString(Math.Round(hShowData.m_uOutputSensorReductionRatio, 2));
-                                    break;
-                                }
-                        }
-                        // Maps maximum torque linearly onto a slider range of 30 to 180: the
-                        // minimum torque gives 30 and a value of 1 gives 180.
-                        SliderTolerance.Value = (hShowData.m_uMaxTorque - CommonUtil.g_fTorqueMin) / (1 - CommonUtil.g_fTorqueMin) * (180 - 30) + 30;
-                    }
-
-                    {// センサ送受情報
-                        //　SelectedIndexで選択状態を変更。
-                        //  初期状態は○の状態。
-                        if ((hShowData.m_uSensorSubscription & 0x0400) == 0x0000)
-                        {
-                            ddlRotationSpeed.SelectedIndex = 0;
-                        }
-                        else
-                        {
-                            ddlRotationSpeed.SelectedIndex = 1;
-                        }
-                        if ((hShowData.m_uSensorSubscription & 0x0200) == 0x0000)
-                        {
-                            ddlAngleSensor.SelectedIndex = 0;
-                        }
-                        else
-                        {
-                            ddlAngleSensor.SelectedIndex = 1;
-                        }
-                        if ((hShowData.m_uSensorSubscription & 0x0100) == 0x0000)
-                        {
-                            ddlTorqueSensor.SelectedIndex = 0;
-                        }
-                        else
-                        {
-                            ddlTorqueSensor.SelectedIndex = 1;
-                        }
-
-                        //フルスケール
-                        UInt32 uFullScale = 0;
-                        // Bits 4–7 hold the full-scale code; only 0 to 8 are accepted and anything
-                        // else falls back to 0.
-                        switch ((hShowData.m_uSensorSubscription & 0x00F0) / 0x10)
-                        {
-                            case 0:
-                                uFullScale = 0;
-                                break;
-                            case 1:
-                                uFullScale = 1;
-                                break;
-                            case 2:
-                                uFullScale = 2;
-                                break;
-                            case 3:
-                                uFullScale = 3;
-                                break;
-                            case 4:
-                                uFullScale = 4;
-                                break;
-                            case 5:
-                                uFullScale = 5;
-                                break;
-                            case 6:
-                                uFullScale = 6;
-                                break;
-                            case 7:
-                                uFullScale = 7;
-                                break;
-                            case 8:
-                                uFullScale = 8;
-                                break;
-                            default:
-                                uFullScale = 0;
-                                break;
-                        }
-                        // Guards against a code beyond the list length, which would otherwise
-                        // select an invalid index.
-                        if (uFullScale <= (ddlTorqueFullScale.Items.Count - 1))
-                        {
-                            ddlTorqueFullScale.SelectedIndex = (int)uFullScale;
-                        }
-                        else
-                        {
-                            ddlTorqueFullScale.SelectedIndex = 0;
-                        }
-
-                        //センサ分解能
-                        UInt32 uResolution = 0;
-                        // The low four bits hold the resolution code; only 0 to 3 are accepted.
-                        switch ((hShowData.m_uSensorSubscription & 0x0F) / 0x01)
-                        {
-                            case 0:
-                                uResolution = 0;
-                                break;
-                            case 1:
-                                uResolution = 1;
-                                break;
-                            case 2:
-                                uResolution = 2;
-                                break;
-                            case 3:
-                                uResolution = 3;
-                                break;
-                            default:
-                                uResolution = 0;
-                                break;
-                        }
-                        if (uResolution <= (ddlTorqueResolution.Items.Count - 1))
-                        {
-                            ddlTorqueResolution.SelectedIndex = (int)uResolution;
-                        }
-                        else
-                        {
-                            ddlTorqueResolution.SelectedIndex = 0;
-                        }
-                    }
-                }
-                else
-                {
-                    // A failed read only reports the error; the controls keep whatever they held.
-                    SettingDialogOpen(false);
-                }
-            }
         }
 
         /// <summary>
@@ -841,7 +600,7 @@ namespace ECToolSetup.Pages
             sw.Restart();
             while (true)
             {
-                lock (m_objLock_Transaction)
+                lock (m_objLock)
                 {
                     bCommOK = m_bJobExecutionProhibitionCommOK;
                 }
@@ -889,7 +648,7 @@ namespace ECToolSetup.Pages
             sw.Restart();
             while (true)
             {
-                lock (m_objLock_Transaction)
+                lock (m_objLock)
                 {
                     bCommOK = m_bSequenceCounterControlCommOK;
                 }
@@ -986,7 +745,7 @@ namespace ECToolSetup.Pages
             sw.Restart();
             while (true)
             {
-                lock (m_objLock_Transaction)
+                lock (m_objLock)
                 {
                     bCommOK = m_bToolSettingCommOK;
                 }
@@ -1082,7 +841,7 @@ namespace ECToolSetup.Pages
             sw.Restart();
             while (true)
             {
-                lock (m_objLock_Transaction)
+                lock (m_objLock)
                 {
                     bCommOK = m_bToolInformationUpdateCommOK;
                 }
@@ -1138,7 +897,7 @@ namespace ECToolSetup.Pages
             sw.Restart();
             while (true)
             {
-                lock (m_objLock_Transaction)
+                lock (m_objLock)
                 {
                     bCommOK = m_bSensorSubscriptionCommOK;
                 }

@@ -20,31 +20,6 @@ namespace ECToolSetup.Pages
     /// </summary>
     public sealed partial class FunctionSettingPage : Page
     {
-        #region 機能設定の取得
-        /// <summary>
-        /// 機能設定を読み出す
-        /// </summary>
-        /// <returns></returns>
-        private bool GetFunctionSettings()
-        {
-            // 機能設定の読み出し--
-            double dVerticalScrollOffset;
-            // The scroll position is saved before the read and restored after it, so re-reading
-            // does not move the view.
-            double dHorizontalScrollOffset;
-            dVerticalScrollOffset = this.scrollViewer.VerticalOffset;
-            dHorizontalScrollOffset = this.scrollViewer.HorizontalOffset;
-            // On a failed read the method returns early and the scroll position is left as the
-            // read left it.
-            if (! m_hSetupData.ReadFunctionSetting(ref m_hZALVEVELComm, ref m_hSettingMemoryMap, ref m_hSummaryMemoryMap) )
-            {
-                return false;
-            }
-            this.scrollViewer.ChangeView(dHorizontalScrollOffset, dVerticalScrollOffset, null);
-            return true;
-        }
-        #endregion
-
         #region 画面表示の入れ替え
         /// <summary>
         /// Controllerから読み出した各値を各コントロールへ設定

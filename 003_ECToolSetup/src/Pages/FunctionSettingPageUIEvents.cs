@@ -44,31 +44,34 @@ namespace ECToolSetup.Pages
         }
         #endregion
 
-        #region チェックボックスイベント
-        /// <summary>
-        /// レディ確認なし => [チェック無し]固定
-        /// </summary>
-        private void chkReadyComfirm_Checked(object sender, RoutedEventArgs e)
-        {
-            // Any attempt to check this box is undone at once, so it always stays unchecked.
-            this.chkReadyComfirm.IsChecked = false;
-        }
-        /// <summary>
-        /// エラー分類 => [チェック有り]固定
-        /// </summary>
-        private void chkErrClassify_Unchecked(object sender, RoutedEventArgs e)
-        {
-            // Any attempt to uncheck this box is undone at once, so it always stays checked.
-            this.chkErrClassify.IsChecked = true;
-        }
-        #endregion
-
         #region ドロップダウンリストイベント
         /// <summary>
         /// 動作モードドロップダウン 選択変更
         /// </summary>
         async private void ddlOperationMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Operation modeの設定値を取得する
+            int iSelectIndex = 0;
+            // A stored mode other than 0 or 1 is treated as index 0, so it matches the first list
+            // entry.
+            if (m_hSetupData.m_uOperationMode == 0)
+            {
+                iSelectIndex = 0;
+            }
+            else if (m_hSetupData.m_uOperationMode == 1)
+            {
+                iSelectIndex = 1;
+            }
+
+            if (ddlOperationMode.SelectedIndex == iSelectIndex)
+            {
+                ddlOperationMode.Background = new SolidColorBrush(Windows.UI.Colors.White);
+            }
+            else
+            {
+                ddlOperationMode.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
+            }
+
             //----- 動作モードの確認
             ComboBoxItem cboitemOperationMode = (ComboBoxItem)ddlOperationMode.SelectedItem;
             //動作モードが自動運転選択時...
@@ -105,6 +108,19 @@ namespace ECToolSetup.Pages
         /// </summary>
         private void txtNoInputTime_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // 入力ルールチェック(数字以外が入力されていた場合は文字を削除する)
+            CommonUtil.CheckInputFormatOfInt(txtNoInputTime);
+
+            // 変更通知を上げる
+            if (txtNoInputTime.Text != m_hSetupData.m_uNoInputTime.ToString())
+            {
+                txtNoInputTime.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
+            }
+            else
+            {
+                txtNoInputTime.Background = new SolidColorBrush(Windows.UI.Colors.White);
+            }
+
             var changeTime = 0;
             //// 動作モードの判定
             ComboBoxItem cboitemOperationMode = (ComboBoxItem)ddlOperationMode.SelectedItem;
@@ -131,16 +147,6 @@ namespace ECToolSetup.Pages
                 ///「( 最大・分)」を表示する動作モード以外は0をセットする
                 this.txtNoInputTime_View.Text = "0";
             }
-        }
-        #endregion
-
-        #region その他
-        /// <summary>
-        /// [データ入力]画面へ遷移
-        /// </summary>
-        private void btnOpenDataRegister_Click(object sender, RoutedEventArgs e)
-        {
-            this.Frame.Navigate(typeof(DataRegisterPage));
         }
         #endregion
     }
