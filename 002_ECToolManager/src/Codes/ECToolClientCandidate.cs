@@ -135,9 +135,9 @@ namespace ECToolManager.Codes
 		{
 			if (!GetEnabled()) return;
 
-			// Serial telegrams are taken whatever the source; TCP telegrams only when they come
+			// Serial telegrams go to the serial candidate; TCP telegrams only when they come
 			// from this candidate's own TCP number.
-			if (e.m_CommType == ZALVEVELComm_Type.Serial || (e.m_CommType == ZALVEVELComm_Type.TCP && e.m_CommType == m_CommType && e.m_iExternalNum == this.m_iTCPNum))
+			if ((e.m_CommType == ZALVEVELComm_Type.Serial && e.m_CommType == m_CommType) || (e.m_CommType == ZALVEVELComm_Type.TCP && e.m_CommType == m_CommType && e.m_iExternalNum == this.m_iTCPNum))
 			{
 				bool bWaitingSystemBeacon = false;
 				bool bWaitingSystemConfig = false;
