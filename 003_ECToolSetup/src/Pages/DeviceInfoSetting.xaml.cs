@@ -11,7 +11,6 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
 using ECToolLibrary;
-using ECToolSetup.Resources;
 
 // https://go.microsoft.com/fwlink/?LinkId=234238 を参照して、空白ページのアイテム テンプレートについて学んでください
 
@@ -274,35 +273,6 @@ namespace ECToolSetup.Pages
                 m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL システム仕様) System Configuration Update Request"][19].m_bUseRealValue = true;
                 // Completion is reported through SerialComm_SendCompleteEvent, not by this call.
                 m_hZALVEVELComm.SendProtocol_Serial("(ZALVEVEL システム仕様) System Configuration Update Request");
-            }
-            ));
-        }
-
-        /// <summary>
-        /// ポート列挙完了通知イベント
-        /// </summary>
-        /// <param name="source"></param>
-        /// <param name="e"></param>
-        private async void m_hSerial_PortEnumComplete(object source, EventArgs e)
-        {
-            // This waits two seconds after port enumeration before checking the link.
-            await Task.Delay(2000);
-            // An ID is issued only when the serial link is up.
-            if (m_hSerial.IsLinked)
-            {
-                LoadData();
-            }
-
-            // This dialog is shown whether or not the link was found. Pressing Primary calls
-            // CallLoadData for another attempt.
-            await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal,
-            new DispatchedHandler(async () =>
-            {
-                //設定情報発信結果ダイアログ
-                if (await DialogMaker.MakeDialog("[13]デバイス情報設定失敗通知ダイアログ", DialogType.OK).ShowAsync() == ContentDialogResult.Primary)
-                {
-                    CallLoadData();
-                }
             }
             ));
         }

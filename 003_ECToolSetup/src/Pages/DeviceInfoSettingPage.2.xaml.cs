@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.InteropServices.WindowsRuntime;
 using ECToolLibrary;
-using ECToolLibrary.Models.Setting;
-using ECToolSetup.Common;
-using ECToolSetup.UserControls;
 using Windows.ApplicationModel.Core;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
@@ -347,15 +344,6 @@ namespace ECToolSetup.Pages
         private void DlgOnWrongIPAddress_PrimaryButtonClick()
         {
             m_Dialog.Hide();
-        }
-
-        /// <summary>
-        /// Reloads the stored device data through LoadData, so any unsaved edits on the form are
-        /// replaced.
-        /// </summary>
-        private void btnRead_Click(object sender, RoutedEventArgs e)
-        {
-            LoadData();
         }
     }
 }

@@ -32,7 +32,7 @@ namespace ECToolSetup.Pages
 
             // Stored crypto codes map to list positions: 0 to index 0, 3 to index 1, 4 to index 2.
             // Any other code leaves the current selection as it is, so the list must keep this
-            // order to match the codes sent back in _IPInfoNotUpdated.
+            // order to match the codes sent back in _WLANInfoNotUpdated.
             if(m_hSetupData.m_uCryptoType == 0)//暗号化タイプの場合分け　暗号無し=0,WEP=3
             {
                 ddlEncryptionType.SelectedIndex = 0;
@@ -173,13 +173,6 @@ namespace ECToolSetup.Pages
             txtControllerIPAddress_4.Text = bytes5[3];
         }
 
-        // UIからデータを更新し、それをAppDataに書き込む
-        void _Update()
-        {
-            //システムコンフィグ
-            Write();
-        }
-
         void _FillEmptyIPConfig()
         {
             //IPconfigはDHCP無効化だった場合にTEXTが空白だと、一部のみDHCPになってしまうため、
@@ -297,9 +290,9 @@ namespace ECToolSetup.Pages
         }
 
 
-        void _WLANInfoNotUpdated()
+        void _IPInfoNotUpdated()
         {
-            _WriteNetwork();
+            _IPNotUpdated();
 
 
 
@@ -311,7 +304,7 @@ namespace ECToolSetup.Pages
         /// Builds the WLAN request. The codes here must stay in step with the list order that _View
         /// decodes.
         /// </summary>
-        void _IPInfoNotUpdated()
+        void _WLANInfoNotUpdated()
         {
             string strCryptoType = "";
 

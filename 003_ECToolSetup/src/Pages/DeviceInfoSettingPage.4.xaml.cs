@@ -1,13 +1,4 @@
-using ECToolLibrary.ECTool.Define;
-using ECToolLibrary.Components.BLE;
-using ECToolLibrary.ECTool.DataBase;
-using ECToolLibrary.Components.PC;
-using ECToolLibrary.ECTool;
-
 using ECToolLibrary;
-using ECToolLibrary.ECTool.Comm;
-using ECToolLibrary.ECTool.Utility;
-using ECToolLibrary.Components.Serival;
 
 using System;
 using System.Threading.Tasks;
@@ -23,39 +14,10 @@ using Windows.Devices.Geolocation;
 using Microsoft.Data.Sqlite;
 using Windows.UI.Xaml.Navigation;
 
-using ECToolSetup.Models;
-
 namespace ECToolSetup.Pages
 {
     public sealed partial class DeviceInfoSettingPage : Page
     {
-        async void BtnWrite_OnClick(object sender, RoutedEventArgs e)
-        {
-            // A dialog still showing is closed before the write starts, so it does not sit over a
-            // page whose data is about to be cleared.
-            if (m_Dialog is not null)
-            {
-                await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => m_Dialog.Hide());
-            }
-
-            // Shown data is cleared before communication, so SetDeviceInfo afterwards reflects
-            // only what this exchange produced.
-            m_hSetupData.ResetData();
-
-            EnableControls(false);
-
-            // Device communication runs on a worker thread to keep the UI responsive. All control
-            // access afterwards goes back through the dispatcher.
-            await Task.Run(BLEMAP_Communicate);
-
-            await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => SetDeviceInfo());
-
-            // Controls are re-enabled only after SetDeviceInfo has run. EnableControls reads
-            // m_hSetupData.m_uWLANPlan and the dropdown selections, so it needs the refreshed
-            // values.
-            await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => EnableControls(true));
-        }
-
         public async void EnableControls(bool IN_bEnabled)
         {
             // コントロールに対する EnabeldChange ハンドラーがエラー起こすので、退避
@@ -83,7 +45,7 @@ namespace ECToolSetup.Pages
                     pwPassword.IsEnabled = true;
                 }
 
-                if (m_hSetupData.m_uWLANPlan == (uint)EPLAN.WLANPlan.WithoutWLAN)
+                if (m_hSetupData.m_uWLANPlan == 0)
                 {
                     toggleWLAN.IsEnabled = false;
                     txtSSID.IsEnabled = false;
@@ -169,7 +131,7 @@ namespace ECToolSetup.Pages
                 // The WithoutWLAN block runs after the buttons and toggleWLAN were set from
                 // IN_bEnabled. It must stay last so that the plan overrides the generic enable
                 // pass; moving it earlier would let btnWriteNetwork and toggleWLAN come back on.
-                if (m_hSetupData.m_uWLANPlan == (uint)EPLAN.WLANPlan.WithoutWLAN)
+                if (m_hSetupData.m_uWLANPlan == 0)
                 {
                     btnWriteNetwork.IsEnabled = false;
                     toggleWLAN.IsEnabled = false;
@@ -197,14 +159,6 @@ namespace ECToolSetup.Pages
                     txtSecondaryDNSAddress_4.IsEnabled = false;
                 }
             });
-        }
-
-        /// <summary>
-        /// Runs off the UI thread through Task.Run. It must not touch page controls directly.
-        /// </summary>
-        void BLEMAP_Communicate()
-        {
-            m_hMAP.Communicate(true);
         }
     }
 }

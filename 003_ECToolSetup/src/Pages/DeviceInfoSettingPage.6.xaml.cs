@@ -74,7 +74,7 @@ namespace ECToolSetup.Pages
                 Windows.UI.Core.CoreDispatcherPriority.Normal,
                 async () =>
                 {
-                    ContentDialog dia = DialogMaker.MakeDialog("[14]デバイス情報Export完了通知ダイアログ", DialogType.INFO);
+                    ContentDialog dia = DialogMaker.MakeDialog("[12]デバイス情報設定完了通知ダイアログ", DialogType.INFO);
                     await dia.ShowAsync();
                 }
             );
@@ -176,151 +176,10 @@ namespace ECToolSetup.Pages
                 Windows.UI.Core.CoreDispatcherPriority.Normal,
                 async () =>
                 {
-                    ContentDialog dia = DialogMaker.MakeDialog("[15]デバイス情報Export失敗通知ダイアログ", DialogType.INFO);
+                    ContentDialog dia = DialogMaker.MakeDialog("[12]デバイス情報設定完了通知ダイアログ", DialogType.INFO);
                     await dia.ShowAsync();
                 }
             );
-        }
-
-        /// <summary>
-        /// 設定ファイルEXPORTボタンクリック時イベントハンドラ
-        /// </summary>
-        private async void OnClick_ButtonLoadWlan(object sender, RoutedEventArgs e)
-        {
-            Windows.Storage.Pickers.FileSavePicker picker = new Windows.Storage.Pickers.FileSavePicker();
-            picker.SuggestedStartLocation = Windows.Storage.Pickers.PickerLocationId.DocumentsLibrary;
-            picker.FileTypeChoices.Add(CommonUtil.g_szRegDeviceInfoConfigFileFormat1st, new List<string> { CommonUtil.g_szRegDeviceInfoConfigFileFormat1stDetail });
-
-            StorageFile file = await picker.PickSaveFileAsync();
-            // A null file means the user cancelled the picker, and the method leaves without
-            // showing any dialog.
-            if (file == null)
-            {
-                return;
-            }
-
-            // The source file is looked up in the export work directory under the name the user
-            // chose in the save picker. The export succeeds only if a file with that same name
-            // already exists there.
-            string szTargetPath = CommonUtil.g_szWorkPath + "/" + CommonUtil.g_szExportWorkDir + "/" + file.Name;
-            if (CommonUtil.FileIsExistsOrNot(szTargetPath))
-            {
-                // ファイルが見つかった
-                // ファイルコピー処理
-                File.Copy(szTargetPath, file.Path, true);
-                ShowLoadingScreen(false);
-                ContentDialog dialog = DialogMaker.MakeDialog("[14]デバイス情報Export完了通知ダイアログ", DialogType.INFO);
-                await dialog.ShowAsync();
-
-            }
-            else
-            {
-                // ファイルが見つからない
-                ShowLoadingScreen(false);
-                ContentDialog dialog = DialogMaker.MakeDialog("[12]デバイス情報Export失敗通知ダイアログ", DialogType.INFO);
-                await dialog.ShowAsync();
-            }
-        }
-
-        /// <summary>
-        /// Exportイベント発生時処理
-        /// </summary>
-        private async void Proc_ExportEvent()
-        {
-            // The export runs on a thread-pool thread so file work does not block the UI. Because
-            // the method is async void, the caller cannot await it.
-            await Task.Run(ExecExportBackup);
-        }
-
-        /// <summary>
-        /// ボタン設定ファイル読込クリック時イベントハンドラ
-        /// </summary>
-        private async void OnClick_ButtonLoadConfig(object sender, RoutedEventArgs e)
-        {
-
-            var picker = new Windows.Storage.Pickers.FileOpenPicker();
-            picker.SuggestedStartLocation = Windows.Storage.Pickers.PickerLocationId.DocumentsLibrary;
-            picker.FileTypeFilter.Add(CommonUtil.g_szRegDeviceInfoConfigFileFormat1stDetail);
-
-            StorageFile file = await picker.PickSingleFileAsync();
-            if (file == null)
-            {
-                return;
-            }
-
-            string szFileName = file.Name;
-
-            // XMLファイルをタブレット内にコピーする
-            // ファイルコピー処理
-            String szOutputPath = CommonUtil.g_szWorkPath + @"\" + CommonUtil.g_szImportWorkDir + @"\" + szFileName;
-            // The chosen file is copied into the import work directory, replacing any earlier file
-            // with the same name. The restore and ImportConfigSet steps then read from that
-            // directory, not from the user's location.
-            File.Copy(file.Path, szOutputPath, true);
-
-            // ローディング表示
-            ShowLoadingScreen(true);
-
-            // 取引処理を実行
-            await Proc_ImportEvent();
-        }
-
-        /// <summary>
-        /// Import イベント発生時処理
-        /// </summary>
-        private async Task Proc_ImportEvent()
-        {
-            // The restore must succeed before the settings are applied. On failure the method
-            // shows the import-failure dialog and stops.
-            bool bRet = await Task.Run(ExecImportRestore);
-
-            if (!bRet)
-            {
-                ShowLoadingScreen(false);
-
-                // ダイアログ表示
-                await Dispatcher.RunAsync(
-                    Windows.UI.Core.CoreDispatcherPriority.Normal,
-                    async () =>
-                    {
-                        ContentDialog dia = DialogMaker.MakeDialog("[16]デバイス情報Import失敗通知ダイアログ", DialogType.INFO);
-                        await dia.ShowAsync();
-                    }
-                );
-                return;
-            }
-
-            // ローディング非表示
-            ShowLoadingScreen(false);
-
-            WLANCfg cfg;
-            // ImportConfigSet runs on a worker thread and is given the import work directory. The
-            // out value cfg is not used afterward, and only the returned bool decides which dialog
-            // is shown.
-            bool bExec = await Task.Run(() => { return DeviceIO.ImportConfigSet(CommonUtil.g_szWorkPath + @"\" + CommonUtil.g_szImportWorkDir, out cfg); });
-            if (bExec)
-            {
-                await Dispatcher.RunAsync(
-                    Windows.UI.Core.CoreDispatcherPriority.Normal,
-                    async () =>
-                    {
-                        ContentDialog dia = DialogMaker.MakeDialog("[13]デバイス情報Import完了通知ダイアログ", DialogType.INFO);
-                        await dia.ShowAsync();
-                    }
-                );
-            }
-            else
-            {
-                // ダイアログ表示
-                await Dispatcher.RunAsync(
-                    Windows.UI.Core.CoreDispatcherPriority.Normal,
-                    async () =>
-                    {
-                        ContentDialog dia = DialogMaker.MakeDialog("[16]デバイス情報Import失敗通知ダイアログ", DialogType.INFO);
-                        await dia.ShowAsync();
-                    }
-                );
-            }
         }
 
         #endregion

@@ -1,8 +1,9 @@
 #pragma warning disable 1591
+using System;
 
 namespace ECToolSetup.Pages
 {
-    public sealed partial class DeviceInfoSettingPage : global::Windows.UI.Xaml.Controls.Page, global::Windows.UI.Xaml.Markup.IComponentConnector, global::Windows.UI.Xaml.Markup.IComponentConnector2
+    public sealed partial class DeviceInfoSettingPage : global::Windows.UI.Xaml.Controls.Page
     {
         /// <summary>
         /// 設定完了ダイアログを表示する

@@ -16,6 +16,7 @@ using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
 using ECToolLibrary;
+using ECToolSetup.Codes;
 
 namespace ECToolSetup.Pages
 {
@@ -29,6 +30,97 @@ namespace ECToolSetup.Pages
     //
     public sealed partial class DeviceInfoSettingPage : Page
     {
+        #region Fields
+        ECToolSetupData m_hSetupData;
+        ZALVEVELComm m_hZALVEVELComm;
+        ECToolUSBConnection m_hUSBConnection;
+        ECToolUSBCommonFunctions m_hUSBFunctions;
+        ECToolInitialSettingFunction m_hInitFunction;
+        MultiLanguageSupporter m_hMultiLanguage;
+        ContentDialog m_Dialog;
+
+        object m_objLock = new object();
+        object m_objLock_Transaction = new object();
+
+        bool m_bSystemConfigurationCommOK;
+        bool m_bSystemConfigurationResultOK;
+        bool m_bWLANConfigurationCommOK;
+        bool m_bWLANConfigurationResultOK;
+        bool m_bIPConfigurationCommOK;
+        bool m_bIPConfigurationResultOK;
+        bool m_bWLANInfoLoaded;
+        bool m_bIPInfoLoaded;
+        #endregion
+
+        /// <summary>
+        /// コンストラクタ: the layout is built in code (DeviceInfoSettingPage.2.xaml.cs).
+        /// </summary>
+        public DeviceInfoSettingPage()
+        {
+            InitializeComponent();
+
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hInitFunction = ECToolInitialSettingFunction.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+
+            // The lists are read by index (_View, _IPNotUpdated): crypto codes 0/3/4, DHCP on (0xFF)/off (0),
+            // and mask lengths 0-32 as "n (mask)" strings (ddlSubnetMaskLength_SelectionChanged takes the first word).
+            ddlEncryptionType.Items.Add("None");
+            ddlEncryptionType.Items.Add("WPA-PSK (TKIP)");
+            ddlEncryptionType.Items.Add("WPA2-PSK (AES)");
+            ddlDHCP.Items.Add("ON");
+            ddlDHCP.Items.Add("OFF");
+            for (int i = 0; i <= 32; i++)
+            {
+                ddlSubnetMaskLength.Items.Add(i + " (" + string.Join(".", CommonUtil.GetIpAsString_Array(i == 0 ? 0 : uint.MaxValue << (32 - i))) + ")");
+            }
+
+            Loaded += PageLoaded;
+            SizeChanged += Page_SizeChanged;
+            Unloaded += (sender, e) => UnregisterEvent();
+            m_hZALVEVELComm.ZALVEVELTransactionReceived += OnZALVEVELTransactionReceived;
+        }
+
+        /// <summary>
+        /// イベントの解除
+        /// </summary>
+        void UnregisterEvent()
+        {
+            m_hZALVEVELComm.ZALVEVELTransactionReceived -= OnZALVEVELTransactionReceived;
+        }
+
+        private void txtIPAddress_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            try
+            {
+                if (toggleWLAN.IsOn)
+                {
+                    if (CommonUtil.GetIpAsUInt32(txtIPAddress_1.Text, txtIPAddress_2.Text, txtIPAddress_3.Text, txtIPAddress_4.Text) != m_hSetupData.m_uIPAddress)
+                    {
+                        txtIPAddress_1.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
+                        txtIPAddress_2.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
+                        txtIPAddress_3.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
+                        txtIPAddress_4.Background = new SolidColorBrush(Windows.UI.Colors.Yellow);
+                    }
+                    else
+                    {
+                        txtIPAddress_1.Background = new SolidColorBrush(Windows.UI.Colors.White);
+                        txtIPAddress_2.Background = new SolidColorBrush(Windows.UI.Colors.White);
+                        txtIPAddress_3.Background = new SolidColorBrush(Windows.UI.Colors.White);
+                        txtIPAddress_4.Background = new SolidColorBrush(Windows.UI.Colors.White);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            CheckInputIP(sender);
+        }
+
         private void txtDefaultGateway_TextChanged(object sender, TextChangedEventArgs e)
         {
             try
@@ -389,164 +481,9 @@ namespace ECToolSetup.Pages
             CallLoadData();
         }
 
-        /// <summary>
-        /// Write and FailedDialog are async void and are not awaited, so FailedDialog starts
-        /// waiting on results while the writes are still in progress.
-        /// </summary>
-        private async void CallWrite()
-        {
-            Write();
-
-            FailedDialog();
-        }
-
         private async void btnWrite_Click(object sender, RoutedEventArgs e)
         {
-            _Write();
-        }
-
-        private async void Write()
-        {
-            // i counts the devices written, not the port number, so names are numbered by their
-            // position in m_listport.
-            int i = 0;
-            // 各ポートの機器に連番の機器名を書込む
-            foreach (int port in m_listport)
-            {
-                // Pauses one second before each device's write, spacing successive ZALVEVEL
-                // transactions.
-                await Task.Delay(1000);
-                m_hECTools[port].ECControl.m_strDeviceName = "";
-                m_hECTools[port].ECControl.m_port = port;
-                // ポート0～7に「UC」を設定
-                if (port <= 7)
-                {
-                    // Ports 0 to 7 take names starting at UC001 from i+1. Higher ports use i+2, so
-                    // the first device on port 8 or above skips a number, e.g. with i = 0 it
-                    // becomes UC002.
-                    m_hECTools[port].ECControl.m_strDeviceName = "UC" + (i + 1).ToString("D3");
-                }
-                // ポート8～15に「UC」を設定
-                else
-                {
-                    m_hECTools[port].ECControl.m_strDeviceName = "UC" + (i + 2).ToString("D3"); ;
-                }
-                m_hECTools[port].ECControl.m_uModel = m_hSetupData.m_uModel;
-                m_hECTools[port].ECControl.m_uFirmverHigher = m_hSetupData.m_uFirmverHigher;
-                m_hECTools[port].ECControl.m_uFirmverLower = m_hSetupData.m_uFirmverLower;
-                m_hECTools[port].ECControl.m_uSVSStatus = m_hSetupData.m_uSVSStatus;
-                m_hECTools[port].ECControl.m_uDeviceLinkResistanceStatus = m_hSetupData.m_uDeviceLinkResistanceStatus;
-                // Assigns the array reference, so every port shares one PIN array with the setup
-                // data.
-                m_hECTools[port].ECControl.m_ArrMorCamPIN = m_hSetupData.m_ArrMorCamPIN;
-                m_hECTools[port].ECControl.m_uLanguage = m_hSetupData.m_uLanguage;
-
-                // MLPトランザクション送信
-                if (m_hZALVEVELTransactionReceiver[port].WriteData == true)
-                {
-                    // Only receivers flagged WriteData send anything. The navigation below happens
-                    // on every iteration either way.
-                    await m_hZALVEVELTransactionReceiver[port].SaveData();
-                }
-                // カメラ接続確認ページを表示
-                this.Frame.Navigate(typeof(CheckingCameraConnectionPage));
-                i++;
-            }
-        }
-
-        private async void FailedDialog()
-        {
-            foreach (int port in m_listport)
-            {
-                // Waits for each port in turn, so the total wait is the sum over all ports.
-                var task = m_hZALVEVELTransactionReceiver[port].WaitZALVEVELWriteSucceeded(errorText);
-                await task;
-            }
-
-            foreach (int port in m_listport)
-            {
-                if (m_hZALVEVELTransactionReceiver[port].bZALVEVELWriteResult == false)
-                {
-                    await errorText.ShowMessageAsync(EcToolLib.ECTool_GetErrorMessage(EcToolLib.MEDECTOOLE_ERROR_FAILED));
-                }
-            }
-            // The buttons are re-enabled only when successText is showing; otherwise they stay
-            // disabled after a write.
-            if (successText.Visibility == Visibility.Visible)
-            {
-                btnNext.IsEnabled = true;
-                btnBack.IsEnabled = true;
-            }
-        }
-
-        private async void _Write()
-        {
-            await Task.Delay(100);
-
-            bool error;
-            
-            // Only port 0's connection state is checked before writing to every port in
-            // m_listport.
-            if (m_hECTools[0].Connecting == true)
-            {
-                // データ送信中は「Next」「戻る」を使用不可とする
-                btnNext.IsEnabled = false;
-                btnBack.IsEnabled = false;
-
-                // データ書込
-                Write();
-
-                await Task.Delay(30000);
-
-                // データ書込後に機器情報を再取得
-                CallPrepare();
-
-                // 取得完了を待つ
-                await Task.Delay(5000);
-
-                error = false;
-
-                // 全て取得完了するまで続ける
-                while (m_bDevice_DeviceReady == false)
-                {
-                    await Task.Delay(5000);
-
-                    if ((m_bDevice_DeviceReady == true) && (error == false))
-                    {
-                        error = true;
-                        foreach (int port in m_listport)
-                        {
-                            var task = m_hZALVEVELTransactionReceiver[port].WaitZALVEVELWriteSucceeded(errorText);
-                            await task;
-                        }
-                        await Task.Delay(5000);
-                    }
-                }
-            }
-            else
-            {
-                foreach (int port in m_listport)
-                {
-                    var task = m_hZALVEVELTransactionReceiver[port].WaitZALVEVELWriteSucceeded(errorText);
-                    await task;
-                }
-            }
-
-            foreach (int port in m_listport)
-            {
-                if (m_hZALVEVELTransactionReceiver[port].bZALVEVELWriteResult == false)
-                {
-                    await errorText.ShowMessageAsync(EcToolLib.ECTool_GetErrorMessage(EcToolLib.MEDECTOOLE_ERROR_SUCCESS));
-                }
-            }
-
-            // The buttons come back only when errorText is visible. Otherwise they stay disabled,
-            // as they were set on entry.
-            if (errorText.Visibility == Visibility.Visible)
-            {
-                btnNext.IsEnabled = true;
-                btnBack.IsEnabled = true;
-            }
+            Write(sender, e);
         }
 
         private async void CallWriteNetwork()
@@ -557,227 +494,6 @@ namespace ECToolSetup.Pages
         private void btnWriteNetwork_Click(object sender, RoutedEventArgs e)
         {
             CallWriteNetwork();
-        }
-
-        private async void _WriteNetwork()
-        {
-            
-            // Ports are written one after another, each send awaited through its result before the
-            // next port starts, so one receiver's completion notice does not overlap the next
-            // transaction.
-            foreach (int port in m_listport)
-            {
-                if (m_hECTools[port].Connecting == true)
-                {
-                    // データ送信中は「Next」「戻る」「書込」を使用不可とする
-                    btnNext.IsEnabled = false;
-                    btnBack.IsEnabled = false;
-                    btnWriteNetwork.IsEnabled = false;
-
-                    // ネットワーク書込
-                    await m_hZALVEVELTransactionReceiver[port].SaveNetworkData();
-
-                    // データ送信完了を待つ…
-                    var task = m_hZALVEVELTransactionReceiver[port].WaitZALVEVELNetworkWriteSucceeded(errorText);
-                    await task;
-
-                    if (m_hZALVEVELTransactionReceiver[port].bZALVEVELWriteResult == false)
-                    {
-                        await errorText.ShowMessageAsync(EcToolLib.ECTool_GetErrorMessage(EcToolLib.MEDECTOOLE_ERROR_FAILED));
-                    }
-
-                    // Re-enabling depends on errorText being visible. The Write button for
-                    // networks is never re-enabled here.
-                    if (errorText.Visibility == Visibility.Visible)
-                    {
-                        btnNext.IsEnabled = true;
-                        btnBack.IsEnabled = true;
-                    }
-                }
-                else
-                {
-                    var task = m_hZALVEVELTransactionReceiver[port].WaitZALVEVELWriteSucceeded(errorText);
-                    await task;
-                }
-            }
-        }
-
-        // エクスポートボタンおしたときの処理
-        private async void btnExport_Click(object sender, RoutedEventArgs e)
-        {
-            TSV_Export log = new TSV_Export();
-            bool hasError = false;
-
-            // (先頭ポートに接続できなかった場合はエクスポートボタンを無効化)
-            if (!m_hECTools[0].Connecting)
-            {
-                btnExport.IsEnabled = false;
-                return;
-            }
-            PutInstructionText("ログのエクスポートを開始しました。", "Log export has started");
-
-            btnExport.Content = "エクスポート中";
-            btnExport.IsEnabled = false;
-            btnNext.IsEnabled = false;
-            btnWrite.IsEnabled = false;
-            btnBack.IsEnabled = false;
-
-            // デバイスのエラー情報を取得
-            foreach (int port in m_listport)
-            {
-                var task = m_hZALVEVELTransactionReceiver[port].SaveToFile_ErrorLog(errorText, log);
-                await task;
-
-                // A non-empty string from any port marks an error; later successes do not clear
-                // it.
-                hasError = hasError || !String.IsNullOrEmpty(task.Result);
-                PutInstructionText("", "", "デバイスの処理を終了しました。", "Device processing has been completed");
-            }
-
-            // 受信機のエラー情報を取得
-            var task2 = log.SaveAsErrorLog(null);
-            await task2;
-            PutInstructionText("", "", "受信機の処理を終了しました。", "Receiver processing has been completed");
-
-            // 収集したログを開く
-            if (!hasError)
-            {
-                if (log.FilesErrorLog.Count() != 0)
-                {
-                    PutInstructionText("", "", "ログのエクスポート完了しました。", "Log export has been completed");
-                    await log.OpenErrorLog(ECTool.m_savePath);
-                }
-            }
-
-            // The gathered files are deleted whether or not they were opened, so only the copy
-            // under m_savePath remains after OpenErrorLog.
-            foreach (var openPath in log.FilesErrorLog)
-            {
-                if (File.Exists(openPath))
-                {
-                    File.Delete(openPath);
-                }
-            }
-
-            btnExport.Content = "エクスポート";
-            btnExport.IsEnabled = true;
-            btnNext.IsEnabled = true;
-            btnWrite.IsEnabled = true;
-            btnBack.IsEnabled = true;
-        }
-
-        // インポートボタンおしたときの処理
-        private async void btnImport_Click(object sender, RoutedEventArgs e)
-        {
-            // FileOpenPicker
-            var filePicker = new Windows.Storage.Pickers.FileOpenPicker();
-            filePicker.SuggestedStartLocation = Windows.Storage.Pickers.PickerLocationId.ComputerFolder;
-            filePicker.ViewMode = Windows.Storage.Pickers.PickerViewMode.List;
-            filePicker.FileTypeFilter.Add(".tsv");
-            StorageFile file = await filePicker.PickSingleFileAsync();
-
-            // アプリケーションのローカルフォルダを取得
-            var AppFolder = Windows.Storage.ApplicationData.Current.LocalFolder;
-            // ローカルフォルダ内のインポート用フォルダを取得
-            var folder = await AppFolder.GetFolderAsync(ECTool.m_logPath_Setup);
-
-            // フォルダ内の古いファイルを削除
-            var oldFiles = await folder.GetFilesAsync();
-            foreach (var oldfile in oldFiles)
-            {
-                await oldfile.DeleteAsync();
-            }
-
-            // 選択したファイルをフォルダに保存
-            if (file != null)
-            {
-                await file.CopyAsync(folder);
-                // The path points at the copy in the local folder, not the picked original.
-                // CopyAsync with default options fails if the name already exists, which the
-                // deletion above prevents.
-                m_hSetupData.m_strLogPath = Path.Combine(folder.Path, file.Name);
-
-
-                Debug.WriteLine("インポートするファイルのパス ：" + m_hSetupData.m_strLogPath);
-            }
-            else
-            {
-                return;
-            }
-
-            string strData = "";
-
-            if (m_hECTools[0].Connecting == true)
-            {
-                // データ送信中は各ボタンを使用不可とする
-                btnNext.IsEnabled = false;
-                btnBack.IsEnabled = false;
-                btnWrite.IsEnabled = false;
-                btnExport.IsEnabled = false;
-                btnImport.IsEnabled = false;
-
-                // Waits on the write results of any earlier transaction before importing.
-                foreach (int port in m_listport)
-                {
-                    var task = m_hZALVEVELTransactionReceiver[port].WaitZALVEVELWriteSucceeded(errorText);
-                    await task;
-                }
-
-                foreach (int port in m_listport)
-                {
-                    if (m_hZALVEVELTransactionReceiver[port].bZALVEVELWriteResult == false)
-                    {
-                        await errorText.ShowMessageAsync(EcToolLib.ECTool_GetErrorMessage(EcToolLib.MEDECTOOLE_ERROR_SUCCESS));
-                    }
-                }
-
-                if (errorText.Visibility == Visibility.Visible)
-                {
-                    btnNext.IsEnabled = true;
-                    btnBack.IsEnabled = true;
-                    btnWrite.IsEnabled = true;
-                    btnExport.IsEnabled = true;
-                    btnImport.IsEnabled = true;
-                }
-            }
-
-            // データ送信中は各ボタンを使用不可とする
-            btnNext.IsEnabled = false;
-            btnBack.IsEnabled = false;
-            btnWrite.IsEnabled = false;
-            btnExport.IsEnabled = false;
-            btnImport.IsEnabled = false;
-
-            // データ書込
-            strData = m_hECTools[0].Import(m_hSetupData);
-            // An error cause set by Import means the data was rejected. Every button, including
-            // Read, is restored here.
-            if (!string.IsNullOrEmpty(m_hSetupData.m_strErrorCause))
-            {
-                PutInstructionText("鍵設定ファイルに不正なデータがあったため、インポートを中止しました。", "The import was stopped because there was invalid data in the key setting file.");
-                ECTool.ERROR_BOX_PARTS(m_hSetupData.m_strErrorCause, m_hSetupData.m_strErrorCause);
-                btnLoadData.IsEnabled = true;
-                btnNext.IsEnabled = true;
-                btnBack.IsEnabled = true;
-                btnWrite.IsEnabled = true;
-                btnExport.IsEnabled = true;
-                btnImport.IsEnabled = true;
-                return;
-            }
-
-            // Success is detected by the substring "Complete" in the returned text. On both the
-            // success and the failure path the buttons stay disabled.
-            if (strData.Contains("Complete"))
-            {
-                PutInstructionText("設定ツールから鍵設定ファイルへのインポートが完了しました。", "Import from setting tool to key setting file has been completed");
-                return;
-            }
-            else
-            {
-                PutInstructionText("鍵設定ファイルが設定ツールに正常にインポートされませんでした。", "Key setting file was not imported to setting tool normally.");
-                ECTool.ERROR_BOX_PARTS(strData, strData);
-                return;
-            }
         }
 
         public void checkInputUtf8(object sender)
@@ -859,17 +575,17 @@ namespace ECToolSetup.Pages
         private void ddlEncryptionType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int index = 0;
-            // Maps the stored crypto type to its list position: none is 0, WPA2-AES is 1,
-            // WPA2-TKIP is 2. An unknown type falls back to 0.
-            if (m_hSetupData.m_uCryptoType == (uint)WLAN_CRYPTO_TYPEs.WLAN_CRYPTO_TYPE_NONE)
+            // Maps the stored crypto type to its list position: none is 0, WPA-PSK (TKIP, 3) is 1,
+            // WPA2-PSK (AES, 4) is 2, as _View shows them. An unknown type falls back to 0.
+            if (m_hSetupData.m_uCryptoType == (uint)WLAN_CRYPTOTYPE.Not_Use)
             {
                 index = 0;
             }
-            else if(m_hSetupData.m_uCryptoType == (uint)WLAN_CRYPTO_TYPEs.WLAN_CRYPTO_TYPE_WPA2_AES)
+            else if(m_hSetupData.m_uCryptoType == (uint)WLAN_CRYPTOTYPE.WPA_PSK_TKIP)
             {
                 index = 1;
             }
-            else if (m_hSetupData.m_uCryptoType == (uint)WLAN_CRYPTO_TYPEs.WLAN_CRYPTO_TYPE_WPA2_TKIP)
+            else if (m_hSetupData.m_uCryptoType == (uint)WLAN_CRYPTOTYPE.WPA2_PSK_AES)
             {
                 index = 2;
             }
@@ -923,31 +639,16 @@ namespace ECToolSetup.Pages
             IssueID();
         }
 
-        private async void IssueID()
-        {
-            // The tool directory is created if absent, so the process start and the key copy have
-            // a folder to work in.
-            string loadpath = Path.Combine(ECTool.GetCurrentDirectory(), ECTool.SW0802);
-
-            Directory.CreateDirectory(loadpath);
-
-            // パスワード生成ツールを実行
-            await ECTool.StartProcessAsync(loadpath, ECTool.GeneratePassword);
-  
-            // KeyPair.keyファイルをローカルファイルにコピー
-            await KeyPair_KeyOut(loadpath);
-        }
-
         private void ddlDHCP_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int index = 0;
             // The DHCP list order is the reverse of the flag: index 0 is enabled and index 1 is
             // disabled. An unknown value compares as index 0.
-            if (m_hSetupData.m_uDHCPSetting == (int)DHCP_ENABLEs.DISABLE)
+            if (m_hSetupData.m_uDHCPSetting == (int)DHCPSetting.Not_Use)
             {
                 index = 1;
             }
-            else if (m_hSetupData.m_uDHCPSetting == (int)DHCP_ENABLEs.ENABLE)
+            else if (m_hSetupData.m_uDHCPSetting == (int)DHCPSetting.AutoSetting)
             {
                 index = 0;
             }
@@ -1004,5 +705,130 @@ namespace ECToolSetup.Pages
                 txtSecondaryDNSAddress_4.IsEnabled = true;
             }
         }
+
+        #region USB_Actions
+        /// <summary>
+        /// ControllerID情報確認ダイアログ (btnBack_Click shows it)
+        /// </summary>
+        async void USB_Action1()
+        {
+            await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => btnBack_Click(this, null));
+        }
+
+        void USB_Action2()
+        {
+            m_hUSBFunctions.LoadSettings_NotCorrespond();
+            PageLoaded(this, null);
+        }
+
+        void USB_Action3()
+        {
+            m_hUSBFunctions.LoadSettings_Correspond();
+            PageLoaded(this, null);
+        }
+        #endregion
+
+        #region Read / Write
+        /// <summary>
+        /// デバイスからWLAN・IP設定を読み込んで表示します (Read → ReadAsync on the UI thread).
+        /// </summary>
+        private void CallLoadData()
+        {
+            Read(this, null);
+        }
+
+        /// <summary>
+        /// WLAN and IP Configuration Upload Requests, each awaited until OnZALVEVELTransactionReceived
+        /// raises its loaded flag or CommonUtil.g_iTimeoutCount seconds pass; then the page shows the data.
+        /// </summary>
+        private async Task ReadAsync()
+        {
+            ShowLoadingScreen(true);
+            lock (m_objLock)
+            {
+                m_bWLANInfoLoaded = false;
+                m_bIPInfoLoaded = false;
+            }
+            if (!await UploadRequest("(ZALVEVEL システム仕様) WLAN Configuration Upload Request", () => m_bWLANInfoLoaded)
+                || !await UploadRequest("(ZALVEVEL システム仕様) IP Configuration Upload Request", () => m_bIPInfoLoaded))
+            {
+                FailedDialog();
+                return;
+            }
+            ShowLoadingScreen(false);
+            PageLoaded(this, null);
+        }
+
+        private async Task<bool> UploadRequest(string IN_strCommand, Func<bool> IN_pLoaded)
+        {
+            m_hZALVEVELComm.SendProtocol_Serial(IN_strCommand);
+            Stopwatch stw = Stopwatch.StartNew();
+            while (stw.Elapsed.TotalSeconds < CommonUtil.g_iTimeoutCount)
+            {
+                lock (m_objLock)
+                {
+                    if (IN_pLoaded())
+                    {
+                        return true;
+                    }
+                }
+                await Task.Delay(1);
+            }
+            return false;
+        }
+
+        // 送信 (run in a Task by OnClick_ButtonReady/OnClick_ButtonSetting; each marshals to the UI thread)
+        private void EnqSystemConfiguration()
+        {
+            btnSet_Click(this, null);
+        }
+
+        private void EnqWLANConfiguration()
+        {
+            無線情報設定送信Async();
+        }
+
+        private void EnqIPConfiguration()
+        {
+            IP情報設定送信Async();
+        }
+
+        /// <summary>
+        /// デバイス情報 (System Configuration) の書込み; CallWrite shows the loading ring and
+        /// OnClick_ButtonReady or FailedDialog hides it.
+        /// </summary>
+        private void _Write()
+        {
+            OnClick_ButtonReady(this, null);
+        }
+
+        /// <summary>
+        /// WLAN設定、続いてIP設定の書込み
+        /// </summary>
+        private void _WriteNetwork()
+        {
+            OnClick_ButtonSetting(this, null);
+        }
+
+        /// <summary>
+        /// 通信失敗: hides the loading ring and shows the failure dialog.
+        /// </summary>
+        private async void FailedDialog()
+        {
+            ShowLoadingScreen(false);
+            await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, async () =>
+            {
+                await DialogMaker.MakeDialog("[13]デバイス情報設定失敗通知ダイアログ", DialogType.OK).ShowAsync();
+            });
+        }
+
+        /// <summary>
+        /// デバイスID発券
+        /// </summary>
+        private void IssueID()
+        {
+            LoadData();
+        }
+        #endregion
     }
 }
