@@ -46,8 +46,8 @@ namespace ECTool.Tests
             ECToolSensorTransitionData pending = Assert.Single(hManager.GetSensorTransitiondata(c_uDevice));
             Assert.Equal((34, 250, 2, saved.m_uId), (pending.TIGHTENING_ID, pending.TOTAL_SAMPLING_COUNT, pending.SAMPLING_PERIOD, pending.DATA_ID));
 
-            // The device reads the history back by column position.
-            ECToolDevice hDevice = new ECToolDevice { m_uDeviceID = c_uDevice, m_uControllerID = c_uController };
+            // The device reads the history back by column position (on a TCP number no other test's telegram carries).
+            ECToolDevice hDevice = new ECToolDevice { m_uDeviceID = c_uDevice, m_uControllerID = c_uController, m_CommType = ZALVEVELComm_Type.TCP, m_iTCPNum = -1 };
             hDevice.ReadTighteningData();
             ECToolTighteningData read = Assert.Single(hDevice.m_listTighteningData);
             Assert.Equal((34u, "job", 12.5, true, 0), (read.m_uTighteningID, read.m_strJobDescription, read.m_dFinalStatusTorque, read.m_bStepCmnIntegTMlowerErr, read.m_iTransitDataStatus));
