@@ -66,9 +66,8 @@ namespace ECTool.Tests
             m_hComm.ZALVEVELTransactionReceived += handler;
             try
             {
-                // Sequence data Upload Response: result, sequence handle "SEQ", parameters, a job list of two entries.
-                tool.GetStream().Write(TestDb.Hex("4D4C00011702003C 0001 0000 0401 1001 03 534551" + new string('0', 58)
-                    + " 0402 01 000A 0014 0403 0002 0007 0003 0008 0001"));
+                // Operating State Upload Response: result of request, then the operating state.
+                tool.GetStream().Write(TestDb.Hex("4D4C00010102 0008 0001 0000 0105 0003"));
                 Assert.True(received.Wait(5000));
             }
             finally
@@ -76,10 +75,9 @@ namespace ECTool.Tests
                 m_hComm.ZALVEVELTransactionReceived -= handler;
             }
 
-            Assert.All(results, r => Assert.Equal("(ZALVEVEL EC tool メッセージ仕様) Sequence data Upload Response", r.m_strCommandName));
-            Assert.Equal("SEQ", results.Single(r => r.m_strName == "Description").m_strData);
-            Assert.Equal(2u, results.Single(r => r.m_strGroupName == "Job list" && r.m_strName == "エントリー数").m_uData);
-            Assert.Equal(new uint[] { 7, 8 }, results.Where(r => r.m_strGroupName == "Job list" && r.m_strName == "ID").Select(r => r.m_uData));
+            Assert.All(results, r => Assert.Equal("(ZALVEVEL EC tool メッセージ仕様) Operating State Upload Response", r.m_strCommandName));
+            Assert.Equal(0u, results.Single(r => r.m_strGroupName == "Result of Request" && r.m_strName == "結果コード").m_uData);
+            Assert.Equal(3u, results.Single(r => r.m_strGroupName == "Operating State" && r.m_strName == "Status code").m_uData);
         }
 
         [Fact]
