@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Text.RegularExpressions;
 using Windows.UI.Xaml.Controls;
 
@@ -21,23 +20,12 @@ namespace ECToolLibrary
         /// </summary>
         public static bool g_bSimulation = false;
         /// <summary>
-        /// 最小トルク（最大トルク 1 に対する比）
-        /// </summary>
-        public static double g_fTorqueMin = 0.3;
-        /// <summary>
-        /// 作業フォルダ（アプリのローカルフォルダ）と、その中の Import / Export フォルダ名
+        /// 作業フォルダ（アプリのローカルフォルダ）
         /// </summary>
         public static string g_szWorkPath
         {
             get { return Windows.Storage.ApplicationData.Current.LocalFolder.Path; }
         }
-        public static string g_szImportWorkDir = "Import";
-        public static string g_szExportWorkDir = "Export";
-        /// <summary>
-        /// デバイス情報設定ファイルの種類名と拡張子
-        /// </summary>
-        public static string g_szRegDeviceInfoConfigFileFormat1st = "Device info setting file";
-        public static string g_szRegDeviceInfoConfigFileFormat1stDetail = ".xml";
         #endregion
 
         #region 文字列
@@ -64,11 +52,6 @@ namespace ECToolLibrary
         public static uint RoundingOff_Double2Uint(double IN_dValue)
         {
             return (uint)Math.Round(IN_dValue, MidpointRounding.AwayFromZero);
-        }
-
-        public static bool FileIsExistsOrNot(string IN_strPath)
-        {
-            return File.Exists(IN_strPath);
         }
         #endregion
 
