@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using ECToolLibrary;
 using ECToolSetup.Codes;
@@ -95,6 +96,81 @@ namespace ECTool.Tests
             Assert.True(sequence.m_listJobs[1].m_bAssigned);
             Assert.Equal(12u, sequence.m_listJobs[1].m_uJobID);
             Assert.Equal(3u, sequence.m_listJobs[1].m_uRepeatCount);
+        }
+
+        [Fact]
+        public void WriteJobParametersFillsTheJobParameterRegistrationRequest()
+        {
+            // JobParameterSettingPage.btnNew_Click's insert, marked for writing, then its write (no reply: timeout 0).
+            DBManager.DoQuery("INSERT INTO `t_job_parameter` (`JOB_ID`, `JOB_DESCRIPTION`) VALUES ('12', 'M6');").QueryReader.Dispose();
+            ECToolJobData jobData = ECToolJobData.GetInstance();
+            jobData.JobListReadQuery();
+            jobData.m_App_ListJobParameter_All[0].isForWriting = true;
+            Assert.False(WithoutReply(jobData.WriteJobParameters));
+
+            // The setup sends on serial; the same filled request, sent to a tool over TCP.
+            Assert.Equal(TestDb.Hex("4D4C00011D01 0059 0301 000C 02 4D36" + new string('0', 60)
+                + " 0302 00 0001 00000001 00000001 0064 0064"
+                + " 0303 86 04 00 0001 0A 0001 0001 00000001 0064 0A 0001 0001 00000001 00000001 0064 0064"),
+                SentToTool("(ZALVEVEL EC tool メッセージ仕様) Job parameter Registration Request", 97));
+        }
+
+        [Fact]
+        public void WriteSequenceParameterAppendsItsJobsToTheSequenceDataRegistrationRequest()
+        {
+            // SequenceDataSettingPage's insert and job-slot update; the write sends only assigned slots and no 1st-job timeout.
+            DBManager.DoQuery("INSERT INTO `t_sequence_data` (`SEQUENCE_ID`, `SEQUENCE_DESCRIPTION`, `COUNT_TYPE`, `1ST_COMP_TIMEOUT`, `BATCH_COMP_TIMEOUT`) VALUES ('7', 'A', 1, 0, 20);").QueryReader.Dispose();
+            DBManager.DoQuery("UPDATE `t_sequence_data` SET `JOB_ID2`=12, `JOB_REPEAT_COUNT2`=3 WHERE `SEQUENCE_ID`=7").QueryReader.Dispose();
+            ECToolSequenceData sequenceData = ECToolSequenceData.GetInstance();
+            sequenceData.SequenceListReadQuery();
+            sequenceData.m_App_ListSequenceParameter_All[0].isForWriting = true;
+            Assert.False(WithoutReply(sequenceData.WriteSequenceParameter));
+
+            Assert.Equal(TestDb.Hex("4D4C00011901 0034 0401 0007 01 41" + new string('0', 62)
+                + " 0402 01 0000 0014 0403 0001 000C 0003"),
+                SentToTool("(ZALVEVEL EC tool メッセージ仕様) Sequence data Registration Request", 60));
+        }
+
+        [Fact]
+        public void IPConfigurationRequestCarriesTheOctetsPackedByGetIpAsUInt32()
+        {
+            // DeviceInfoSettingPage's IP write packs each address from its four boxes; its read unpacks them again.
+            string strRequest = "(ZALVEVEL システム仕様) IP Configuration Update Request";
+            var request = ZALVEVELComm.GetInstance().ParameterDictionary[strRequest];
+            request[6].m_uValue = 24;
+            request[7].m_uValue = CommonUtil.GetIpAsUInt32("192", "168", "1", "20");
+            request[8].m_uValue = CommonUtil.GetIpAsUInt32("192", "168", "1", "1");
+            for (int i = 6; i <= 11; i++)
+            {
+                request[i].m_bUseRealValue = true;
+            }
+
+            Assert.Equal(TestDb.Hex("4D4C00000D01 001A 0503 01 00 00 18 C0A80114 C0A80101 00000000 00000000 00000000"), SentToTool(strRequest, 34));
+            Assert.Equal(new[] { "192", "168", "1", "20" }, CommonUtil.GetIpAsString_Array(request[7].m_uValue));
+        }
+
+        /// <summary>
+        /// Runs a write whose wait for the tool's reply times out at once (no tool on serial here).
+        /// </summary>
+        private static bool WithoutReply(Func<bool> write)
+        {
+            int iTimeout = CommonUtil.g_iTimeoutCount;
+            CommonUtil.g_iTimeoutCount = 0;
+            try
+            {
+                return write();
+            }
+            finally
+            {
+                CommonUtil.g_iTimeoutCount = iTimeout;
+            }
+        }
+
+        private static byte[] SentToTool(string strCommand, int iLength)
+        {
+            using TcpClient tool = TestDb.ConnectTool(out int externalNum);
+            ZALVEVELComm.GetInstance().SendProtocol_TCP(externalNum, strCommand);
+            return TestDb.ReadBytes(tool, iLength);
         }
     }
 }

@@ -48,8 +48,38 @@ namespace ECToolSetup.Pages
         private ECToolSequenceData m_hSequenceData;
         private ZALVEVELComm m_hZALVEVELComm;
 
+        public AppSettingPage()
+        {
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hJobData = ECToolJobData.GetInstance();
+            m_hSequenceData = ECToolSequenceData.GetInstance();
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+
+            InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += (sender, e) => UnregisterEvent();
+        }
+
+        /// <summary>
+        /// イベントを解除する
+        /// </summary>
+        private void UnregisterEvent()
+        {
+            m_hUSBConnection.USBDisconnected -= OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+        }
+
         private async void OnFormLoaded(object sender, RoutedEventArgs e)
         {
+            // イベントを登録する
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+
             // Load data from inifile
             LoadData();
 
@@ -334,10 +364,10 @@ namespace ECToolSetup.Pages
                                 "STEPCMN_INTEGRATION_AGL_TRQ_THRESHOLD",
                                 "STEPCMN_INTEGRATION_AGL_UPPER_ERR",
                                 "STEPCMN_INTEGRATION_AGL_LOWER_ERR",
-                                "STEPCMN_INTEGRATION_TM_UPPER_ERR",
-                                "STEPCMN_INTEGRATION_TM_LOWER_ERR",
                                 "STEPCMN_INTEGRATION_AGL_UPPER",
                                 "STEPCMN_INTEGRATION_AGL_LOWER",
+                                "STEPCMN_INTEGRATION_TM_UPPER_ERR",
+                                "STEPCMN_INTEGRATION_TM_LOWER_ERR",
                                 "STEPCMN_INTEGRATION_TM_UPPER",
                                 "STEPCMN_INTEGRATION_TM_LOWER",
                                 "TRANSIT_STEP_CTRL1",

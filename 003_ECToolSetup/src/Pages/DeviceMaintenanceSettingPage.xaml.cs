@@ -60,7 +60,16 @@ namespace ECToolSetup.Pages
         /// </summary>
         public DeviceMaintenanceSettingPage()
         {
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hCommonCommFunctions = ECToolCommonCommFunctions.GetInstance();
+
             InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
         }
 
         /// <summary>
@@ -82,6 +91,14 @@ namespace ECToolSetup.Pages
         /// </summary>
         private void OnFormLoaded(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
+            // イベントの登録
+            m_hUSBConnection.USBConnected += OnUSBConnected;
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
+            m_hZALVEVELComm.ZALVEVELTransactionReceived += OnZALVEVELTransactionReceived;
+
             // 現在時刻取得処理
             GetCurrentTime();
 

@@ -44,6 +44,21 @@ namespace ECToolSetup.Pages
         private bool m_bFirmwareDownloadRequestOK;
         private bool m_bFirmwareUpdateOK;
 
+        public FirmwareWritePage()
+        {
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hCommonCommFunctions = ECToolCommonCommFunctions.GetInstance();
+            m_objLock_Transaction = new object();
+
+            InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+        }
+
         /// <summary>
         /// システム設定選択画面へ、NavigationView で、ハードウェアボタンによる背面遷移を押したときに動作する
         /// </summary>
@@ -64,6 +79,14 @@ namespace ECToolSetup.Pages
         /// <param name="e"></param>
         private void OnFormLoaded(object sender, RoutedEventArgs e)
         {
+            // イベントを登録する
+            m_hUSBConnection.USBConnected += OnUSBConnected;
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
+            m_hZALVEVELComm.ZALVEVELTransactionReceived += OnZALVEVELTransactionReceived;
+
             // LoadDataメソッドを非同期で実行
             // 非同期処理のバグを回避するため、
             // ConfigureAwait(false)は使用しない
@@ -338,6 +361,7 @@ namespace ECToolSetup.Pages
         /// <param name="e"></param>
         private void btnWrite_Click(object sender, RoutedEventArgs e)
         {
+            CallWrite();
         }
 
         /// <summary>
@@ -494,6 +518,8 @@ namespace ECToolSetup.Pages
                                 //送信データ情報
                                 m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL システム仕様) Firmware Download Request"][5].m_szPacket = szSendData.ToArray();
                                 m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL システム仕様) Firmware Download Request"][5].m_bUseRealValue = true;
+                                // 応答待ちはチャンク毎なので、送信前にフラグを戻す
+                                m_bFirmwareDownloadRequestOK = false;
                                 m_hZALVEVELComm.SendProtocol_Serial("(ZALVEVEL システム仕様) Firmware Download Request");
 
                                 // ファームアップデートダウンロードリクエストの応答コールバックが帰ってくるまで待つ

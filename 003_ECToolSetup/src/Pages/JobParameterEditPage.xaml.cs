@@ -38,8 +38,32 @@ namespace ECToolSetup.Pages
         ECToolInitialSettingFunction m_hSettingFlags;
 
         ContentDialog m_Dialog;
+
+        public JobParameterEditPage()
+        {
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hUSBChecker = ECToolUSBCommonFunctions.GetInstance();
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hJobData = ECToolJobData.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hSettingFlags = ECToolInitialSettingFunction.GetInstance();
+
+            InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += (sender, e) => UnregisterEvent();
+        }
+
         public void OnFormLoaded(object sender, RoutedEventArgs e)
         {
+            // イベントを登録する
+            m_hUSBConnection.USBConnected += OnUSBConnected;
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
+
             if (JobParameterFrame.Navigate(typeof(JobParameterPage)))
             {
                 // This is a 1x1 box pushed 3000 down, out of view. It catches focus that would

@@ -43,6 +43,24 @@ namespace ECToolSetup.Pages
 
         public string strJobDelete { get; private set; }
 
+        public JobParameterSettingPage()
+        {
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hJobData = ECToolJobData.GetInstance();
+            m_hSequenceData = ECToolSequenceData.GetInstance();
+            m_hSettingFlags = ECToolInitialSettingFunction.GetInstance();
+            m_hCommonCommFunctions = ECToolCommonCommFunctions.GetInstance();
+            m_listSequenceUseJobID = new List<uint>();
+
+            InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+        }
+
         public async void OnBackRequested(object sender, Windows.UI.Core.BackRequestedEventArgs e)
         {
             if (m_hJobData.m_bJobParameterDataModified && m_hZALVEVELComm.IsOpened(ZALVEVELComm_Type.MLPCOMM_TYPE_USB) && m_hUSBConnection.IsUSBConnectProcessOK())
@@ -93,6 +111,10 @@ namespace ECToolSetup.Pages
                 }
             }
             m_hJobData.m_bSelectedJobIDSet = false;
+            m_hUSBConnection.USBConnected += OnUSBConnected;
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
             m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
         }
 

@@ -51,7 +51,20 @@ namespace ECToolSetup.Pages
 
         public SequenceDataSettingPage()
         {
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hJobData = ECToolJobData.GetInstance();
+            m_hSequenceData = ECToolSequenceData.GetInstance();
+            m_hSettingFlags = ECToolInitialSettingFunction.GetInstance();
+            m_hCommonCommFunctions = ECToolCommonCommFunctions.GetInstance();
+            m_listSequenceDetailListBox = new List<SequenceDatailListBoxElement>();
+
             this.InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
         }
 
         public async void OnBackRequested(object sender, BackRequestedEventArgs e)
@@ -82,6 +95,12 @@ namespace ECToolSetup.Pages
 
         private void OnFormLoaded(object sender, RoutedEventArgs e)
         {
+            // イベントを登録する
+            m_hUSBConnection.USBConnected += OnUSBConnected;
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
             CallInitProcess();
         }
 

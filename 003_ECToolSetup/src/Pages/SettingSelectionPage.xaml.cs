@@ -36,6 +36,24 @@ namespace ECToolSetup.Pages
         bool m_bUSBCommResult;
 
         #region Init Functions
+        public SettingSelectionPage()
+        {
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hSetupData = ECToolSetupData.GetInstance();
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hJobData = ECToolJobData.GetInstance();
+            m_hSequenceData = ECToolSequenceData.GetInstance();
+            m_hCommonCommFunctions = ECToolCommonCommFunctions.GetInstance();
+            m_objLock_USBCheck = new object();
+            m_objLock = new object();
+
+            InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+        }
+
         public static string GetAppVersion()
         {
             Version Ver = typeof(App).GetTypeInfo().Assembly.GetName().Version;
@@ -53,6 +71,14 @@ namespace ECToolSetup.Pages
             // table.
             InitDB();
             PopulateData_AppSettings();
+
+            // イベントを登録する
+            m_hUSBConnection.USBConnected += OnUSBConnected;
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
+            m_hZALVEVELComm.ZALVEVELConnected += OnZALVEVELConnected;
 
             CallInitProcess();
 
@@ -510,7 +536,7 @@ namespace ECToolSetup.Pages
 
         private void btnSystemSetting_Click(object sender, RoutedEventArgs e)
         {
-            this.Frame.Navigate(typeof(Pages.DeviceInfoSettingPage));
+            this.Frame.Navigate(typeof(Pages.SystemSettingSelectionPage));
         }
 
 
@@ -604,9 +630,9 @@ namespace ECToolSetup.Pages
                 ImageBrush BackgroundActive = new ImageBrush() { Stretch = Stretch.Fill, ImageSource = new BitmapImage(new Uri("ms-appx:///Assets/icon/Job_parameter.png")) };
                 btnJobParameter.Background = BackgroundActive;
             }
-            // m_uWLANPlan overrides whatever the status methods set for the sequence button. A
-            // value of 0 disables the button and hides its label, and any other value enables it,
-            // so this check must come before the sequence button's image is chosen below.
+            // A m_uWLANPlan of 0 disables the sequence button and hides its label; any other value
+            // shows the label and keeps the state the status methods set. This check must come
+            // before the sequence button's image is chosen below.
             if (m_hSetupData.m_uWLANPlan == 0)
             {
                 btnSequenceData.IsEnabled = false;
@@ -614,7 +640,6 @@ namespace ECToolSetup.Pages
             } 
             else
             {
-                btnSequenceData.IsEnabled = true;
                 lblSequenceData_Button.Visibility = Visibility.Visible;
             }
             if (!btnSequenceData.IsEnabled)

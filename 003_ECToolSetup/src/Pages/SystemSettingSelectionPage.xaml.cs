@@ -17,6 +17,18 @@ namespace ECToolSetup.Pages
         ECToolSetupData m_hSetupData;
         ContentDialog m_Dialog;
 
+        public SystemSettingSelectionPage()
+        {
+            m_hUSBFunctions = ECToolUSBCommonFunctions.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hUSBConnection = ECToolUSBConnection.GetInstance();
+            m_hSetupData = ECToolSetupData.GetInstance();
+
+            InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+        }
+
         public void OnBackRequested(object sender, Windows.UI.Core.BackRequestedEventArgs e)
         {
             // イベントを解除します
@@ -28,6 +40,12 @@ namespace ECToolSetup.Pages
 
         private void OnFormLoaded(object sender, RoutedEventArgs e)
         {
+            // イベントを登録します
+            m_hUSBConnection.USBConnected += OnUSBConnected;
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
         }
 
         private void OnFormUnloaded(object sender, RoutedEventArgs e)
@@ -158,6 +176,15 @@ namespace ECToolSetup.Pages
         {
             // ページ遷移
             this.Frame.Navigate(typeof(DeviceMaintenanceSettingPage));
+        }
+
+        /// <summary>
+        /// ファームウェア書込ボタンクリック
+        /// </summary>
+        private void btnFirmwareWrite_Click(object sender, RoutedEventArgs e)
+        {
+            // ページ遷移
+            this.Frame.Navigate(typeof(FirmwareWritePage));
         }
 
         private void Page_SizeChanged(object sender, SizeChangedEventArgs e)
