@@ -65,6 +65,8 @@ namespace ECToolSetup.Pages
             this.InitializeComponent();
             Loaded += OnFormLoaded;
             Unloaded += OnFormUnloaded;
+            lvList.SelectionChanged += OnlvListSelectionChanged;
+            txtBatchProcessCompleteTimeCount.LostFocus += TxtBatchProcessCompleteTimeCount_LostFocus;
         }
 
         public async void OnBackRequested(object sender, BackRequestedEventArgs e)
