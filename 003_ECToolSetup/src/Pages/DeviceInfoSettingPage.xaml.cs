@@ -81,6 +81,9 @@ namespace ECToolSetup.Pages
             Loaded += PageLoaded;
             SizeChanged += Page_SizeChanged;
             Unloaded += (sender, e) => UnregisterEvent();
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
             m_hZALVEVELComm.ZALVEVELTransactionReceived += OnZALVEVELTransactionReceived;
         }
 
@@ -89,7 +92,33 @@ namespace ECToolSetup.Pages
         /// </summary>
         void UnregisterEvent()
         {
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived -= OnBeaconReceived;
             m_hZALVEVELComm.ZALVEVELTransactionReceived -= OnZALVEVELTransactionReceived;
+        }
+
+        private void OnLoadingScreenOn(object sender, USBConnectionEventArgs e)
+        {
+            ShowLoadingScreen(true);
+        }
+
+        private void OnLoadingScreenOff(object sender, USBConnectionEventArgs e)
+        {
+            ShowLoadingScreen(false);
+        }
+
+        private void OnBeaconReceived(object sender, BeaconReceivedEventArgs e)
+        {
+            _UsbStatusChecked();
+        }
+
+        /// <summary>
+        /// 戻る (App relays BackRequested here)
+        /// </summary>
+        private void OnBackRequested(object sender, BackRequestedEventArgs e)
+        {
+            btnBack_Click();
         }
 
         private void txtIPAddress_TextChanged(object sender, TextChangedEventArgs e)

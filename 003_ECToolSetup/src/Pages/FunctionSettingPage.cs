@@ -36,6 +36,11 @@ namespace ECToolSetup.Pages
         public FunctionSettingPage()
         {
             InitializeComponent();
+            Unloaded += (sender, e) => UnregisterEvent();
+            m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff += OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived += OnBeaconReceived;
             m_hZALVEVELComm.ZALVEVELTransactionReceived += OnZALVEVELTransactionReceived;
         }
 
@@ -44,7 +49,34 @@ namespace ECToolSetup.Pages
         /// </summary>
         private void UnregisterEvent()
         {
+            m_hUSBConnection.USBDisconnected -= OnUSBDisconnected;
+            m_hUSBConnection.LoadingScreenOn -= OnLoadingScreenOn;
+            m_hUSBConnection.LoadingScreenOff -= OnLoadingScreenOff;
+            m_hUSBFunctions.BeaconReceived -= OnBeaconReceived;
             m_hZALVEVELComm.ZALVEVELTransactionReceived -= OnZALVEVELTransactionReceived;
+        }
+
+        private void OnUSBDisconnected(object sender, USBConnectionEventArgs e)
+        {
+            DisableWriteAndResetData();
+        }
+
+        private void OnLoadingScreenOn(object sender, USBConnectionEventArgs e)
+        {
+            ShowLoadingScreen(true);
+        }
+
+        private void OnLoadingScreenOff(object sender, USBConnectionEventArgs e)
+        {
+            ShowLoadingScreen(false);
+        }
+
+        /// <summary>
+        /// ビーコン受信: 接続確認 (USB_Action1-3) の後、SettingSelectionPageへ戻る
+        /// </summary>
+        private void OnBeaconReceived(object sender, BeaconReceivedEventArgs e)
+        {
+            HandleUSBDisconnection();
         }
 
         /// <summary>

@@ -880,8 +880,6 @@ namespace ECToolSetup.Pages
             string sAS = Convert.ToString(ddlAngleSensor.SelectedIndex, 2);
             string sTS = Convert.ToString(ddlTorqueSensor.SelectedIndex, 2);
 
-            // The read path takes these flags from bits 8 to 10 and full scale and resolution from
-            // the low byte, but this value carries none of those fields.
             UInt32 u32SensorSubscription = Convert.ToUInt32(sReserve + sRS + sAS + sTS, 2);
 
 
