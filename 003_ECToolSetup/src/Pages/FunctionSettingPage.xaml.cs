@@ -367,6 +367,7 @@ namespace ECToolSetup.Pages
             // Clear before sending so that a reply left over from an earlier request is not taken
             // as this one's.
             m_bToolSettingsLoaded = false;
+            m_bToolSettingsResultOK = false;
             // The send runs on its own task so this thread can poll for the reply, which the event
             // handler reports through the shared flags.
             new Task(() =>
@@ -397,8 +398,8 @@ namespace ECToolSetup.Pages
                 _ = Task.Delay(1);
             }
 
-            // On timeout the result field still holds its last value, so only the tool's result
-            // code ends this step; the later steps check the arrival flag instead.
+            // A timeout leaves the result false, as it is cleared before sending; the later steps
+            // check the arrival flag instead.
             if (m_bToolSettingsResultOK == false)
             {
                 return false;
