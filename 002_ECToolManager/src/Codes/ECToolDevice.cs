@@ -170,12 +170,13 @@ namespace ECToolManager.Codes
         {
         }
         /// <summary>
-        /// Unsubscribes from the shared ZALVEVELComm and from its own events. After a disconnect this
-        /// instance no longer reacts to any response, so a reconnect needs a new instance or a new
-        /// subscription.
+        /// On the disconnect of its own link (comm type and, for TCP, connection number) unsubscribes
+        /// from the shared ZALVEVELComm and from its own events. After that this instance no longer
+        /// reacts to any response, so a reconnect needs a new instance or a new subscription.
         /// </summary>
         private void ZALVEVELDisconnected(Object o, ZALVEVELEventArgs args)
         {
+            if (args.m_CommType != m_CommType || (m_CommType == ZALVEVELComm_Type.TCP && args.m_iExternalNum != m_iTCPNum)) return;
             m_hZALVEVELComm.ZALVEVELConnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELConnected);
             m_hZALVEVELComm.ZALVEVELDisconnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELDisconnected);
             m_hZALVEVELComm.ZALVEVELTransactionReceived -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELTransactionReceived);
@@ -3067,9 +3068,9 @@ namespace ECToolManager.Codes
         {
             string strQuery;
             bool bResult = false;
-            // Upsert keyed by device ID. The app mode is written to the OPERATING_STATE column,
-            // and the values are formatted into the SQL text.
-            strQuery = string.Format("insert or replace into `t_ectool_mng` (`DEVICE_ID`,`OPERATING_STATE`) values ('{0}','{1}');",
+            // Upsert keyed by device ID. The app mode is written to the OPERATING_STATE column and
+            // the other columns of the row are kept; the values are formatted into the SQL text.
+            strQuery = string.Format("insert into `t_ectool_mng` (`DEVICE_ID`,`OPERATING_STATE`) values ('{0}','{1}') on conflict(`DEVICE_ID`) do update set `OPERATING_STATE` = excluded.`OPERATING_STATE`;",
                 m_uDeviceID,
                 m_uAppOperationMode);
             bResult = ECToolLibrary.DBManager.DoNonQuery(strQuery);

@@ -38,6 +38,18 @@ namespace ECToolManager.Pages
     /// </summary>
     private ECToolDeviceManager m_hECToolDeviceManager = null;
 
+    public AppSettingPage()
+    {
+      this.InitializeComponent();
+      m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+      m_hUSBConnection = ECToolManagerUSBConnection.GetInstance();
+      m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+      m_hECToolDeviceManager = ECToolDeviceManager.GetInstance();
+      Loaded += OnFormLoaded;
+      SystemNavigationManager.GetForCurrentView().BackRequested += OnBackRequested;
+      Unloaded += (sender, e) => SystemNavigationManager.GetForCurrentView().BackRequested -= OnBackRequested;
+    }
+
     #region ローディング・バインド
 
     /// <summary>

@@ -21,6 +21,21 @@ namespace ECToolManager.Pages
 
         private ECToolManagerCommonData m_hCommonData = null;
 
+        public ControlSettingListPage()
+        {
+            this.InitializeComponent();
+            m_hDeviceManager = ECToolDeviceManager.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_hCommonData = ECToolManagerCommonData.GetInstance();
+            Loaded += OnFormLoaded;
+            Unloaded += (sender, e) =>
+            {
+                SystemNavigationManager.GetForCurrentView().BackRequested -= OnBackRequested;
+                m_hDeviceManager.PanelPopulateEvent -= OnPanelPopulate;
+                m_hDeviceManager.PanelDisconnectedEvent -= OnPanelDisconnected;
+            };
+        }
+
         private async void btnBatchControl_Click(object sender, RoutedEventArgs e)
         {
             // 1 쐜 훵 쓆웒 쟞
@@ -73,8 +88,7 @@ namespace ECToolManager.Pages
             // 3. Backtrack Navigate  썲
             SystemNavigationManager.GetForCurrentView().AppViewBackButtonVisibility =
                        AppViewBackButtonVisibility.Visible;
-            // These handlers are added on every load and nothing shown removes them, so loading
-            // the page again adds them again.
+            // These handlers are added on every load and removed when the page unloads.
             SystemNavigationManager.GetForCurrentView().BackRequested +=
                        OnBackRequested;
 

@@ -21,6 +21,12 @@ namespace ECToolManager.Pages
 		private MultiLanguageSupporter m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
 		public ECToolPanel m_pPanel = null;
 
+		public ControlSettingPage()
+		{
+			this.InitializeComponent();
+			Loaded += OnFormLoaded;
+		}
+
 
         private void OnFormLoaded(object sender, RoutedEventArgs e)
         {

@@ -72,6 +72,16 @@ namespace ECToolManager.Pages
         private ECToolDeviceManager m_hDeviceManager;
         private List<ECToolDeviceListElement> m_listDeviceListElement = null;
 
+        public ECToolManagementPage()
+        {
+            this.InitializeComponent();
+            m_hDeviceManager = ECToolDeviceManager.GetInstance();
+            m_listDeviceListElement = new List<ECToolDeviceListElement>();
+            Loaded += OnFormLoaded;
+            SystemNavigationManager.GetForCurrentView().BackRequested += OnBackRequested;
+            Unloaded += (sender, e) => SystemNavigationManager.GetForCurrentView().BackRequested -= OnBackRequested;
+        }
+
         private void OnFormLoaded(object sender, RoutedEventArgs e)
         {
             // LoadData only appends to the row list, so every call adds one row per device, and it

@@ -42,6 +42,13 @@ namespace ECToolManager.Pages
         public PLCBatchExecutionPage()
         {
             this.InitializeComponent();
+            m_hDeviceManager = ECToolDeviceManager.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_objLock = new object();
+            m_dicPLCData = new Dictionary<string, ECToolPLCData>();
+            m_hCommonData = ECToolManagerCommonData.GetInstance();
+            m_listDeviceToPLC = new List<ECToolDevice>();
+            Loaded += OnFormLoaded;
         }
 
 

@@ -18,6 +18,14 @@ namespace ECToolManager.Pages
 
         public PLCBatchExecutionPage m_pExecutionPage;
 
+        public PLCBatchSettingPage()
+        {
+            this.InitializeComponent();
+            m_hDeviceManager = ECToolDeviceManager.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            PopulateData();
+        }
+
         /// <summary>
         /// Binds the four frames to the first four entries of m_listPLCData; the list must hold at
         /// least four items. Backup runs before populate so Reset can return to these values.

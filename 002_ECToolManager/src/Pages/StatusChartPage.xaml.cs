@@ -57,6 +57,13 @@ namespace ECToolManager.Pages
         private double marginX;
         private double chartValRange;
 
+        public StatusChartPage()
+        {
+            this.InitializeComponent();
+            m_hChartManager = new TorqueStatusChartManager();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+        }
+
         private void OnFormLoaded(object Sender, RoutedEventArgs e)
         {
             t_chartType = ECToolStatusChartType.Job;
@@ -99,6 +106,7 @@ namespace ECToolManager.Pages
 
             foreach (lvJobData data in targetList)
             {
+                i++;
                 m_hChartManager.m_listLastTorque.Add(new GraphStatusData(data.No.ToString(), data.Data.m_dFinalStatusTorque));
                 ECToolTransitData comp = data.Data.getCompletionStsLastStepTarget();
 
@@ -183,8 +191,8 @@ namespace ECToolManager.Pages
                 dMinTorque = 0;
             }
 
-            // The counter i is never advanced above, so this always pads uiCount empty entries
-            // after the real ones.
+            // i counts the real entries above; the rest of the uiCount window is padded with
+            // empty entries.
             if (i < uiCount)
             {
                 for (; i < uiCount; i++)

@@ -26,10 +26,22 @@ namespace ECToolManager.Pages
         List<Double> m_listSpeed = new List<Double>();
         UInt32 m_uSamplingPeriod;
         int m_iTotalSumplingCount = 0;  //for removing unexpected value
+        // PopulateChart が作り、TorqueChartPage に渡すグラフ
+        TorqueChartManager2_Angle m_ChartManager_Angle;
+        TorqueChartManager2_Time m_ChartManager_Time;
 
         public StatusDetail2Page()
         {
             this.InitializeComponent();
+            m_hDeviceManager = ECToolDeviceManager.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            Loaded += OnFormLoaded;
+            SystemNavigationManager.GetForCurrentView().BackRequested += OnBackRequested;
+            Unloaded += (sender, e) =>
+            {
+                SystemNavigationManager.GetForCurrentView().BackRequested -= OnBackRequested;
+                if (m_pPanel != null) m_pPanel.m_pDevice.DisconnectEvent -= OnDisconnectEvent;
+            };
         }
 
         private void OnFormLoaded(Object sender, RoutedEventArgs e)
@@ -44,6 +56,8 @@ namespace ECToolManager.Pages
 
                     //////////////////////////////////  Select Default chart  //////////////
                     ChartFrame.Navigate(typeof(TorqueChartPage), null);
+                    ((TorqueChartPage)ChartFrame.Content).m_ChartManager_Angle = m_ChartManager_Angle;
+                    ((TorqueChartPage)ChartFrame.Content).m_ChartManager_Time = m_ChartManager_Time;
                     break;
                 }
             }
@@ -53,8 +67,7 @@ namespace ECToolManager.Pages
         {
             m_pPanel = IN_pPanel;
 
-            // The handler is added each time a panel is set and never removed here, so repeated
-            // loads attach it more than once.
+            // The handler is added each time a panel is set and removed when the page unloads.
             m_pPanel.m_pDevice.DisconnectEvent += OnDisconnectEvent;
 
 
@@ -87,8 +100,8 @@ namespace ECToolManager.Pages
 
         private void PopulateChart()
         {            
-            TorqueChartManager2_Angle torqueChartManager_angle = new TorqueChartManager2_Angle();
-            TorqueChartManager2_Time torqueChartManager_time = new TorqueChartManager2_Time();
+            TorqueChartManager2_Angle torqueChartManager_angle = m_ChartManager_Angle = new TorqueChartManager2_Angle();
+            TorqueChartManager2_Time torqueChartManager_time = m_ChartManager_Time = new TorqueChartManager2_Time();
             torqueChartManager_angle.GraphDataClear();
             torqueChartManager_time.GraphDataClear();
 

@@ -51,6 +51,27 @@ namespace ECToolManager.Pages
         public StatusDetailPage()
         {
             this.InitializeComponent();
+            m_hDeviceManager = ECToolDeviceManager.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            m_listJobData = new List<lvJobData>();
+            Loaded += OnFormLoaded;
+            SystemNavigationManager.GetForCurrentView().BackRequested += OnBackRequested;
+            Unloaded += OnFormUnloaded;
+        }
+
+        /// <summary>
+        /// 画面を離れるとき、戻るボタンと ECToolDevice のコールバックを外す
+        /// </summary>
+        private void OnFormUnloaded(object sender, RoutedEventArgs e)
+        {
+            SystemNavigationManager.GetForCurrentView().BackRequested -= OnBackRequested;
+            if (m_pCurrentPanel != null)
+            {
+                m_pCurrentPanel.m_pDevice.TighteningDataReceivedEvent -= OnTighteningDataReceived;
+                m_pCurrentPanel.m_pDevice.WarningStateReceivedEvent -= OnWarningStateDataReceived;
+                m_pCurrentPanel.m_pDevice.TransitionDataReadEvent -= OnTransitDataReadEvent;
+                m_pCurrentPanel.m_pDevice.DisconnectEvent -= OnDisconnectEvent;
+            }
         }
 
         /// <summary>
@@ -77,8 +98,7 @@ namespace ECToolManager.Pages
             // ECToolDeviceのコールバック登録
             if (m_pCurrentPanel != null)
             {
-                // Handlers are added on every load of this page; nothing shown removes them, so
-                // each revisit adds another subscription to the same device.
+                // Handlers are added on every load of this page and removed in OnFormUnloaded.
                 m_pCurrentPanel.m_pDevice.TighteningDataReceivedEvent += OnTighteningDataReceived;
                 m_pCurrentPanel.m_pDevice.WarningStateReceivedEvent += OnWarningStateDataReceived;
                 m_pCurrentPanel.m_pDevice.TransitionDataReadEvent += OnTransitDataReadEvent;
@@ -592,11 +612,10 @@ namespace ECToolManager.Pages
                             listRow.Add(transitData.m_dTransitWaitTM.ToString());
                             listRow.Add(transitData.m_dTransitTRQlower.ToString());
                             listRow.Add(transitData.m_dTransitTRQupper.ToString());
-                            // Angle upper is written before angle lower here, while the header
-                            // names ANGLE_LOWER_ERR and ANGLE_UPPER_ERR columns in a different
-                            // group; keep this order in step with the header when changing either.
-                            listRow.Add(transitData.m_dTransitAGLupper.ToString());
+                            // Angle lower then upper, as the header's TRANSIT_DIRECTION_TRQ_LOWER and
+                            // _UPPER columns; keep this order in step with the header when changing either.
                             listRow.Add(transitData.m_dTransitAGLlower.ToString());
+                            listRow.Add(transitData.m_dTransitAGLupper.ToString());
                             listRow.Add(transitData.m_dTransitTMlower.ToString());
                             listRow.Add(transitData.m_dTransitTMupper.ToString());
                         }

@@ -22,6 +22,14 @@ namespace ECToolManager.Pages
         private List<lvJobData> m_Device;
         private lvJobData m_SelectJob;
         private MultiLanguageSupporter m_hMultiLanguage = null;
+
+        public StatusDetail_GraphPage()
+        {
+            this.InitializeComponent();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+        }
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
         }

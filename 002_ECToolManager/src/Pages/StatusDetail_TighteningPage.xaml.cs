@@ -18,6 +18,14 @@ namespace ECToolManager.Pages
     {
         ECToolLibrary.MultiLanguageSupporter m_hMultiLanguage = null;
         Codes.ECToolTighteningData m_pData = null;
+
+        public StatusDetail_TighteningPage()
+        {
+            this.InitializeComponent();
+            m_hMultiLanguage = ECToolLibrary.MultiLanguageSupporter.GetInstance();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+        }
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
         }

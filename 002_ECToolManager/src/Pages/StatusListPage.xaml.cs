@@ -30,6 +30,29 @@ namespace ECToolManager.Pages
         public StatusListPage()
         {
             this.InitializeComponent();
+            m_hDeviceManager = ECToolDeviceManager.GetInstance();
+            m_hZALVEVELComm = ZALVEVELComm.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+            m_hZALVEVELComm.ZALVEVELConnected += OnZALVEVELConnected;
+            m_hDeviceManager.PanelPopulateEvent += OnPanelPopulate;
+            m_hDeviceManager.PanelSemiAutoFailureEvent += OnPanelSemiAutoFailureEvent;
+            m_hDeviceManager.PanelOverEvent += OnPanelOver;
+            m_hDeviceManager.CIDMissmatchEvent += OnCIDMissmatch;
+            m_hDeviceManager.PanelDisconnectedEvent += OnPanelDisconnected;
+
+            // 8 枠に StatusPage を表示し、ドラッグで入替え・ダブルタップで詳細へ
+            foreach (Frame pFrame in new[] { ElementFrame0, ElementFrame1, ElementFrame2, ElementFrame3, ElementFrame4, ElementFrame5, ElementFrame6, ElementFrame7 })
+            {
+                pFrame.Navigate(typeof(StatusPage));
+                pFrame.CanDrag = true;
+                pFrame.AllowDrop = true;
+                pFrame.DragEnter += OnDragEnter;
+                pFrame.Drop += OnDragDrop;
+                pFrame.DropCompleted += OnDropCompleted;
+                pFrame.DoubleTapped += ElementFrame_DoubleTapped;
+            }
         }
 
         // ウィンドウサイズ
@@ -88,6 +111,7 @@ namespace ECToolManager.Pages
         /// </summary>
         private void UnregisterEvent()
         {
+            m_hZALVEVELComm.ZALVEVELConnected -= OnZALVEVELConnected;
             m_hDeviceManager.PanelPopulateEvent -= OnPanelPopulate;
             m_hDeviceManager.PanelSemiAutoFailureEvent -= OnPanelSemiAutoFailureEvent;
             m_hDeviceManager.PanelOverEvent -= OnPanelOver;
@@ -96,10 +120,11 @@ namespace ECToolManager.Pages
         }
 
         /// <summary>
-        /// StatusListPage.xaml の GotFocus。フォーカスで行うことは無い
+        /// StatusListPage.xaml の GotFocus。ウィンドウサイズを設定する
         /// </summary>
         private void Page_GotFocus(object sender, RoutedEventArgs e)
         {
+            MaximizeWindowOnLoad();
         }
         private void PopulateData()
         {
@@ -419,6 +444,10 @@ namespace ECToolManager.Pages
         void btnControlSetting_Click(object sender, RoutedEventArgs e)
         {
             Frame.Navigate(typeof(ControlSettingListPage));
+        }
+        void btnECToolManagement_Click(object sender, RoutedEventArgs e)
+        {
+            Frame.Navigate(typeof(ECToolManagementPage));
         }
 
         // ウィンドウサイズ変更時のスクロールバー設定

@@ -30,6 +30,14 @@ namespace ECToolManager.Pages
 
         MultiLanguageSupporter m_hMultiLanguage;
 
+        public StatusPage()
+        {
+            this.InitializeComponent();
+            m_pDeviceManager = ECToolDeviceManager.GetInstance();
+            m_hMultiLanguage = MultiLanguageSupporter.GetInstance();
+            Loaded += OnFormLoaded;
+        }
+
         /// <summary>
         /// Subscribes this page to every event of the panel's device. C# events allow the same
         /// handler to be added more than once, so calling this twice on the same device makes each

@@ -26,8 +26,8 @@ namespace ECToolManager.Pages
     public sealed partial class TorqueChartPage : Page
     {
         /// <summary>
-        /// Both managers are public fields that are never assigned here. The owner must set them
-        /// before the page loads, or switching charts throws.
+        /// Both managers are public fields set by StatusDetail2Page right after it navigates here,
+        /// before the page loads.
         /// </summary>
         public TorqueChartManager2_Angle m_ChartManager_Angle;
         public TorqueChartManager2_Time m_ChartManager_Time;
@@ -40,6 +40,13 @@ namespace ECToolManager.Pages
         /// runs only when the other chart is current, so repeat calls do nothing.
         /// </summary>
         int m_iCurrentChart;
+
+        public TorqueChartPage()
+        {
+            this.InitializeComponent();
+            Loaded += OnFormLoaded;
+            Unloaded += OnFormUnloaded;
+        }
 
         //##############################
         // フォーム読み込み時
