@@ -1,13 +1,17 @@
 using System;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
 using ECToolLibrary;
+using Microsoft.Data.Sqlite;
 using ECToolManager.Codes;
 using Xunit;
 
 namespace ECTool.Tests
 {
     /// <summary>
-    /// The manager's plain .NET jobs: storing tightening results and their curves, assembling a curve.
+    /// The manager's plain .NET jobs: refusing a tool of another controller, storing tightening results and their curves,
+    /// assembling a curve, the app mode kept with the tool's row, the PLC settings kept and restored, the trend chart range.
     /// </summary>
     [Collection("DB")]
     public class ManagerTests
@@ -91,6 +95,82 @@ namespace ECTool.Tests
             stored.SetSensorTransitionData((int)c_uDevice, 34, 1, list);
             Assert.Equal(new ushort[] { 100, 250, 300 }, Enumerable.Range(0, 3).Select(i => BitConverter.ToUInt16(stored.TORQUE_DATA, i * 2)));
             Assert.Null(stored.ANGLE_DATA);
+        }
+
+        [Fact]
+        public void ClientCandidate_RefusesToolOfAnotherController()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            DBManager.m_strDBFolder = TestDb.NewFolder();
+            hManager.InitDB();
+            hManager.m_uApp_ControllerID = c_uController;
+            using var refused = new ManualResetEventSlim();
+            ECToolDeviceManager.ECToolManagerCIDMissmatchEventHandler handler = (s, e) => refused.Set();
+            hManager.CIDMissmatchEvent += handler;
+            using TcpClient tool = TestDb.ConnectTool(out int externalNum);
+            // What the device manager does for each tool the TCP server accepts.
+            ECToolClientCandidate candidate = new ECToolClientCandidate(ZALVEVELComm_Type.TCP, externalNum);
+            try
+            {
+                // Beacon from a tool of controller 7.
+                tool.GetStream().Write(TestDb.Hex("4D4C00000303 0004 0401 0007"));
+                Assert.True(refused.Wait(5000));
+                Assert.Equal(7u, hManager.m_uControllerID);
+            }
+            finally
+            {
+                candidate.UnregisterEvent();
+                hManager.CIDMissmatchEvent -= handler;
+            }
+        }
+
+        [Fact]
+        public void Device_AppModeWriteKeepsTheToolsRow()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            DBManager.m_strDBFolder = TestDb.NewFolder();
+            hManager.InitDB();
+            hManager.SetEcToolManageTable(c_uDevice, "line 1", "line 2", "00:11:22:33:44:55");
+            hManager.UpdateEcToolManage_RequestSequenceID(c_uDevice, 9);
+
+            ECToolDevice hDevice = new ECToolDevice { m_uDeviceID = c_uDevice, m_CommType = ZALVEVELComm_Type.TCP, m_iTCPNum = -1, m_uAppOperationMode = 3 };
+            Assert.True(hDevice.WriteECToolmngDB());
+            hDevice.m_uAppOperationMode = 0;
+            hDevice.ReadECToolmngDB();
+
+            uint uSequenceID = 0;
+            Assert.True(hManager.GetEcToolManage_RequestSequenceID(c_uDevice, ref uSequenceID));
+            using SqliteDataReader reader = DBManager.DoQuery("SELECT `DEVICE_DESCRIPTION1`, `MAC_ADDRESS` FROM `t_ectool_mng`;").QueryReader;
+            Assert.True(reader.Read());
+            Assert.Equal((3u, 9u, "line 1", "00:11:22:33:44:55"), (hDevice.m_uAppOperationMode, uSequenceID, reader.GetString(0), reader.GetString(1)));
+        }
+
+        [Fact]
+        public void DeviceManager_KeepsAndRestoresPLCSettings()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            DBManager.m_strDBFolder = TestDb.NewFolder();
+            hManager.InitDB();
+            hManager.m_listPLCData[1].m_strVehicleID = "VIN01";
+            hManager.m_listPLCData[1].m_listSequence[2].DeviceID = "12";
+            hManager.m_listPLCData[1].m_listSequence[2].SequenceID = "300";
+            hManager.SavePLCData();
+            hManager.m_listPLCData[1].m_strVehicleID = "changed";
+
+            hManager.GetPLCData();
+
+            ECToolPLCData data = hManager.m_listPLCData[1];
+            Assert.Equal(("VIN01", "3", "12", "300"), (data.m_strVehicleID, data.m_listSequence[2].PLCNum, data.m_listSequence[2].DeviceID, data.m_listSequence[2].SequenceID));
+            Assert.Equal(("", ""), (hManager.m_listPLCData[0].m_strVehicleID, hManager.m_listPLCData[0].m_listSequence[2].DeviceID));
+        }
+
+        [Fact]
+        public void TorqueStatusChart_TopIsAtLeastTwenty()
+        {
+            TorqueStatusChartManager hChart = new TorqueStatusChartManager();
+
+            Assert.Equal(new[] { 3.0, 20.0 }, hChart.ChangeMinMax(0, 3, 12));
+            Assert.Equal(new[] { 3.0, 25.5 }, hChart.ChangeMinMax(0, 3, 25.5));
         }
     }
 }
