@@ -171,12 +171,13 @@ namespace ECToolManager.Codes
         }
         /// <summary>
         /// On the disconnect of its own link (comm type and, for TCP, connection number) unsubscribes
-        /// from the shared ZALVEVELComm and from its own events. After that this instance no longer
-        /// reacts to any response, so a reconnect needs a new instance or a new subscription.
+        /// from the shared ZALVEVELComm and from its own events, and leaves the manager's device list,
+        /// so a reconnect of the tool makes a new, subscribed instance.
         /// </summary>
         private void ZALVEVELDisconnected(Object o, ZALVEVELEventArgs args)
         {
             if (args.m_CommType != m_CommType || (m_CommType == ZALVEVELComm_Type.TCP && args.m_iExternalNum != m_iTCPNum)) return;
+            m_hDeviceManager?.m_listDevice.Remove(this);
             m_hZALVEVELComm.ZALVEVELConnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELConnected);
             m_hZALVEVELComm.ZALVEVELDisconnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELDisconnected);
             m_hZALVEVELComm.ZALVEVELTransactionReceived -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELTransactionReceived);
