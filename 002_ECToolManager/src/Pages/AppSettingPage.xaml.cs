@@ -83,6 +83,9 @@ namespace ECToolManager.Pages
 
     private async void OnFormLoaded(object sender, RoutedEventArgs e)
     {
+      // 言語リスト（combo_language の Tag）を埋めて現在の言語を選ぶ
+      m_hMultiLanguage.ApplyLangData_Page(this.ToString().Split('.')[2] + "_Manager", this);
+      SelectComboBoxItem();
       LoadData();
       await SetComportList();
     }

@@ -75,6 +75,9 @@ namespace ECToolSetup.Pages
 
         private async void OnFormLoaded(object sender, RoutedEventArgs e)
         {
+            // 言語リスト（combo_language の Tag）を埋めて現在の言語を選ぶ
+            m_hMultiLanguage.ApplyLangData_Page(this.ToString().Split('.')[2], this);
+            SelectComboBoxItem();
             // イベントを登録する
             m_hUSBConnection.USBDisconnected += OnUSBDisconnected;
             m_hUSBConnection.LoadingScreenOn += OnLoadingScreenOn;
