@@ -92,7 +92,7 @@ namespace ECToolLibrary
                 }
                 else if (i + 1 < listEnabled.Count)
                 {
-                    uLength = (uint)GetValueLength(listEnabled[i + 1]);
+                    uLength = (uint)GetValueLength(listEnabled[i + 1], listBytes[i + 1]);
                 }
                 listBytes[i] = ToBigEndian(uLength, listEnabled[i].m_iOctet);
             }
@@ -101,16 +101,13 @@ namespace ECToolLibrary
         }
 
         /// <summary>
-        /// 文字列パラメータの実際のバイト数（octet を上限とする）
+        /// 次のパラメータの実際のバイト数：文字列は 0 埋め前の長さ、それ以外は作ったバイト列の長さ（octet を上限とする）
         /// </summary>
-        private int GetValueLength(ECTool_Parameter IN_Param)
+        private int GetValueLength(ECTool_Parameter IN_Param, byte[] IN_szBytes)
         {
-            if (IN_Param.m_bUseRealValue && IN_Param.m_szPacket != null)
-            {
-                return IN_Param.m_szPacket.Length;
-            }
             bool bString = IN_Param.m_CommandType == Command_Type.String || IN_Param.m_CommandType == Command_Type.ASCII;
-            int iLength = bString ? GetStringBytes(IN_Param).Length : MakeParameterBytes(IN_Param).Length;
+            bool bRawPacket = IN_Param.m_bUseRealValue && IN_Param.m_szPacket != null;
+            int iLength = bString && !bRawPacket ? GetStringBytes(IN_Param).Length : IN_szBytes.Length;
             return IN_Param.m_iOctet > 0 ? Math.Min(iLength, IN_Param.m_iOctet) : iLength;
         }
 
