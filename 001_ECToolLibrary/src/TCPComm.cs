@@ -123,7 +123,8 @@ namespace ECToolLibrary
                 // each time.
                 userToken.Completed += new EventHandler<SocketAsyncEventArgs>(Accept_Completed);
 
-                m_ServerSocket.AcceptAsync(userToken);
+                // AcceptAsync returns false when it completed at once and raises no Completed event.
+                if (!m_ServerSocket.AcceptAsync(userToken)) Task.Run(() => Accept_Completed(m_ServerSocket, userToken));
 
             }
             catch (ObjectDisposedException)
@@ -196,7 +197,7 @@ namespace ECToolLibrary
                         // AcceptAsync requires AcceptSocket to be null (or an unbound socket)
                         // before the args are reused.
                         e.AcceptSocket = null;
-                        m_ServerSocket.AcceptAsync(e);
+                        if (!m_ServerSocket.AcceptAsync(e)) Task.Run(() => Accept_Completed(m_ServerSocket, e));
 
                         return;
                     }
@@ -218,8 +219,6 @@ namespace ECToolLibrary
                 userToken.UserToken = m_ClientSocket; //클라이언트 소켓 목록
                 userToken.Completed += new EventHandler<SocketAsyncEventArgs>(Receive_Completed);
 
-                ClientSocket.ReceiveAsync(userToken);
-
                 if (TCPConnectedEvent != null)
                 {
                     // The index is looked up again here, outside the lock, because other clients
@@ -229,8 +228,11 @@ namespace ECToolLibrary
                     TCPConnectedEvent(this, new TCPEventArgs(iExternalNum, GetClientIP(number), GetClientPort(number)));
                 }
 
+                // Receiving starts after the connected event, so data is never raised for a client not yet reported.
+                if (!ClientSocket.ReceiveAsync(userToken)) Task.Run(() => Receive_Completed(ClientSocket, userToken));
+
                 e.AcceptSocket = null; //다시 연결 대기
-                m_ServerSocket.AcceptAsync(e);
+                if (!m_ServerSocket.AcceptAsync(e)) Task.Run(() => Accept_Completed(m_ServerSocket, e));
             }
 
             catch (ObjectDisposedException)
@@ -273,7 +275,7 @@ namespace ECToolLibrary
                     for (int i = 0; i < m_iBufferSize; ++i) e.Buffer![i] = 0;
 
                     // 다시 수신 대기 상태로 들어간다.
-                    CurrentClient.ReceiveAsync(e);
+                    if (!CurrentClient.ReceiveAsync(e)) Task.Run(() => Receive_Completed(CurrentClient, e));
                 }
                 else
                 {
@@ -328,9 +330,9 @@ namespace ECToolLibrary
                 // without looking the client up again.
                 userToken.UserToken = new TCPEventArgs(iExternalNum, GetClientIP(IN_iClientNum), GetClientPort(IN_iClientNum), IN_szData);
 
-                // Returns true once the send is started. Completion is reported later through
+                // Returns true once the send is started. Completion is reported through
                 // TCPDataSentEvent.
-                m_ClientSocket[IN_iClientNum].SendAsync(userToken);
+                if (!m_ClientSocket[IN_iClientNum].SendAsync(userToken)) SendCallBack(m_ClientSocket[IN_iClientNum], userToken);
             }
             catch (Exception)
             {

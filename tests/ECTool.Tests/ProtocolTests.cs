@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using ECToolLibrary;
@@ -78,6 +79,42 @@ namespace ECTool.Tests
             Assert.All(results, r => Assert.Equal("(ZALVEVEL EC tool メッセージ仕様) Operating State Upload Response", r.m_strCommandName));
             Assert.Equal(0u, results.Single(r => r.m_strGroupName == "Result of Request" && r.m_strName == "結果コード").m_uData);
             Assert.Equal(3u, results.Single(r => r.m_strGroupName == "Operating State" && r.m_strName == "Status code").m_uData);
+        }
+
+        [Fact]
+        public void ToolsSendingRightAfterConnecting_AreEachHeard()
+        {
+            int port = TestDb.ServerPort;
+            var byPort = new Dictionary<int, int>();
+            var heard = new HashSet<int>();
+            var tools = new List<TcpClient>();
+            ZALVEVELComm.ZALVEVELEventHandler connected = (s, e) => { lock (byPort) { byPort[e.m_iPort] = e.m_iExternalNum; } };
+            ZALVEVELComm.ZALVEVELEventHandler received = (s, e) => { lock (heard) { heard.Add(e.m_iExternalNum); } };
+            m_hComm.ZALVEVELConnected += connected;
+            m_hComm.ZALVEVELTransactionReceived += received;
+            try
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    TcpClient tool = new TcpClient("127.0.0.1", port);
+                    tools.Add(tool);
+                    tool.GetStream().Write(TestDb.Hex("4D4C00010102 0008 0001 0000 0105 0003"));
+                }
+
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    lock (byPort) lock (heard)
+                    {
+                        return tools.All(t => byPort.TryGetValue(((IPEndPoint)t.Client.LocalEndPoint).Port, out int num) && heard.Contains(num));
+                    }
+                }, 5000));
+            }
+            finally
+            {
+                m_hComm.ZALVEVELConnected -= connected;
+                m_hComm.ZALVEVELTransactionReceived -= received;
+                tools.ForEach(t => t.Dispose());
+            }
         }
 
         [Fact]
