@@ -2,8 +2,8 @@
 // AdditionalFile with x:Class it emits the partial class the compiler would: a field per x:Name, InitializeComponent
 // (Application.LoadComponent, FindName, event hooks), and Connect/GetBindingConnector of IComponentConnector(2);
 // for App.xaml also Main. A .xaml whose x:Class is not in the build gets nothing. The root and named elements are
-// hooked in InitializeComponent; unnamed elements and elements inside templates are hooked in Connect by connection
-// id (numbered in document order), which runs only when the loaded markup carries matching x:ConnectionId attributes.
+// hooked in InitializeComponent; unnamed elements and elements inside templates are hooked in Connect by the
+// x:ConnectionId they carry in the markup, which the loaded markup hands to Connect for each element (each row).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +43,10 @@ namespace XamlGlue
             "XAML event not hooked", "{0}: {1}=\"{2}\" is not hooked: no method {2} on {3} fits the event's delegate",
             "XamlGlue", DiagnosticSeverity.Warning, true);
 
+        private static readonly DiagnosticDescriptor s_NoConnectionId = new DiagnosticDescriptor("XG0004",
+            "XAML event not connected", "{0}: {1} {2} is not hooked: the element is unnamed or in a template and has no x:ConnectionId",
+            "XamlGlue", DiagnosticSeverity.Warning, true);
+
         public void Initialize(IncrementalGeneratorInitializationContext context)
         {
             var inputs = context.AdditionalTextsProvider
@@ -65,7 +69,6 @@ namespace XamlGlue
             private readonly HashSet<string> m_Names = new HashSet<string>();
             private INamedTypeSymbol m_Self;
             private string m_strFile;
-            private int m_iConnectionId;
 
             public Page(SourceProductionContext context, Compilation compilation)
             {
@@ -189,6 +192,7 @@ namespace XamlGlue
                 }
 
                 var hooks = new List<string>();
+                var handlers = new List<string>();
                 foreach (XAttribute attr in element.Attributes())
                 {
                     string strHandler = attr.Value.Trim();
@@ -209,14 +213,19 @@ namespace XamlGlue
                         continue;
                     }
                     hooks.Add("." + ev.Name + " += this." + strHandler + ";");
+                    handlers.Add(attr.Name + "=\"" + strHandler + "\"");
                 }
                 if (hooks.Count > 0 && strTarget != null)
                 {
                     hooks.ForEach(h => m_Init.AppendLine("            " + strTarget + h));
                 }
+                else if (hooks.Count > 0 && !int.TryParse((string)element.Attribute(XName.Get("ConnectionId", XamlNs)), out _))
+                {
+                    m_Context.ReportDiagnostic(Diagnostic.Create(s_NoConnectionId, Location.None, m_strFile, strLocal, string.Join(" ", handlers)));
+                }
                 else if (hooks.Count > 0)
                 {
-                    m_Connect.AppendLine("                case " + (++m_iConnectionId) + ":");
+                    m_Connect.AppendLine("                case " + (string)element.Attribute(XName.Get("ConnectionId", XamlNs)) + ":");
                     hooks.ForEach(h => m_Connect.AppendLine("                    ((" + strType + ")target)" + h));
                     m_Connect.AppendLine("                    break;");
                 }
