@@ -35,6 +35,8 @@ namespace ECToolManager
                 hDeviceManager.Open_TCP(ECToolDeviceManager.c_iTCPServerPort, ECToolDeviceManager.c_iTCPClients);
                 // ECTool.xml の COM ポートを USB 接続に渡し、そのポーリングを始めさせる
                 hDeviceManager.LoadControllerID();
+                // 登録済みのパネル（オフラインの枠を含む）を、ツールの接続を待たずに表示・削除できるよう読み込む
+                hDeviceManager.GetPanelData(hDeviceManager.m_uApp_ControllerID);
                 ECToolManagerUSBConnection.GetInstance();
 
                 hRootFrame = new Frame();

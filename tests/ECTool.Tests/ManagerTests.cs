@@ -10,7 +10,8 @@ using Xunit;
 namespace ECTool.Tests
 {
     /// <summary>
-    /// The manager's plain .NET jobs: refusing a tool of another controller, storing tightening results and their curves,
+    /// The manager's plain .NET jobs: binding a LAN tool, keeping it offline and hearing it again, refusing a tool of another
+    /// controller, storing tightening results and their curves (a resumed read appended),
     /// assembling a curve, the app mode kept with the tool's row, the PLC settings kept and restored, the trend chart range.
     /// </summary>
     [Collection("DB")]
@@ -75,6 +76,28 @@ namespace ECTool.Tests
         }
 
         [Fact]
+        public void DeviceManager_ResumedCurveReadKeepsTheSamplesReadBefore()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            SaveOneResult(hManager);
+            // Stored as ECToolDevice.ReceiveTransitionData stores them: an interrupted read, then one resumed after ACQUIRED_SAMPLING_COUNT.
+            foreach (short[] chunk in new[] { new short[] { 100, 250 }, new short[] { 300 } })
+            {
+                ECToolSensorTransitionData pending = Assert.Single(hManager.GetSensorTransitiondata(c_uDevice));
+                ECToolTransitionDataList list = new ECToolTransitionDataList { SamplingCount = pending.TOTAL_SAMPLING_COUNT, m_CurrentSamplingCount = pending.ACQUIRED_SAMPLING_COUNT + chunk.Length };
+                list.Type[0] = (uint)TransitionDataType.TORQUE;
+                foreach (short value in chunk) list.SetDataValue((uint)value);
+                ECToolSensorTransitionData setdata = new ECToolSensorTransitionData();
+                setdata.SetSensorTransitionData((int)c_uDevice, pending.TIGHTENING_ID, pending.DATA_ID, list);
+                hManager.UpdateSensorTransitionData(c_uDevice, (uint)pending.TIGHTENING_ID, pending.DATA_ID, setdata);
+            }
+
+            ECToolSensorTransitionData stored = Assert.Single(hManager.GetSensorTransitiondata(c_uDevice));
+            Assert.Equal(3, stored.ACQUIRED_SAMPLING_COUNT);
+            Assert.Equal(new short[] { 100, 250, 300 }, Enumerable.Range(0, 3).Select(i => BitConverter.ToInt16(stored.TORQUE_DATA, i * 2)));
+        }
+
+        [Fact]
         public void TransitionDataList_AssemblesCurveFromInterleavedBlocks()
         {
             ECToolTransitionDataList list = new ECToolTransitionDataList();
@@ -122,6 +145,79 @@ namespace ECTool.Tests
                 candidate.UnregisterEvent();
                 hManager.CIDMissmatchEvent -= handler;
             }
+        }
+
+        private const string c_strTighteningResponse = "(ZALVEVEL EC tool メッセージ仕様) Tightening Result Upload Response";
+        private static readonly (string, object[]) s_DeviceHandle = ("0403", new object[] { c_uDevice, 6u, "line 1", 6u, "line 2" });
+
+        /// <summary>
+        /// A LAN tool of the app's controller that connects and sends its Beacon; it has no tightening result yet.
+        /// </summary>
+        private static SimulatedTool ConnectLanTool()
+        {
+            SimulatedTool tool = new SimulatedTool(TestDb.ServerPort);
+            tool.m_dicResponseGroups["(ZALVEVEL システム仕様) System Configuration Upload Response"] =
+                new[] { ("0401", new object[] { c_uController }), ("0402", new object[] { 4u, "line" }), s_DeviceHandle };
+            tool.m_dicResponseGroups["(ZALVEVEL システム仕様) Product Information Upload Response"] =
+                new[] { ("0103", new object[] { 5u, "EC-10", "JP01" }), ("0105", new object[] { "00:11:22:33:44:55", 1u }) };
+            tool.m_dicResponseGroups[c_strTighteningResponse] = new[] { ("0101", new object[] { 0u }) };
+            tool.Send("(ZALVEVEL システム仕様) Beacon", 0, ("0401", new object[] { c_uController }), s_DeviceHandle);
+            return tool;
+        }
+
+        /// <summary>
+        /// Waits until the tool's panel is connected and its device has read, on this link, that no tightening result is waiting.
+        /// </summary>
+        private static ECToolPanel WaitBound(ECToolDeviceManager hManager, SimulatedTool tool)
+        {
+            ECToolPanel panel = null;
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                panel = hManager.m_listPanelData.FirstOrDefault(p => p.m_uDeviceID == c_uDevice);
+                return panel != null && panel.m_bConnected && tool.m_queueAnswered.Contains(c_strTighteningResponse) && panel.m_pDevice.m_bTighteningData_NoData;
+            }, 30000));
+            return panel;
+        }
+
+        [Fact]
+        public void LanTool_IsBoundStaysListedOfflineAndIsHeardAgainAfterReconnecting()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            DBManager.m_strDBFolder = TestDb.NewFolder();
+            hManager.InitDB();
+            hManager.m_uApp_ControllerID = c_uController;
+            // As App.OnLaunched: the TCP server whose links get candidates, then the controller's registered slots.
+            hManager.Open_TCP(TestDb.ServerPort, ECToolDeviceManager.c_iTCPClients);
+            hManager.GetPanelData(c_uController);
+
+            SimulatedTool tool = ConnectLanTool();
+            ECToolPanel panel = WaitBound(hManager, tool);
+            ECToolDevice hDevice = panel.m_pDevice;
+            Assert.Equal(("line 1", "line 2", "EC-10", 0), (hDevice.m_strDescription1, hDevice.m_strDescription2, hDevice.m_strModelName, panel.m_iPosition));
+            using (SqliteDataReader reader = DBManager.DoQuery("SELECT `DEVICE_ID`, `POSITION` FROM `t_panel_setting` WHERE `CONTROLLER_ID` = 5;").QueryReader)
+            {
+                Assert.True(reader.Read());
+                Assert.Equal((12L, 1L), (reader.GetInt64(0), reader.GetInt64(1)));
+            }
+
+            // The link drops: the tool stays listed, offline, so ECToolManagementPage can unregister it.
+            using var dropped = new ManualResetEventSlim();
+            int iOldNum = hDevice.m_iTCPNum;
+            ZALVEVELComm.ZALVEVELEventHandler handler = (s, e) => { if (e.m_iExternalNum == iOldNum) dropped.Set(); };
+            ZALVEVELComm.GetInstance().ZALVEVELDisconnected += handler;
+            tool.Dispose();
+            Assert.True(dropped.Wait(5000));
+            ZALVEVELComm.GetInstance().ZALVEVELDisconnected -= handler;
+            Assert.Contains(hDevice, hManager.m_listDevice);
+            Assert.False(panel.m_bConnected);
+
+            // It reconnects: bound to its slot again, and its Job Done Notification has its result saved.
+            using SimulatedTool again = ConnectLanTool();
+            panel = WaitBound(hManager, again);
+            Assert.NotEqual(iOldNum, panel.m_pDevice.m_iTCPNum);
+            again.m_dicResponseGroups[c_strTighteningResponse] = new[] { ("0101", new object[] { 7u }), ("0203", s_DeviceHandle.Item2) };
+            again.Send("(ZALVEVEL EC tool メッセージ仕様) Job Done Notification", 7);
+            Assert.True(SpinWait.SpinUntil(() => hManager.GetTighteningStat((int)c_uDevice, 7, 1) >= 0, 30000));
         }
 
         [Fact]

@@ -457,6 +457,11 @@ namespace ECToolManager.Codes
 						pMatchDevice = new ECToolDevice();
 						this.m_hDeviceManager.m_listDevice.Add(pMatchDevice);
 					}
+					else
+					{
+						// A known device stopped listening when its link dropped; it listens on this link again.
+						pMatchDevice.RegisterEvent();
+					}
 					pMatchDevice.m_uApp_DeviceID = m_uDeviceID;
 					pMatchDevice.m_uApp_ControllerID = m_uControllerID;
 					pMatchDevice.m_uDeviceID = m_uDeviceID;

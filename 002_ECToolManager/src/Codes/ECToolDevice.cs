@@ -152,13 +152,27 @@ namespace ECToolManager.Codes
         /// </summary>
         public ECToolDevice()
         {
+            RegisterEvent();
+        }
+        ~ECToolDevice()
+        {
+            UnregisterEvent();
+        }
+
+        /// <summary>
+        /// Subscribes again; ECToolClientCandidate calls it when it binds this (offline) device to a reconnected link.
+        /// Unsubscribing first keeps a device that still listens from handling each telegram twice.
+        /// </summary>
+        public void RegisterEvent()
+        {
+            UnregisterEvent();
             m_hZALVEVELComm.ZALVEVELConnected += new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELConnected);
             m_hZALVEVELComm.ZALVEVELDisconnected += new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELDisconnected);
             m_hZALVEVELComm.ZALVEVELTransactionReceived += new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELTransactionReceived);
             JobDoneReceivedEvent += new JobDoneEventHandler(OnJobDoneReceived);
             OperatingStateReceivedEvent += new OperatingStateEventHandler(OnOperatingStateReceivedEvent);
         }
-        ~ECToolDevice()
+        private void UnregisterEvent()
         {
             m_hZALVEVELComm.ZALVEVELConnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELConnected);
             m_hZALVEVELComm.ZALVEVELDisconnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELDisconnected);
@@ -171,18 +185,13 @@ namespace ECToolManager.Codes
         }
         /// <summary>
         /// On the disconnect of its own link (comm type and, for TCP, connection number) unsubscribes
-        /// from the shared ZALVEVELComm and from its own events, and leaves the manager's device list,
-        /// so a reconnect of the tool makes a new, subscribed instance.
+        /// from the shared ZALVEVELComm and from its own events. The device stays in the manager's
+        /// device list (offline) until the tool reconnects, and RegisterEvent then subscribes it again.
         /// </summary>
         private void ZALVEVELDisconnected(Object o, ZALVEVELEventArgs args)
         {
             if (args.m_CommType != m_CommType || (m_CommType == ZALVEVELComm_Type.TCP && args.m_iExternalNum != m_iTCPNum)) return;
-            m_hDeviceManager?.m_listDevice.Remove(this);
-            m_hZALVEVELComm.ZALVEVELConnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELConnected);
-            m_hZALVEVELComm.ZALVEVELDisconnected -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELDisconnected);
-            m_hZALVEVELComm.ZALVEVELTransactionReceived -= new ZALVEVELComm.ZALVEVELEventHandler(ZALVEVELTransactionReceived);
-            JobDoneReceivedEvent -= new JobDoneEventHandler(OnJobDoneReceived);
-            OperatingStateReceivedEvent -= new OperatingStateEventHandler(OnOperatingStateReceivedEvent);
+            UnregisterEvent();
         }
 
         private object m_objLock = new object();

@@ -555,17 +555,26 @@ namespace ECToolManager.Codes
         }
 
         /// <summary>
-        /// 読み込んだ推移データ（波形と件数）を書く
+        /// 読み込んだ推移データ（波形と件数）を書く。読込の再開（ACQUIRED_SAMPLING_COUNT の次から）で得た波形は、
+        /// 行が既に持つ波形の後ろに足す
         /// </summary>
         public void UpdateSensorTransitionData(uint IN_uDeviceID, uint IN_uTighteningID, uint IN_uDataID, ECToolSensorTransitionData IN_Data)
         {
+            object[] stored = new object[3];
+            using (SqliteDataReader hReader = TighteningQuery(IN_uDeviceID, "SELECT `SPEED_DATA`, `ANGLE_DATA`, `TORQUE_DATA` FROM `t_sensor_transition_data` " +
+                "WHERE `DEVICE_ID` = @dev AND `TIGHTENING_ID` = @tid AND `DATA_ID` = @did;",
+                new SqliteParameter("@dev", IN_uDeviceID), new SqliteParameter("@tid", IN_uTighteningID), new SqliteParameter("@did", IN_uDataID)))
+            {
+                if (hReader.Read()) hReader.GetValues(stored);
+            }
+            Func<object, byte[], object> Append = (old, add) => add == null ? old ?? DBNull.Value : (old as byte[] ?? new byte[0]).Concat(add).ToArray();
             TighteningNonQuery(IN_uDeviceID, "UPDATE `t_sensor_transition_data` SET `DATA_TYPE` = @type, `TOTAL_SAMPLING_COUNT` = @total, `SAMPLING_PERIOD` = @period, " +
                 "`REQUEST_SAMPLING_COUNT` = @req, `ACQUIRED_SAMPLING_COUNT` = @acq, `SPEED_DATA` = @speed, `ANGLE_DATA` = @angle, `TORQUE_DATA` = @torque " +
                 "WHERE `DEVICE_ID` = @dev AND `TIGHTENING_ID` = @tid AND `DATA_ID` = @did;",
                 new SqliteParameter("@type", IN_Data.DATA_TYPE), new SqliteParameter("@total", IN_Data.TOTAL_SAMPLING_COUNT),
                 new SqliteParameter("@period", IN_Data.SAMPLING_PERIOD), new SqliteParameter("@req", IN_Data.REQUEST_SAMPLING_COUNT),
-                new SqliteParameter("@acq", IN_Data.ACQUIRED_SAMPLING_COUNT), new SqliteParameter("@speed", (object)IN_Data.SPEED_DATA ?? DBNull.Value),
-                new SqliteParameter("@angle", (object)IN_Data.ANGLE_DATA ?? DBNull.Value), new SqliteParameter("@torque", (object)IN_Data.TORQUE_DATA ?? DBNull.Value),
+                new SqliteParameter("@acq", IN_Data.ACQUIRED_SAMPLING_COUNT), new SqliteParameter("@speed", Append(stored[0], IN_Data.SPEED_DATA)),
+                new SqliteParameter("@angle", Append(stored[1], IN_Data.ANGLE_DATA)), new SqliteParameter("@torque", Append(stored[2], IN_Data.TORQUE_DATA)),
                 new SqliteParameter("@dev", IN_uDeviceID), new SqliteParameter("@tid", IN_uTighteningID), new SqliteParameter("@did", IN_uDataID));
         }
 

@@ -519,9 +519,7 @@ namespace ECToolManager.Pages
                         lblMaxTorqueValue.Visibility = visible;
                         lblLabel_FinalAngleValue.Visibility = visible;
                         lblFinalAngleValue.Visibility = visible;
-                        // The warning label is always collapsed here, even when enabling. Some
-                        // later step must show it again.
-                        lblWarningStatus.Visibility = Visibility.Collapsed;
+                        lblWarningStatus.Visibility = visible;
                         lblLabel_UpdateDTime.Visibility = visible;
                         lblUpdateDTime.Visibility = visible;
                     }
