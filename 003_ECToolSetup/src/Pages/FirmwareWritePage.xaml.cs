@@ -43,6 +43,9 @@ namespace ECToolSetup.Pages
         private bool m_bFirmwareUpdateReversationOK;
         private bool m_bFirmwareDownloadRequestOK;
         private bool m_bFirmwareUpdateOK;
+        private bool m_bProductInformationLoaded;
+        // 製品情報（Firmware Version グループ）の Version情報。Firmware が複数あれば順に並べる
+        private string m_strFirmwareVersion = "";
 
         public FirmwareWritePage()
         {
@@ -168,6 +171,28 @@ namespace ECToolSetup.Pages
         /// </summary>
         private void LoadData()
         {
+            // 製品情報を吸い上げ、応答（Firmware Version）を待ってから表示する
+            lock (m_objLock_Transaction)
+            {
+                m_bProductInformationLoaded = false;
+            }
+            m_hZALVEVELComm.SendProtocol_Serial("(ZALVEVEL システム仕様) Product Information Upload Request");
+
+            Stopwatch hStopwatch = Stopwatch.StartNew();
+            while (true)
+            {
+                bool bComplete = false;
+                lock (m_objLock_Transaction)
+                {
+                    bComplete = m_bProductInformationLoaded;
+                }
+                if (bComplete || hStopwatch.Elapsed.TotalSeconds >= CommonUtil.g_iTimeoutCount)
+                {
+                    break;
+                }
+                Task.Delay(1).Wait();
+            }
+            PopulateData();
         }
 
         /// <summary>
@@ -292,8 +317,15 @@ namespace ECToolSetup.Pages
         /// <summary>
         /// データをセットするメソッド
         /// </summary>
-        private void PopulateData()
+        private async void PopulateData()
         {
+            await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate ()
+            {
+                lock (m_objLock_Transaction)
+                {
+                    lblFirmwareVersion.Text = m_strFirmwareVersion;
+                }
+            });
         }
 
         /// <summary>
@@ -631,8 +663,18 @@ namespace ECToolSetup.Pages
         {
             // A single event may carry several results, so every entry is checked. Matching is by
             // the exact command-name string, including its full-width characters.
+            List<string> listFirmwareVersion = null;
             foreach (ECTool_ReadResult ReadResult in e.m_listReadResult)
             {
+                if (ReadResult.m_strCommandName == "(ZALVEVEL システム仕様) Product Information Upload Response")
+                {
+                    // Version情報1, 2 ... (one per firmware); the loaded flag is raised after the whole response
+                    listFirmwareVersion = listFirmwareVersion ?? new List<string>();
+                    if (ReadResult.m_strGroupName == "Firmware Version" && ReadResult.m_strName.StartsWith("Version情報"))
+                    {
+                        listFirmwareVersion.Add(ReadResult.m_strData);
+                    }
+                }
                 // 全角文字
                 if (ReadResult.m_strCommandName == "(ZALVEVEL システム仕様) Firmware Update Reservation Response")
                 {
@@ -662,6 +704,14 @@ namespace ECToolSetup.Pages
                     {
                         m_bFirmwareUpdateOK = true;
                     }
+                }
+            }
+            if (listFirmwareVersion != null)
+            {
+                lock (m_objLock_Transaction)
+                {
+                    m_strFirmwareVersion = string.Join(", ", listFirmwareVersion);
+                    m_bProductInformationLoaded = true;
                 }
             }
         }

@@ -648,8 +648,9 @@ namespace ECToolSetup.Pages
                     listHeading.AddRange(Step.GetExportData(true));
                 }
 
-                // Each write result is ANDed, so one failed write makes the whole export report
-                // false.
+                // The file is emptied first, then each line is appended. Each write result is ANDed,
+                // so one failed write makes the whole export report false.
+                bResult = bResult & await CSVManager.FlushFile(IN_pFile);
                 bResult = bResult & await CSVManager.WriteLine(IN_pFile, listHeading.ToArray());
 
                 // 共通のデータ部分出力
@@ -676,8 +677,6 @@ namespace ECToolSetup.Pages
                 }
 
                 bResult = bResult & await CSVManager.WriteLine(IN_pFile, listData.ToArray());
-
-                bResult = bResult & await CSVManager.FlushFile(IN_pFile);
             });
 
             return bResult;
