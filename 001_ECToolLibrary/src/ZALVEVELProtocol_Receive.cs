@@ -53,7 +53,7 @@ namespace ECToolLibrary
                     }
                     else
                     {
-                        IN_pTransaction.m_queueReadByte.Dequeue();
+                        // One byte at a time, so a 4D 4C at an odd offset is kept
                         IN_pTransaction.m_queueReadByte.Dequeue();
                     }
                 }
@@ -291,6 +291,8 @@ namespace ECToolLibrary
                             }
                             else
                             {
+                                // 未知のヘッダー：先頭の 4D を捨ててから次の 4D 4C を探す
+                                IN_pTransaction.m_queueReadByte.Dequeue();
                                 Flush(IN_pTransaction);
                             }
                         }

@@ -118,6 +118,28 @@ namespace ECTool.Tests
         }
 
         [Fact]
+        public void TelegramWithUnknownHeader_DoesNotStopTheLink()
+        {
+            using TcpClient tool = TestDb.ConnectTool(out int externalNum);
+            List<ECTool_ReadResult> results = null;
+            using var received = new ManualResetEventSlim();
+            ZALVEVELComm.ZALVEVELEventHandler handler = (s, e) => { if (e.m_iExternalNum == externalNum) { results = e.m_listReadResult; received.Set(); } };
+            m_hComm.ZALVEVELTransactionReceived += handler;
+            try
+            {
+                // A command no table lists, then an Operating State Upload Response.
+                tool.GetStream().Write(TestDb.Hex("4D4C0001FF02 0000 4D4C00010102 0008 0001 0000 0105 0003"));
+                Assert.True(received.Wait(5000));
+            }
+            finally
+            {
+                m_hComm.ZALVEVELTransactionReceived -= handler;
+            }
+
+            Assert.Equal(3u, results.Single(r => r.m_strGroupName == "Operating State").m_uData);
+        }
+
+        [Fact]
         public void ResponseFramedOnSerial_BecomesNamedResult()
         {
             List<ECTool_ReadResult> results = null;
