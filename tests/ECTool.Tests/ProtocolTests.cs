@@ -57,8 +57,10 @@ namespace ECTool.Tests
             }
         }
 
-        [Fact]
-        public void ResponseFromTcpTool_BecomesNamedResults()
+        /// <summary>
+        /// The results of the first transaction raised for a tool that connects and writes these bytes.
+        /// </summary>
+        private List<ECTool_ReadResult> ResultsFromTcpTool(string IN_strHex)
         {
             using TcpClient tool = TestDb.ConnectTool(out int externalNum);
             List<ECTool_ReadResult> results = null;
@@ -67,14 +69,21 @@ namespace ECTool.Tests
             m_hComm.ZALVEVELTransactionReceived += handler;
             try
             {
-                // Operating State Upload Response: result of request, then the operating state.
-                tool.GetStream().Write(TestDb.Hex("4D4C00010102 0008 0001 0000 0105 0003"));
+                tool.GetStream().Write(TestDb.Hex(IN_strHex));
                 Assert.True(received.Wait(5000));
             }
             finally
             {
                 m_hComm.ZALVEVELTransactionReceived -= handler;
             }
+            return results;
+        }
+
+        [Fact]
+        public void ResponseFromTcpTool_BecomesNamedResults()
+        {
+            // Operating State Upload Response: result of request, then the operating state.
+            List<ECTool_ReadResult> results = ResultsFromTcpTool("4D4C00010102 0008 0001 0000 0105 0003");
 
             Assert.All(results, r => Assert.Equal("(ZALVEVEL EC tool メッセージ仕様) Operating State Upload Response", r.m_strCommandName));
             Assert.Equal(0u, results.Single(r => r.m_strGroupName == "Result of Request" && r.m_strName == "結果コード").m_uData);
@@ -120,21 +129,8 @@ namespace ECTool.Tests
         [Fact]
         public void TelegramWithUnknownHeader_DoesNotStopTheLink()
         {
-            using TcpClient tool = TestDb.ConnectTool(out int externalNum);
-            List<ECTool_ReadResult> results = null;
-            using var received = new ManualResetEventSlim();
-            ZALVEVELComm.ZALVEVELEventHandler handler = (s, e) => { if (e.m_iExternalNum == externalNum) { results = e.m_listReadResult; received.Set(); } };
-            m_hComm.ZALVEVELTransactionReceived += handler;
-            try
-            {
-                // A command no table lists, then an Operating State Upload Response.
-                tool.GetStream().Write(TestDb.Hex("4D4C0001FF02 0000 4D4C00010102 0008 0001 0000 0105 0003"));
-                Assert.True(received.Wait(5000));
-            }
-            finally
-            {
-                m_hComm.ZALVEVELTransactionReceived -= handler;
-            }
+            // A command no table lists, then an Operating State Upload Response.
+            List<ECTool_ReadResult> results = ResultsFromTcpTool("4D4C0001FF02 0000 4D4C00010102 0008 0001 0000 0105 0003");
 
             Assert.Equal(3u, results.Single(r => r.m_strGroupName == "Operating State").m_uData);
         }
