@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
@@ -10,7 +11,7 @@ using Xunit;
 namespace ECTool.Tests
 {
     /// <summary>
-    /// The manager's plain .NET jobs: binding a LAN tool, keeping it offline and hearing it again, refusing a tool of another
+    /// The manager's plain .NET jobs: binding a LAN tool (eight one after another, a ninth refused), keeping it offline and hearing it again, refusing a tool of another
     /// controller, storing tightening results and their curves (a resumed read appended),
     /// assembling a curve, the app mode kept with the tool's row, the PLC settings kept and restored, the trend chart range.
     /// </summary>
@@ -148,47 +149,58 @@ namespace ECTool.Tests
         }
 
         private const string c_strTighteningResponse = "(ZALVEVEL EC tool メッセージ仕様) Tightening Result Upload Response";
-        private static readonly (string, object[]) s_DeviceHandle = ("0403", new object[] { c_uDevice, 6u, "line 1", 6u, "line 2" });
+        private static readonly (string, object[]) s_DeviceHandle = DeviceHandle(c_uDevice);
+
+        private static (string, object[]) DeviceHandle(uint IN_uDevice) => ("0403", new object[] { IN_uDevice, 6u, "line 1", 6u, "line 2" });
 
         /// <summary>
         /// A LAN tool of the app's controller that connects and sends its Beacon; it has no tightening result yet.
         /// </summary>
-        private static SimulatedTool ConnectLanTool()
+        private static SimulatedTool ConnectLanTool(uint IN_uDevice = c_uDevice)
         {
+            (string, object[]) hDeviceHandle = DeviceHandle(IN_uDevice);
             SimulatedTool tool = new SimulatedTool(TestDb.ServerPort);
             tool.m_dicResponseGroups["(ZALVEVEL システム仕様) System Configuration Upload Response"] =
-                new[] { ("0401", new object[] { c_uController }), ("0402", new object[] { 4u, "line" }), s_DeviceHandle };
+                new[] { ("0401", new object[] { c_uController }), ("0402", new object[] { 4u, "line" }), hDeviceHandle };
             tool.m_dicResponseGroups["(ZALVEVEL システム仕様) Product Information Upload Response"] =
                 new[] { ("0103", new object[] { 5u, "EC-10", "JP01" }), ("0105", new object[] { "00:11:22:33:44:55", 1u }) };
             tool.m_dicResponseGroups[c_strTighteningResponse] = new[] { ("0101", new object[] { 0u }) };
-            tool.Send("(ZALVEVEL システム仕様) Beacon", 0, ("0401", new object[] { c_uController }), s_DeviceHandle);
+            tool.Send("(ZALVEVEL システム仕様) Beacon", 0, ("0401", new object[] { c_uController }), hDeviceHandle);
             return tool;
         }
 
         /// <summary>
         /// Waits until the tool's panel is connected and its device has read, on this link, that no tightening result is waiting.
         /// </summary>
-        private static ECToolPanel WaitBound(ECToolDeviceManager hManager, SimulatedTool tool)
+        private static ECToolPanel WaitBound(ECToolDeviceManager hManager, SimulatedTool tool, uint IN_uDevice = c_uDevice)
         {
             ECToolPanel panel = null;
             Assert.True(SpinWait.SpinUntil(() =>
             {
-                panel = hManager.m_listPanelData.FirstOrDefault(p => p.m_uDeviceID == c_uDevice);
+                panel = hManager.m_listPanelData.FirstOrDefault(p => p.m_uDeviceID == IN_uDevice);
                 return panel != null && panel.m_bConnected && tool.m_queueAnswered.Contains(c_strTighteningResponse) && panel.m_pDevice.m_bTighteningData_NoData;
             }, 30000));
             return panel;
         }
 
-        [Fact]
-        public void LanTool_IsBoundStaysListedOfflineAndIsHeardAgainAfterReconnecting()
+        /// <summary>
+        /// As App.OnLaunched: a fresh DB, the TCP server whose links get candidates, then the controller's registered slots.
+        /// </summary>
+        private static ECToolDeviceManager StartAsApp()
         {
             ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
             DBManager.m_strDBFolder = TestDb.NewFolder();
             hManager.InitDB();
             hManager.m_uApp_ControllerID = c_uController;
-            // As App.OnLaunched: the TCP server whose links get candidates, then the controller's registered slots.
             hManager.Open_TCP(TestDb.ServerPort, ECToolDeviceManager.c_iTCPClients);
             hManager.GetPanelData(c_uController);
+            return hManager;
+        }
+
+        [Fact]
+        public void LanTool_IsBoundStaysListedOfflineAndIsHeardAgainAfterReconnecting()
+        {
+            ECToolDeviceManager hManager = StartAsApp();
 
             SimulatedTool tool = ConnectLanTool();
             ECToolPanel panel = WaitBound(hManager, tool);
@@ -218,6 +230,36 @@ namespace ECTool.Tests
             again.m_dicResponseGroups[c_strTighteningResponse] = new[] { ("0101", new object[] { 7u }), ("0203", s_DeviceHandle.Item2) };
             again.Send("(ZALVEVEL EC tool メッセージ仕様) Job Done Notification", 7);
             Assert.True(SpinWait.SpinUntil(() => hManager.GetTighteningStat((int)c_uDevice, 7, 1) >= 0, 30000));
+        }
+
+        [Fact]
+        public void EightLanTools_AreEachBoundOneAfterAnotherAndANinthIsRefused()
+        {
+            ECToolDeviceManager hManager = StartAsApp();
+            List<SimulatedTool> listTool = new List<SimulatedTool>();
+            using var over = new ManualResetEventSlim();
+            ECToolDeviceManager.ECToolManagerPanelOverEventHandler handler = (s, e) => over.Set();
+            hManager.PanelOverEvent += handler;
+            try
+            {
+                // Each tool sends its Beacon only after the one before is bound.
+                for (uint uDevice = 21; uDevice <= 28; uDevice++)
+                {
+                    listTool.Add(ConnectLanTool(uDevice));
+                    WaitBound(hManager, listTool[^1], uDevice);
+                }
+                Assert.Equal(8, hManager.m_listPanelData.Count(p => p.m_bConnected));
+
+                listTool.Add(ConnectLanTool(29));
+                Assert.True(over.Wait(10000));
+                Assert.Equal(8, hManager.m_listPanelData.Count);
+                Assert.DoesNotContain(hManager.m_listPanelData, p => p.m_uDeviceID == 29);
+            }
+            finally
+            {
+                hManager.PanelOverEvent -= handler;
+                listTool.ForEach(t => t.Dispose());
+            }
         }
 
         [Fact]

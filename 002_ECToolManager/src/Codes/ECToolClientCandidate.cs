@@ -645,8 +645,7 @@ namespace ECToolManager.Codes
 					bConfirm = false;
 					break;
 				}
-				// The returned task is not awaited, so this loop polls without pausing.
-				Task.Delay(1);
+				Task.Delay(1).Wait();
 			}
 
 			return bConfirm; // Success when BeaconResponse was received
@@ -718,7 +717,7 @@ namespace ECToolManager.Codes
 				{
 					break;    // Fail because of timeout
 				}
-				Task.Delay(1);
+				Task.Delay(1).Wait();
 			}
 			// A timeout gives false whatever the last stored result was.
 			bResult &= m_bSystemConfigurationResultOK;	// Check Result of Request
@@ -765,7 +764,7 @@ namespace ECToolManager.Codes
 				{
 					break;    // Fail because of Timeout
 				}
-				Task.Delay(1);
+				Task.Delay(1).Wait();
 			}
 
 			bResult &= m_bProductInformationResultOK;	// Check Result of Request

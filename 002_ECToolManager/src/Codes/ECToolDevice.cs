@@ -1688,7 +1688,7 @@ namespace ECToolManager.Codes
                     break;
                 }
         
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK &= m_bOperatingStateUploadResultOK;
@@ -1736,7 +1736,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
             return bOK;
         }
@@ -1806,7 +1806,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK &= m_bTighteningResultUploadResultOK;
@@ -1892,7 +1892,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             return bOK;
@@ -1939,7 +1939,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             return bOK;
@@ -2036,7 +2036,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK &= m_bSequenceProgressUpdateRequestOK;
@@ -2091,7 +2091,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK &= m_bSequenceProgressUploadRequestOK;
@@ -2140,7 +2140,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             return bOK;
@@ -2535,7 +2535,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bOperationModeSettingRequestCommOK & m_bOperationModeSettingRequestResultOK;
@@ -2582,7 +2582,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bOperationModeUploadRequestCommOK & m_bOperationModeUploadRequestResultOK;
@@ -2631,7 +2631,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bOperatorIDUpdateRequestCommOK & m_bOperatorIDUpdateRequestResultOK;
@@ -2681,7 +2681,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bTargetInformationUpdateRequestCommOK & m_bTargetInformationUpdateRequestResultOK;
@@ -2737,7 +2737,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bSequenceDataActivationRequestCommOK & m_bSequenceDataActivationRequestResultOK;
@@ -2797,7 +2797,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bNextJobExecutionCommOK & m_bNextJobExecutionResultOK;
@@ -2848,7 +2848,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bEmergencyStopRequestCommOK;
@@ -2895,7 +2895,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bEMSCancelCommOK & m_bEMSCancelResultOK;
@@ -2948,7 +2948,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK = m_bSequenceCounterControlCommOK & m_bSequenceCounterControlResultOK;
@@ -2995,7 +2995,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
 
             bOK &= m_bJobExecutionProhibitionResultOK;
@@ -3042,7 +3042,7 @@ namespace ECToolManager.Codes
                 {
                     break;
                 }
-                Task.Delay(1);
+                Task.Delay(1).Wait();
             }
             bOK &= m_bSequencedataUploadResultOK;
             return bOK;
