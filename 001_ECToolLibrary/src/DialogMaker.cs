@@ -122,13 +122,17 @@ namespace ECToolLibrary
             {
                 await Task.Delay(100);
             }
-            // The flag is cleared before ShowAsync and set again only after it returns. If
-            // ShowAsync throws, the flag stays false and every later call here waits forever.
+            // The flag is cleared before ShowAsync and set again once it returns or throws.
             m_bDialogAwaiter = false;
             m_ActiveDialog = IN_pDialog;
-            var result = await IN_pDialog.ShowAsync();
-            m_bDialogAwaiter = true;
-            return result;
+            try
+            {
+                return await IN_pDialog.ShowAsync();
+            }
+            finally
+            {
+                m_bDialogAwaiter = true;
+            }
         }
 
         public static async Task<NewFileDialogResult> NewFileDialog(string IN_strDialogName)
