@@ -154,6 +154,7 @@ namespace ECToolLibrary
                     // ROMファイルの数
                     if (RomFwDataList.Count < datalist.Count)
                     {
+                        datalist = null;
                         return datalist;
                     }
 
