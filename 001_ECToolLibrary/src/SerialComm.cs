@@ -124,6 +124,11 @@ namespace ECToolLibrary
             }
             catch (Exception err)
             {
+                if (!m_bOpened && serialPort != null)
+                {
+                    serialPort.Dispose();
+                    serialPort = null;
+                }
                 return false;
             }
         }
