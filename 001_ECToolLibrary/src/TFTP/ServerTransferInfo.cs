@@ -94,6 +94,7 @@ namespace ECToolLibrary.TFTP
                                 if (!_bFinishFlg)
                                 {
                                     _bFinishFlg = true;
+                                    _bResultFlg = true;
                                     CreatBinaryFile();
                                 }
                             }
@@ -107,9 +108,13 @@ namespace ECToolLibrary.TFTP
                         }
                         else
                         {
-                            // A block behind the expected number is ignored with no reply; only
-                            // one ahead of it gets an error.
-                            if (dataFmt.BlockNum > _uNextBlockNumber)
+                            // The block just before the expected number is acknowledged again, older
+                            // ones are ignored with no reply, and one ahead of it gets an error.
+                            if (dataFmt.BlockNum == (ushort)(_uNextBlockNumber - 1))
+                            {
+                                sendBytes = (new TransferFormat.AckFormat(dataFmt.BlockNum)).GetTransferData();
+                            }
+                            else if (dataFmt.BlockNum > _uNextBlockNumber)
                             {
                                 sendBytes = (new TransferFormat.ErrorFormat(TransferFormat.ErrorFormat.ErrorCodes.IllegalTFTPOperation, "")).GetTransferData();
                             }
@@ -246,8 +251,8 @@ namespace ECToolLibrary.TFTP
             return (sendBytes);
         }
         /// <summary>
-        /// Starts the file write in the background and returns at once, so the returned value does
-        /// not show whether the write succeeded.
+        /// Writes the file on a pool thread and waits for it, so a failed write has cleared
+        /// ResultFlg before the reply to the last block is sent.
         /// </summary>
         protected Boolean CreatBinaryFile()
         {
@@ -272,8 +277,9 @@ namespace ECToolLibrary.TFTP
                     catch (Exception ex)
                     {
                         var message = ex.Message;
+                        _bResultFlg = false;
                     }
-                });
+                }).Wait();
             }
             catch (Exception)
             {
