@@ -645,7 +645,7 @@ namespace ECToolLibrary
             }
             catch (Exception)
             {
-
+                RX_Data.Clear();
             }
 
             return RX_Data.ToArray();
