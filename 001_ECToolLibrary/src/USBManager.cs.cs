@@ -225,8 +225,7 @@ namespace ECToolLibrary
         }
 
         /// <summary>
-        /// USBConnected is raised after every enumeration regardless of how many interfaces were
-        /// found.
+        /// The connection state is checked and reported after every enumeration.
         /// </summary>
         private void watcher_EnumerationCompleted(DeviceWatcher sender, object args)
         {
@@ -235,10 +234,7 @@ namespace ECToolLibrary
                 USBEnumerationCompleted(this, new USBManagerEventArgs());
             }
 
-            if (USBConnected != null)
-            {
-                USBConnected(this, new USBManagerEventArgs());
-            }
+            CheckConnected();
         }
 
         /// <summary>
