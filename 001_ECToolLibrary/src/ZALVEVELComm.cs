@@ -135,18 +135,19 @@ namespace ECToolLibrary
                 {
                     byte[] data = m_ZALVEVELSend.MakePacket(IN_CommandName);
                     FragData(data);
+                    List<byte[]> listSendFragment = m_list_forSendFragment;
                     if (!UARTFramer.g_bPack_NeedConfirmData)
                     {
                         // Without confirmation every fragment is sent once in order, with
                         // g_iSendInterval between them; only the final fragment carries DATA_END.
                         Task sendTask = new Task(async () =>
                         {
-                            for (int i = 0; i < m_list_forSendFragment.Count; i++)
+                            for (int i = 0; i < listSendFragment.Count; i++)
                             {
-                                if (i == m_list_forSendFragment.Count - 1)
-                                    await SendData_Serial(m_list_forSendFragment[i], RESPONSE.NONE, END_OF_DATA.DATA_END);
+                                if (i == listSendFragment.Count - 1)
+                                    await SendData_Serial(listSendFragment[i], RESPONSE.NONE, END_OF_DATA.DATA_END);
                                 else
-                                    await SendData_Serial(m_list_forSendFragment[i], RESPONSE.NONE, END_OF_DATA.DATA_REMAIN);
+                                    await SendData_Serial(listSendFragment[i], RESPONSE.NONE, END_OF_DATA.DATA_REMAIN);
                                 await Task.Delay(UARTFramer.g_iSendInterval);
                             }
                         });
@@ -158,7 +159,7 @@ namespace ECToolLibrary
                         Task sendTask = new Task(async () =>
                         {
                             int iCheck_Test = 0;
-                            while (iCheck_Test < m_list_forSendFragment.Count)
+                            while (iCheck_Test < listSendFragment.Count)
                             {
                                 // NACK Receive
                                 bool bCheck = true;
@@ -198,9 +199,9 @@ namespace ECToolLibrary
                                 // Only the last fragment is sent as DATA_END and then waited on
                                 // for an ACK; earlier fragments are sent as DATA_REMAIN without
                                 // waiting.
-                                if (iCheck_Test == (m_list_forSendFragment.Count - 1))
+                                if (iCheck_Test == (listSendFragment.Count - 1))
                                 {
-                                    await SendData_Serial(m_list_forSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
+                                    await SendData_Serial(listSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
 
                                     // Runs synchronously on the send task, so the loop does not
                                     // move past the last fragment until an ACK arrives or the
@@ -228,15 +229,15 @@ namespace ECToolLibrary
                                             {
                                                 bCheck3 = m_bNACK;
                                             }
-                                            // A NACK during the final wait resets the fragment
-                                            // index to 0 while this inner loop keeps going, so the
-                                            // resend below then uses fragment 0.
+                                            // A NACK during the final wait ends this wait and
+                                            // leaves the NACK flag set, so the outer loop resends
+                                            // from the fragment the peer reported.
                                             if (bCheck3)
                                             {
-                                                m_bNACK = false;
-                                                iCheck_Test = 0;
+                                                iCheck_Test = -1;
+                                                return;
                                             }
-                                            else
+                                            else if (sStopwatch2.Elapsed.TotalSeconds >= UARTFramer.g_iTimeoutTime)
                                             {
                                                 // Resends stop once g_iCurrentRequestCount equals
                                                 // g_iRequestCountLimit; the counter is reset to 0 at
@@ -245,7 +246,7 @@ namespace ECToolLibrary
                                                     break;
                                                 UARTFramer.g_iCurrentRequestCount++;
 
-                                                SendData_Serial(m_list_forSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
+                                                SendData_Serial(listSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
                                                 sStopwatch2.Restart();
                                                 Task.Delay(1);
                                             }
@@ -260,7 +261,7 @@ namespace ECToolLibrary
                                     // from it.
                                     if (iCheck_Test == 0)
                                         m_iSend_StartSequenceNo = UARTFramer.CurrentPackSequenceID;
-                                    await SendData_Serial(m_list_forSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_REMAIN, 0, IN_CommandName);
+                                    await SendData_Serial(listSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_REMAIN, 0, IN_CommandName);
                                 }
                                 await Task.Delay(UARTFramer.g_iSendInterval);
                                 iCheck_Test++;
@@ -352,10 +353,9 @@ namespace ECToolLibrary
         public void FragData(byte[] IN_szData)
         {
             int iCnt = 0;
-            // The fragment list is shared state read by the send tasks in SendProtocol_Serial, so
-            // fragmenting again while a previous send task is still iterating changes what that
-            // task sends.
-            m_list_forSendFragment.Clear();
+            // A new fragment list is created on each call, so a send task in SendProtocol_Serial
+            // still iterating the previous list is not affected.
+            m_list_forSendFragment = new List<byte[]>();
 
             List<byte> list = new List<byte>();
             foreach (byte item in IN_szData)
@@ -781,9 +781,10 @@ namespace ECToolLibrary
                         if (iGap < 1)
                             iGap += 4095;
                         // Without confirmation a skipped sequence number ends the run silently;
-                        // fragments already collected stay in the list.
+                        // fragments already collected are discarded.
                         if (iGap > 1)
                         {
+                            m_list_ReceivedFragment.Clear();
                             m_iReceive_LastSequenceNo = 0;
                             return;
                         }
@@ -845,9 +846,9 @@ namespace ECToolLibrary
                             // run ends.
                             if (iGap > 1)
                             {
-                                m_iReceive_ErrorSequenceNo = m_iReceive_LastSequenceNo + 1;
-                                if (m_iReceive_ErrorSequenceNo > 4095)
-                                    m_iReceive_ErrorSequenceNo = 1;
+                                m_iReceive_ErrorSequenceNo = iCurrentSeq - iGap + 1;
+                                if (m_iReceive_ErrorSequenceNo < 1)
+                                    m_iReceive_ErrorSequenceNo += 4095;
 
                                 m_iReceive_LastSequenceNo = 0;
                             }
@@ -863,6 +864,9 @@ namespace ECToolLibrary
                                 if (m_iReceive_ErrorSequenceNo > 0)
                                 {
                                     SendData_Serial(unpackData, RESPONSE.NACK, END_OF_DATA.DATA_END, m_iReceive_ErrorSequenceNo);
+                                    m_list_ReceivedFragment.Clear();
+                                    m_iReceive_LastSequenceNo = 0;
+                                    m_iReceive_ErrorSequenceNo = 0;
                                     return;
                                 }
                                 else

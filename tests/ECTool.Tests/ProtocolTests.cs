@@ -158,6 +158,40 @@ namespace ECTool.Tests
         }
 
         [Fact]
+        public void FragmentRunMissingANumber_IsDroppedAndTheNextRunIsHeard()
+        {
+            List<List<ECTool_ReadResult>> heard = new List<List<ECTool_ReadResult>>();
+            ZALVEVELComm.ZALVEVELEventHandler handler = (s, e) => heard.Add(e.m_listReadResult);
+            m_hComm.ZALVEVELTransactionReceived += handler;
+            byte[] telegram = TestDb.Hex("4D4C00000102 0000");
+            void Fragment(RESPONSE IN_Response, int IN_iSequenceID, byte[] IN_szData, END_OF_DATA IN_End)
+                => m_hComm.CollectPacket(new SerialEventArgs("COM3", UARTFramer.PackFrame(IN_szData, IN_Response, IN_End, IN_iSequenceID)));
+            UARTFramer.g_bPack_FragmentMode = true;
+            try
+            {
+                foreach (RESPONSE response in new[] { RESPONSE.NEEDRESPONSE, RESPONSE.NONE })
+                {
+                    // Fragment 2 of 3 is lost: the run is dropped, its first fragment included.
+                    Fragment(response, 1, telegram.Take(6).ToArray(), END_OF_DATA.CONTINUED);
+                    Fragment(response, 3, telegram.Skip(6).ToArray(), END_OF_DATA.DATA_END);
+                    Assert.Empty(heard);
+
+                    // The whole message again, as the tool sends it next.
+                    Fragment(response, 2, telegram.Take(4).ToArray(), END_OF_DATA.CONTINUED);
+                    Fragment(response, 3, telegram.Skip(4).ToArray(), END_OF_DATA.DATA_END);
+                    ECTool_ReadResult result = Assert.Single(Assert.Single(heard));
+                    Assert.Equal(("(ZALVEVEL システム仕様) Connect Response", 0u), (result.m_strCommandName, result.m_uData));
+                    heard.Clear();
+                }
+            }
+            finally
+            {
+                UARTFramer.g_bPack_FragmentMode = false;
+                m_hComm.ZALVEVELTransactionReceived -= handler;
+            }
+        }
+
+        [Fact]
         public void ToolThatDisconnects_RaisesDisconnected()
         {
             TcpClient tool = TestDb.ConnectTool(out int externalNum);
