@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using ECToolLibrary;
 using Microsoft.Data.Sqlite;
 using ECToolManager.Codes;
@@ -96,6 +97,24 @@ namespace ECTool.Tests
             ECToolSensorTransitionData stored = Assert.Single(hManager.GetSensorTransitiondata(c_uDevice));
             Assert.Equal(3, stored.ACQUIRED_SAMPLING_COUNT);
             Assert.Equal(new short[] { 100, 250, 300 }, Enumerable.Range(0, 3).Select(i => BitConverter.ToInt16(stored.TORQUE_DATA, i * 2)));
+        }
+
+        [Fact]
+        public void Device_CurveReadEndsWhenTheLockIsNotAnswered()
+        {
+            ECToolDeviceManager hManager = ECToolDeviceManager.GetInstance();
+            SaveOneResult(hManager);
+            // Joined as ECToolClientCandidate binds it, on a TCP number where no tool answers the Transition Data Lock Request.
+            ECToolDevice hDevice = new ECToolDevice { m_uDeviceID = c_uDevice, m_uControllerID = c_uController, m_CommType = ZALVEVELComm_Type.TCP, m_iTCPNum = -1, m_hDeviceManager = hManager };
+            CommonUtil.g_iTimeoutCount = 1;
+            try
+            {
+                Assert.True(Task.Run(() => hDevice.ReceiveTransitionData(c_uDevice, false, false)).Wait(10000));
+            }
+            finally
+            {
+                CommonUtil.g_iTimeoutCount = 10;
+            }
         }
 
         [Fact]

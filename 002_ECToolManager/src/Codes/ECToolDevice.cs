@@ -2263,6 +2263,7 @@ namespace ECToolManager.Codes
                             while (true)
                             {
                                 m_bSensorTransitionDataRequest = false;
+                                m_bSensorTransitionDataRequestResult = false;
                                 m_bSensorTransitionDataRequestResultOK = false;
                                 m_bSensorTransitionDataRequestResultBusy = false;
                                 bSkipError = false;
@@ -2441,6 +2442,11 @@ namespace ECToolManager.Codes
                             // The release is sent on every path that locked the record, including
                             // aborted reads.
                             TransitionDataReleaseRequest((uint)data.TIGHTENING_ID);
+                        }
+                        else
+                        {
+                            RequestError = true;
+                            break;
                         }
                     }
                 }
