@@ -161,9 +161,12 @@ namespace ECToolManager.Codes
 
                 // Pixel position is value times pixels per unit, e.g. 2.5 s at 40 px per unit
                 // gives x = 100, then clamped by outputX.
-                this.x = outputX(m_listTorque_XTime[0].XValue * m_graphX.spacePixel);
-                this.y = outputY(m_listTorque_XTime[0].YValue * m_graphYtorque.spacePixel);
-                pathFigTorqueLine.StartPoint = new Point(x, y);
+                if (m_listTorque_XTime.Count > 0)
+                {
+                    this.x = outputX(m_listTorque_XTime[0].XValue * m_graphX.spacePixel);
+                    this.y = outputY(m_listTorque_XTime[0].YValue * m_graphYtorque.spacePixel);
+                    pathFigTorqueLine.StartPoint = new Point(x, y);
+                }
 
                 // トルク値の折線用のPath
                 for (int i = 1; i < m_listTorque_XTime.Count; i++)
@@ -210,9 +213,12 @@ namespace ECToolManager.Codes
 
                 pathStaticSpeed = PFTemp(pathStaticSpeed, 1); // スピード用静的Path
 
-                x = outputX(m_graphX.spacePixel * m_listSpeed_XTime[0].XValue);
-                y = outputY(m_graphYspeed.spacePixel * m_listSpeed_XTime[0].YValue);
-                pathFigSpeedLine.StartPoint = new Point(x, y);
+                if (m_listSpeed_XTime.Count > 0)
+                {
+                    x = outputX(m_graphX.spacePixel * m_listSpeed_XTime[0].XValue);
+                    y = outputY(m_graphYspeed.spacePixel * m_listSpeed_XTime[0].YValue);
+                    pathFigSpeedLine.StartPoint = new Point(x, y);
+                }
 
                 // スピード値の線
                 for (int i = 1; i < m_listSpeed_XTime.Count; i++)
