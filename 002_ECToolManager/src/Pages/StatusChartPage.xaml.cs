@@ -682,10 +682,9 @@ namespace ECToolManager.Pages
 
                         ChartGrid.Children.Add(vTargetTorque);
                     }
-                    // cnt only advances for jobs with a completion target, so a job without one
-                    // shifts later targets one column left of their final torques.
-                    cnt++;
                 }
+                // cnt advances for every job so targets stay in their own columns.
+                cnt++;
             }
         }
 
@@ -693,6 +692,7 @@ namespace ECToolManager.Pages
         {
             Line vLimitTorque = new Line();
             int cnt = 0;
+            int col = 0;
             // In the equal view, pos is the pixel height from the zero line to the top gridline;
             // pos / tblkVal gives pixels per unit.
             double pos = marginTop + baseChartAreaHeightFromZero - chartValRange;
@@ -718,8 +718,8 @@ namespace ECToolManager.Pages
                             vLimitTorque = new Line();
                             vLimitTorque.StrokeThickness = 3;
                             vLimitTorque.Stroke = new SolidColorBrush(Colors.Salmon);
-                            vLimitTorque.X1 = marginX + widthYtoY * cnt + 110;
-                            vLimitTorque.X2 = marginX + widthYtoY * cnt + 110;
+                            vLimitTorque.X1 = marginX + widthYtoY * col + 110;
+                            vLimitTorque.X2 = marginX + widthYtoY * col + 110;
                             
                             double High = (double)barData.High;
                             if(dDrawMinMax[1] < High)
@@ -751,8 +751,8 @@ namespace ECToolManager.Pages
                                 vLimitTorque = new Line();
                                 vLimitTorque.StrokeThickness = 2;
                                 vLimitTorque.Stroke = new SolidColorBrush(Colors.Salmon);
-                                vLimitTorque.X1 = marginX + widthYtoY * cnt + 110 - 7;
-                                vLimitTorque.X2 = marginX + widthYtoY * cnt + 110 + 7;
+                                vLimitTorque.X1 = marginX + widthYtoY * col + 110 - 7;
+                                vLimitTorque.X2 = marginX + widthYtoY * col + 110 + 7;
                                 if (bEqual == true)
                                 {
                                     vLimitTorque.Y1 = marginTop + baseChartAreaHeightFromZero - (pos / tblkVal * (double)barData.High);
@@ -772,8 +772,8 @@ namespace ECToolManager.Pages
                                 vLimitTorque = new Line();
                                 vLimitTorque.StrokeThickness = 2;
                                 vLimitTorque.Stroke = new SolidColorBrush(Colors.Salmon);
-                                vLimitTorque.X1 = marginX + widthYtoY * cnt + 110 - 7;
-                                vLimitTorque.X2 = marginX + widthYtoY * cnt + 110 + 7;
+                                vLimitTorque.X1 = marginX + widthYtoY * col + 110 - 7;
+                                vLimitTorque.X2 = marginX + widthYtoY * col + 110 + 7;
                                 if (bEqual == true)
                                 {
                                     vLimitTorque.Y1 = marginTop + baseChartAreaHeightFromZero - (pos / tblkVal * (double)barData.Low);
@@ -791,6 +791,7 @@ namespace ECToolManager.Pages
                     }
                     cnt++;
                 }
+                col++;
             }
         }
 
