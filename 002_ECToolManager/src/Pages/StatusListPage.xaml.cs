@@ -342,10 +342,12 @@ namespace ECToolManager.Pages
             // OnDragDrop fires before this handler and records the target frame. If the drop
             // landed on no frame, nothing is swapped.
             if (m_pDestFrame == null) return;
+            Frame pDestFrame = m_pDestFrame;
+            m_pDestFrame = null;
 
             //位置入れ替え
             int srcNum = int.Parse((string)m_pSrcFrame.Tag);
-            int dstNum = int.Parse((string)m_pDestFrame.Tag);
+            int dstNum = int.Parse((string)pDestFrame.Tag);
 
             ECToolPanel src = null;
             foreach (ECToolPanel device in m_hDeviceManager.m_listPanelData)
@@ -397,7 +399,7 @@ namespace ECToolManager.Pages
 
                 // This moves the StatusPage instances to follow the new positions, so each page
                 // stays bound to the same panel object.
-                SwapFrame(m_pSrcFrame, m_pDestFrame);
+                SwapFrame(m_pSrcFrame, pDestFrame);
 
                 PopulatePanelTitles();
             }
