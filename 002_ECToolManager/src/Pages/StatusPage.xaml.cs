@@ -566,7 +566,8 @@ namespace ECToolManager.Pages
         /// </summary>
         private async Task SetOverlapVisibility()
         {
-            if (m_pPanel != null)
+            ECToolPanel pPanel = m_pPanel;
+            if (pPanel != null)
             {
                 // High priority lets the busy overlay appear ahead of queued Normal-priority
                 // refreshes.
@@ -574,11 +575,11 @@ namespace ECToolManager.Pages
                     Windows.UI.Core.CoreDispatcherPriority.High,
                        () =>
                        {
-                           if (m_pPanel.m_bProcessRing)
+                           if (pPanel.m_bProcessRing)
                            {
                                gdOverlap.Visibility = Visibility.Visible;
                                Dictionary<string, string[]> dicMultiLanguage = m_hMultiLanguage.m_dicPages[this.ToString().Split('.')[2]];
-                               switch (m_pPanel.m_iOverlapKind)
+                               switch (pPanel.m_iOverlapKind)
                                {
                                    case 0:
                                        //ネットワーク待ち
