@@ -427,6 +427,7 @@ namespace ECToolSetup.Codes
         public bool WriteSequenceParameter()
         {
             bool bSuccessToWrite = true;
+            ECToolSequenceParameter pAppendedSemi = null;
             for (int iLoop = 0; iLoop < m_App_ListSequenceParameter_All.Count; iLoop++)
             {
                 ECToolSequenceParameter pSequenceTemplate = m_App_ListSequenceParameter_All[iLoop];
@@ -569,6 +570,11 @@ namespace ECToolSetup.Codes
                     // not sent and the method returns false.
                     if (!bWaitResult)
                     {
+                        if (pAppendedSemi != null)
+                        {
+                            pAppendedSemi.SequenceID = m_uOriginalSemiID;
+                            m_App_ListSequenceParameter_All.RemoveAt(m_App_ListSequenceParameter_All.Count - 1);
+                        }
                         bSuccessToWrite = false;
                         break;
                     }
@@ -582,6 +588,7 @@ namespace ECToolSetup.Codes
                         {
                             pSequenceTemplate.SequenceID = c_uSemiAutoID;
                             m_App_ListSequenceParameter_All.Add(pSequenceTemplate);
+                            pAppendedSemi = pSequenceTemplate;
                         }
                         // This matches the appended copy on its second pass: it is the last
                         // element and carries c_uSemiAutoID. Its ID is restored to
