@@ -255,6 +255,7 @@ namespace ECToolSetup.Codes
             }
             catch(Exception e)
             {
+                return;
             }
             using (var stream = await configFile.OpenAsync(Windows.Storage.FileAccessMode.ReadWrite))
             {
