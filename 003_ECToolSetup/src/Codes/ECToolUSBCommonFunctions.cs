@@ -293,7 +293,7 @@ namespace ECToolSetup.Codes
         {
             if (m_hZALVEVELComm.IsOpened(ZALVEVELComm_Type.SERIAL) == true)
             {
-                return false;
+                return true;
             }
 
             // Cleared so that the keep-alive state is judged only from traffic on the port opened
