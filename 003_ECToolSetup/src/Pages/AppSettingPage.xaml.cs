@@ -284,7 +284,7 @@ namespace ECToolSetup.Pages
                 m_hSequenceData.SequenceListReadQuery();
 
                 // ファイルに書き込み
-                await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, async () =>
+                await ((Func<Task>)(async () =>
                 {
                     bResult = bResult & await CSVManager.FlushFile(file);
                     // Heder
@@ -593,7 +593,7 @@ namespace ECToolSetup.Pages
                         bResult = bResult & await CSVManager.WriteLine(file, list_line2.ToArray());
                         list_line2.Clear();
                     }
-                });
+                }))();
 
                 if (bResult)
                 {
@@ -628,22 +628,12 @@ namespace ECToolSetup.Pages
                 if (dialogResult == ContentDialogResult.Primary)
                 {
                     bool bSuccess = true;
-                    // Repack Job
-                    var query_result = ECToolLibrary.DBManager.DoQuery(@"delete from `t_job_parameter`");
-                    bSuccess = bSuccess & query_result.IsSucceed;
-                    if (query_result.QueryReader != null)
-                        query_result.QueryReader.Dispose();
-
-                    // Repack sequence
-                    query_result = ECToolLibrary.DBManager.DoQuery(@"delete from `t_sequence_data`");
-                    bSuccess = bSuccess & query_result.IsSucceed;
-                    if (query_result.QueryReader != null)
-                        query_result.QueryReader.Dispose();
 
                     // Read csv file
                     List<string[]> list = await CSVManager.ReadFile(file);
 
                     // Create query
+                    List<string> listQuery = new List<string>();
                     int i = 0;
                     string str = "";
                     try
@@ -662,11 +652,7 @@ namespace ECToolSetup.Pages
                                     str = str.Substring(0, str.Length - 1);
                                     str += ";";
                                     if (str.Contains("("))
-                                    {
-                                        query_result = ECToolLibrary.DBManager.DoQuery(str);
-                                        // Fail -> success = false
-                                        bSuccess = bSuccess & query_result.IsSucceed;
-                                    }
+                                        listQuery.Add(str);
                                     str = "INSERT INTO t_job_parameter VALUES ";
                                     i++;
                                     continue;
@@ -697,17 +683,39 @@ namespace ECToolSetup.Pages
                         bSuccess = false;
                     }
 
-                    str = str.Substring(0, str.Length - 1);
+                    // An empty or unreadable file leaves str empty; it fails, and nothing is deleted.
+                    if (str.Length > 0)
+                        str = str.Substring(0, str.Length - 1);
+                    else
+                        bSuccess = false;
                     str += ";";
                     if (str.Contains("("))
-                    {
-                        query_result = ECToolLibrary.DBManager.DoQuery(str);
-                        // Fail -> success = false
-                        bSuccess = bSuccess & query_result.IsSucceed;
-                    }
+                        listQuery.Add(str);
 
-                    if (query_result.QueryReader != null)
-                        query_result.QueryReader.Dispose();
+                    if (bSuccess)
+                    {
+                        // Repack Job
+                        var query_result = ECToolLibrary.DBManager.DoQuery(@"delete from `t_job_parameter`");
+                        bSuccess = bSuccess & query_result.IsSucceed;
+                        if (query_result.QueryReader != null)
+                            query_result.QueryReader.Dispose();
+
+                        // Repack sequence
+                        query_result = ECToolLibrary.DBManager.DoQuery(@"delete from `t_sequence_data`");
+                        bSuccess = bSuccess & query_result.IsSucceed;
+                        if (query_result.QueryReader != null)
+                            query_result.QueryReader.Dispose();
+
+                        foreach (string query in listQuery)
+                        {
+                            query_result = ECToolLibrary.DBManager.DoQuery(query);
+                            // Fail -> success = false
+                            bSuccess = bSuccess & query_result.IsSucceed;
+                        }
+
+                        if (query_result.QueryReader != null)
+                            query_result.QueryReader.Dispose();
+                    }
 
                     // Update GUI
                     await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, async () =>
