@@ -1188,6 +1188,8 @@ namespace ECToolSetup.Pages
                         {
                             break;
                         }
+
+                        await Task.Delay(1);
                     }
 
                     ShowLoadingScreen(false);
@@ -1196,7 +1198,7 @@ namespace ECToolSetup.Pages
                     Frame rootFrame = Window.Current.Content as Frame;
                     rootFrame.Navigate(typeof(SettingSelectionPage));
                 }
-                else if (result == ContentDialogResult.Secondary)
+                else
                 {
                     // On cancel, the loading screen started above is closed again.
                     ShowLoadingScreen(false);
