@@ -572,6 +572,10 @@ namespace ECToolSetup.Pages
                                     await Task.Delay(1);
                                 }
                                 hStopwatch2 = null;
+                                if (!m_bFirmwareDownloadRequestOK)
+                                {
+                                    break;
+                                }
                             }
                             else
                             {
