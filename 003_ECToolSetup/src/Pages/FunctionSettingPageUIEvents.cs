@@ -127,11 +127,15 @@ namespace ECToolSetup.Pages
             //手動動作モードの場合
             if (cboitemOperationMode != null && cboitemOperationMode.Tag.ToString() == "0")
             {
-                // An empty box counts as 0 minutes; non-numeric text makes Convert.ToInt32 throw.
+                // An empty box or non-numeric text counts as 0 minutes.
                 if (txtNoInputTime.Text != "")
                 {
                     ///1分の値へ変換
-                    changeTime = Convert.ToInt32(txtNoInputTime.Text) / 60;
+                    int inputTime;
+                    if (int.TryParse(txtNoInputTime.Text, out inputTime))
+                    {
+                        changeTime = inputTime / 60;
+                    }
                 }
                 if (changeTime == 0)
                 {
