@@ -731,8 +731,11 @@ namespace ECToolSetup.Pages
         public async Task<List<string>> GetSaveQueries(string[] list, int jobid, string strJobDescription)
         {
             List<string> listSaveQueries = new List<string>();
+            Exception queryException = null;
             await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate
             {
+                try
+                {
                 list = Array.ConvertAll(list, value => value?.Replace("'", "''"));
                 string strDescription = strJobDescription?.Replace("'", "''");
                 string item = $"INSERT INTO `t_job_parameter` (`JOB_ID`, `JOB_DESCRIPTION`) VALUES ('{jobid}', '{strDescription}');";
@@ -744,7 +747,16 @@ namespace ECToolSetup.Pages
                     string text = (string.Compare(list[11 + i * 27], "true", ignoreCase: true) != 0) ? $"UPDATE `t_job_parameter` SET `TRANSIT_STEP_CTRL{(i + 1).ToString()}`= 0\r\nWHERE `JOB_ID`={jobid};" : $"UPDATE `t_job_parameter` SET `TRANSIT_STEP_CTRL{(i + 1).ToString()}`= 1,\r\n`TRANSIT_SOFT_START{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[12 + i * 27]))}',\r\n`TRANSIT_SOFT_START_TIME{(i + 1).ToString()}`= '{list[13 + i * 27]}',\r\n`TRANSIT_MOTOR_DIRECTION{(i + 1).ToString()}`= '{list[14 + i * 27]}',\r\n`TRANSIT_SPEED{(i + 1).ToString()}`= '{list[15 + i * 27]}',\r\n`TRANSIT_SLOWDOWN_CTRL{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[16 + i * 27]))}',\r\n`TRANSIT_SLOWDOWN_START_TRQ{(i + 1).ToString()}`= '{list[17 + i * 27]}',\r\n`TRANSIT_COMPLETION_CONDITION{(i + 1).ToString()}`= '{list[18 + i * 27]}', \r\n`TRANSIT_TORQUE_THRESHOLD{(i + 1).ToString()}`= '{list[19 + i * 27]}',\r\n`TRANSIT_ANGLE_THRESHOLD{(i + 1).ToString()}`= '{list[20 + i * 27]}',\r\n`TRANSIT_TIME_THRESHOLD{(i + 1).ToString()}`= '{list[21 + i * 27]}',\r\n`TRANSIT_TORQUE_UPPER_ERR{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[23 + i * 27]))}',\r\n`TRANSIT_TORQUE_LOWER_ERR{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[22 + i * 27]))}',\r\n`TRANSIT_TORQUE_UPPER_ERR_VAL{(i + 1).ToString()}`= '{list[25 + i * 27]}',\r\n`TRANSIT_TORQUE_LOWER_ERR_VAL{(i + 1).ToString()}`= '{list[24 + i * 27]}',\r\n`TRANSIT_ANGLE_UPPER_ERR{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[27 + i * 27]))}',\r\n`TRANSIT_ANGLE_LOWER_ERR{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[26 + i * 27]))}',\r\n`TRANSIT_ANGLE_UPPER_ERR_VAL{(i + 1).ToString()}`= '{list[29 + i * 27]}',\r\n`TRANSIT_ANGLE_LOWER_ERR_VAL{(i + 1).ToString()}`= '{list[28 + i * 27]}',\r\n`TRANSIT_TIME_UPPER_ERR{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[31 + i * 27]))}',\r\n`TRANSIT_TIME_LOWER_ERR{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[30 + i * 27]))}',\r\n`TRANSIT_TIME_UPPER_ERR_VAL{(i + 1).ToString()}`= '{list[33 + i * 27]}',\r\n`TRANSIT_TIME_LOWER_ERR_VAL{(i + 1).ToString()}`= '{list[32 + i * 27]}',\r\n`TRANSIT_STEP_SWITCHING{(i + 1).ToString()}`= '{list[34 + i * 27]}',\r\n`TRANSIT_STEP_WAIT{(i + 1).ToString()}`= '{Convert.ToByte(Convert.ToBoolean(list[35 + i * 27]))}',\r\n`TRANSIT_WAIT_CONDITION{(i + 1).ToString()}`= '{list[36 + i * 27]}',\r\n`TRANSIT_WAIT_TIME{(i + 1).ToString()}`= '{list[37 + i * 27]}'\r\nWHERE `JOB_ID`={jobid};";
                     listSaveQueries.Add(text);
                 }
+                }
+                catch (Exception ex)
+                {
+                    queryException = ex;
+                }
             });
+            if (queryException != null)
+            {
+                throw queryException;
+            }
             return listSaveQueries;
         }
 
