@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
@@ -302,7 +303,7 @@ namespace ECToolManager.Pages
                 bool bResult = true;
 
                 // View情報取得が遅くなるので、Async-Awaitを使用して非同期で処理を行う。
-                await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, async () =>
+                await ((Func<Task>)(async () =>
                 {
                     // ファイルへの書き込み非同期処理を行う
                     bResult &= await CSVManager.FlushFile(file);
@@ -646,7 +647,7 @@ namespace ECToolManager.Pages
                     }
                     // ファイルを書き込みモードで開いて、１行ずつ書き込んで、ファイルを閉じる動作
                     bResult &= await CSVManager.WriteAll(file, listWriteData);
-                });
+                }))();
 
                 // bResult combines the flush, header and body writes; any single failure shows the
                 // failure dialog.
