@@ -622,7 +622,7 @@ namespace ECToolSetup.Pages
         {
             bool bResult = true;
             // UI Thread
-            await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, async () =>
+            await ((Func<Task>)(async () =>
             {
                 // 共通のヘッダ部分出力
                 string[] strHeader =
@@ -677,7 +677,7 @@ namespace ECToolSetup.Pages
                 }
 
                 bResult = bResult & await CSVManager.WriteLine(IN_pFile, listData.ToArray());
-            });
+            }))();
 
             return bResult;
         }
