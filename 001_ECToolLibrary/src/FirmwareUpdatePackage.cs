@@ -165,7 +165,7 @@ namespace ECToolLibrary
 
                         startIndex += 2;
 
-                        datalist[index].m_strFileName = GetString(packageData, startIndex, (int)byLen, true);
+                        datalist[index].m_strFileName = GetString(packageData, startIndex, byLen, true);
 
                         startIndex = ECTOOL_HEADER_COMMON_SIZE + ECTOOL_ROM_FILE_HEADER_INDEX + ECTOOL_HEADER_ROM_SIZE * index;
                         Array.Copy(packageData, startIndex, datalist[index].m_byFileHeader, 0, datalist[index].m_byFileHeader.Length);
@@ -192,7 +192,7 @@ namespace ECToolLibrary
                     startIndex = WLAN_NAME_LEN_INDEX;
                     byte len = GetByteValue(packageData, startIndex);
                     startIndex += 2;
-                    datalist[0].m_strFileName = GetString(packageData, startIndex, (int)len, true);
+                    datalist[0].m_strFileName = GetString(packageData, startIndex, len, true);
 
                     // 128Byte移動する（ファイル情報の部分をなくしてオリジナルbinと同じ状態に）
                     byte[] fwdata = new byte[packageData.Length - WLAN_FILE_INFO_SIZE];

@@ -277,11 +277,11 @@ namespace ECToolLibrary
                             {
                                 //コマンド取得
                                 IN_pTransaction.m_pCurrentCommand = m_dicCommands[IN_pTransaction.m_queueReadByte.ToArray()];
-                                if (IN_pTransaction.m_queueReadByte.ElementAt(3) == (byte)0x00)
+                                if (IN_pTransaction.m_queueReadByte.ElementAt(3) == 0x00)
                                 {
                                     IN_pTransaction.m_pdicGroupParameter = m_dicGroupParameters;
                                 }
-                                else if (IN_pTransaction.m_queueReadByte.ElementAt(3) == (byte)0x01)
+                                else if (IN_pTransaction.m_queueReadByte.ElementAt(3) == 0x01)
                                 {
                                     IN_pTransaction.m_pdicGroupParameter = m_dicGroupParameters2;
                                 }

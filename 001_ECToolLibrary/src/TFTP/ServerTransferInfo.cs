@@ -244,7 +244,7 @@ namespace ECToolLibrary.TFTP
                 if ((UpdateProgressEvent != null) && (uNextBlockNumber <= _uAllBlockCount))
                 {
                     // Example: block 2 of 4 gives ceil(2 / 4 * 100) = 50.
-                    int iProgress = (int)Math.Ceiling((double)uNextBlockNumber / (double)_uAllBlockCount * 100);
+                    int iProgress = (int)Math.Ceiling(uNextBlockNumber / (double)_uAllBlockCount * 100);
                     UpdateProgressEvent(this, iProgress);
                 }
             }

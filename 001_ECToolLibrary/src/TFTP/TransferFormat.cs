@@ -174,7 +174,7 @@ namespace ECToolLibrary.TFTP
                         this.BlockNum = reader.ReadUInt16();
                         // All bytes after the 4-byte header form the payload. A 4-byte packet
                         // gives an empty array.
-                        this.Data = reader.ReadBytes((int)(bData.Length - MINMUN_LENGTH));
+                        this.Data = reader.ReadBytes(bData.Length - MINMUN_LENGTH);
                     }
                 }
                 else

@@ -668,7 +668,7 @@ namespace ECToolManager.Codes
 			m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL システム仕様) Time Notification"][8].m_bUseRealValue = true;
 			// Parameters 3-8 carry the local time from year to second; parameter 10 addresses the
 			// controller.
-			m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL システム仕様) Time Notification"][10].m_uValue = (uint)m_uControllerID; // DESTINATION ID
+			m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL システム仕様) Time Notification"][10].m_uValue = m_uControllerID; // DESTINATION ID
 			m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL システム仕様) Time Notification"][10].m_bUseRealValue = true;
 			if (m_CommType == ZALVEVELComm_Type.Serial)
 			{

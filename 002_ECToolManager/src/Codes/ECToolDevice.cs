@@ -2436,7 +2436,7 @@ namespace ECToolManager.Codes
                             // can continue after them.
                             if ((m_tDataList.Value[0]).Count() + (m_tDataList.Value[1]).Count() + (m_tDataList.Value[2]).Count()> 0)
                             {
-                                setdata.SetSensorTransitionData((int)IN_uDeviceID, (int)data.TIGHTENING_ID, data.DATA_ID, m_tDataList);
+                                setdata.SetSensorTransitionData((int)IN_uDeviceID, data.TIGHTENING_ID, data.DATA_ID, m_tDataList);
                                 m_hDeviceManager.UpdateSensorTransitionData( IN_uDeviceID, (uint)data.TIGHTENING_ID, data.DATA_ID, setdata);
                             }
                             // The release is sent on every path that locked the record, including
@@ -3157,7 +3157,7 @@ namespace ECToolManager.Codes
                 for (int i = 0; i < 6; i++)
                 {
                     //i回目が保存されているか？を判定するお記録enum番号
-                    int iCheckEnum = (int)(iEnumCount - 1 + (i * Enum.GetNames(typeof(TransitDataEnum)).Length));
+                    int iCheckEnum = iEnumCount - 1 + (i * Enum.GetNames(typeof(TransitDataEnum)).Length);
                     //i回目が保存されているか？
                     if (tableQueryResult.QueryReader[iCheckEnum + 3].ToString() != "")
                     {

@@ -372,7 +372,7 @@ namespace ECToolManager.Pages
         /// </summary>
         public void createChart()
         {
-            if ((object)m_JobList == null || m_JobList.Count == 0)
+            if (m_JobList == null || m_JobList.Count == 0)
             {
                 return;
             }

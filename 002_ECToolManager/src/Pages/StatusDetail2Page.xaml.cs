@@ -286,11 +286,11 @@ namespace ECToolManager.Pages
             btnExport.IsEnabled = false;
 
 
-            speedlist = DoubleToStringList(m_listSpeed) as List<string>;
+            speedlist = DoubleToStringList(m_listSpeed);
 
-            anglelist = DoubleToStringList(m_listAngle) as List<string>;
+            anglelist = DoubleToStringList(m_listAngle);
 
-            trquelist = DoubleToStringList(m_listTorque) as List<string>;
+            trquelist = DoubleToStringList(m_listTorque);
 
             UInt32 uSamplingPeriod = m_uSamplingPeriod;
             Double dTime = uSamplingPeriod / 1000.0;

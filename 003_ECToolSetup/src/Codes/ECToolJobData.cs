@@ -622,11 +622,11 @@ namespace ECToolSetup.Codes
                         }
                         else if (rr.m_strName == "最大回転速")
                         {
-                            m_hSetupData.m_uMaxSpeed = (double)rr.m_uData;
+                            m_hSetupData.m_uMaxSpeed = rr.m_uData;
                         }
                         else if (rr.m_strName == "最低回転速")
                         {
-                            m_hSetupData.m_uMinSpeed = (double)rr.m_uData;
+                            m_hSetupData.m_uMinSpeed = rr.m_uData;
                         }
                     }
                 }
@@ -1274,7 +1274,7 @@ namespace ECToolSetup.Codes
                     m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) CW Job parameter Activation Request"][iPubIndex + 2].m_bEnabled = true;
                     m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) CW Job parameter Activation Request"][iPubIndex + 3].m_bEnabled = true;
 
-                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) CW Job parameter Activation Request"][iPubIndex + 1].m_uValue = (uint)m_listCWJobID[i];
+                    m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) CW Job parameter Activation Request"][iPubIndex + 1].m_uValue = m_listCWJobID[i];
                     m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) CW Job parameter Activation Request"][iPubIndex + 1].m_bUseRealValue = true;
                     m_hZALVEVELComm.ParameterDictionary["(ZALVEVEL EC tool メッセージ仕様) CW Job parameter Activation Request"][iPubIndex + 3].m_strValue = strJobDesc[i];
                 }
@@ -1329,7 +1329,7 @@ namespace ECToolSetup.Codes
             {
                 if (tmpJob.JobID == m_uActivatedJobID_Counter)
                 {
-                    uJobId = (uint)tmpJob.JobID;
+                    uJobId = tmpJob.JobID;
                     // CCW uses slot 0 only, so slots 1-7 are always disabled.
                     int iIndex = 0;
                     strJobDesc[iIndex] = tmpJob.JobDescription;

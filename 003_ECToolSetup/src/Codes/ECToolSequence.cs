@@ -249,7 +249,7 @@ namespace ECToolSetup.Codes
             DBManager.QueryResult hResult = DBManager.DoQuery("SELECT * FROM t_sequence_data;");
             while (hResult.QueryReader.Read())
             {
-                UInt32 SEQ_ID = (UInt32)UInt32.Parse(hResult.QueryReader["SEQUENCE_ID"].ToString());
+                UInt32 SEQ_ID = UInt32.Parse(hResult.QueryReader["SEQUENCE_ID"].ToString());
                 string SEQ_DESCRIPTION_ID = hResult.QueryReader["SEQUENCE_DESCRIPTION"].ToString();
                 ECToolSequenceParameter pSequenceTemplate = new ECToolSequenceParameter(false, SEQ_ID, SEQ_DESCRIPTION_ID);
                 pSequenceTemplate.m_uCountType = uint.Parse(hResult.QueryReader["COUNT_TYPE"].ToString());

@@ -59,7 +59,7 @@ namespace ECToolSetup.Pages
 
         private void updateEnabledControlFromWLANToggled()
         {
-            bool bIsWLAN = (bool)toggleWLAN.IsOn;
+            bool bIsWLAN = toggleWLAN.IsOn;
 
             txtSSID.IsEnabled = bIsWLAN;
 

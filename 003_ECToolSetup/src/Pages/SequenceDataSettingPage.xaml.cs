@@ -587,7 +587,7 @@ namespace ECToolSetup.Pages
         {
             // Start from the top of the tree
             var HackQueue = new Queue<DependencyObject>();
-            HackQueue.Enqueue((DependencyObject)lvList2);
+            HackQueue.Enqueue(lvList2);
 
             while (HackQueue.Count > 0)
             {
@@ -1026,7 +1026,7 @@ namespace ECToolSetup.Pages
             // if the bound type ever changes. Clicking the write checkbox of the current semi-auto
             // sequence always drops its semi-auto mark, whether the box is being checked or
             // cleared.
-            if ((uint)((CheckBox)(sender)).Tag == (uint)m_hSequenceData.m_uOriginalSemiID)
+            if ((uint)((CheckBox)(sender)).Tag == m_hSequenceData.m_uOriginalSemiID)
             {
                 int iCounter = 0;
 
@@ -1058,7 +1058,7 @@ namespace ECToolSetup.Pages
 
             if (seguitei.IsChecked == false)
             {
-                if ((uint)((CheckBox)(sender)).Tag == (uint)m_hSequenceData.m_uOriginalSemiID)
+                if ((uint)((CheckBox)(sender)).Tag == m_hSequenceData.m_uOriginalSemiID)
                 {
                     m_hSequenceData.m_uOriginalSemiID = 0;
                 }

@@ -132,7 +132,7 @@ namespace ECToolSetup.Pages
             // and index 0 is bit 7. For flags 0x05 the string is "00000101". That gives direction
             // 1 from index 7 and soft start on from index 5. The positions hold only while the
             // value fits in 8 bits.
-            string  szMotControlBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szMotControlBits = Convert.ToString( m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
             // Index 5 is bit 2 of the motor control flags, the soft start switch.
             iModified *= ( tgl_Ts1_soft_start.IsOn == Convert.ToBoolean(Convert.ToByte( szMotControlBits.Substring( 5, 1 ) ) ) ) ? 1 : 0;
             // Text is compared as a string with the stored value's ToString. Equal numbers typed
@@ -146,7 +146,7 @@ namespace ECToolSetup.Pages
             iModified *= ( tgl_Ts1_slwdwn_ctrl.IsOn == Convert.ToBoolean(Convert.ToByte( szMotControlBits.Substring( 3, 1 ) ) ) ) ? 1 : 0;
             iModified *= ( tbx_Ts1_start_trq.Text == m_pTransitParam.m_uTransit_Slowdown_Start_Trq.ToString() ) ? 1 : 0;
 
-            string  szStepCompBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szStepCompBits = Convert.ToString( m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
             // The two characters at index 6 are bits 1 and 0, read as a number from 0 to 3. For
             // flags 0x06 ("00000110") this gives "10", which is 2, the third completion item.
             iModified *= ( cmbbx_Ts1_cmplt_cnd.SelectedIndex == Convert.ToInt32( szStepCompBits.Substring( 6, 2 ), 2 ) ) ? 1 : 0;
@@ -157,7 +157,7 @@ namespace ECToolSetup.Pages
             // The error flags use one bit per limit switch. Index 7 (bit 0) is torque lower, then
             // torque upper, angle lower, angle upper, time lower, and index 2 (bit 5) is time
             // upper.
-            string  szErrCondBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uStepErrorConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szErrCondBits = Convert.ToString( m_pTransitParam.m_uStepErrorConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
             iModified *= (tgl_Ts1_trq_low_thshd.IsOn == Convert.ToBoolean(Convert.ToByte( szErrCondBits.Substring( 7, 1 ) ) ) ) ? 1 : 0;
             iModified *= ( tbx_Ts1_trq_low_thshd.Text == m_pTransitParam.m_uTransit_Torque_Lower_Err_Val.ToString() ) ? 1 : 0;
             iModified *= (tgl_Ts1_trq_upp_thshd.IsOn == Convert.ToBoolean(Convert.ToByte( szErrCondBits.Substring( 6, 1 ) ) ) ) ? 1 : 0;
@@ -203,9 +203,9 @@ namespace ECToolSetup.Pages
                 tgl_Ts1_stp_ctrl.IsOn = m_pTransitParam.m_bEnabled;
             }
 
-            string  szMotControlBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
-            string  szStepCompBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
-            string  szErrCondBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uStepErrorConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szMotControlBits = Convert.ToString( m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szStepCompBits = Convert.ToString( m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szErrCondBits = Convert.ToString( m_pTransitParam.m_uStepErrorConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
 
             // 軟入有効/無効
             if( szMotControlBits.Substring( 5, 1 ) == "0" ) {
@@ -564,7 +564,7 @@ namespace ECToolSetup.Pages
             try {
                 // 機能使用の設定
                 if( tgl_Ts1_stp_ctrl.IsOn ) {
-                    iStepStrategyData = ( int )cmbbx_Ts1_stp_swtch_mthd.SelectedIndex; // 0:移動, 1:空転
+                    iStepStrategyData = cmbbx_Ts1_stp_swtch_mthd.SelectedIndex; // 0:移動, 1:空転
                 } else {
                     // -1 means the step is off or the index could not be read. Otherwise 0 or 1 is
                     // the switching method.
@@ -701,7 +701,7 @@ namespace ECToolSetup.Pages
         {
             // The highlight compares against the stored flags, not against the last shown value.
             // Returning to the loaded value turns the box white again.
-            string  szMotControlBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szMotControlBits = Convert.ToString( m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
             // With the step off the background is left unchanged, but the graph is still
             // refreshed.
             if( tgl_Ts1_stp_ctrl.IsOn ) {
@@ -778,7 +778,7 @@ namespace ECToolSetup.Pages
         // 
         private void cmbbx_Ts1_cmplt_cnd_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
-            string  szStepCompBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szStepCompBits = Convert.ToString( m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
             if( tgl_Ts1_stp_ctrl.IsOn ) {
                 if( cmbbx_Ts1_cmplt_cnd.SelectedIndex == Convert.ToInt32( szStepCompBits.Substring( 6, 2 ), 2 ) ) {
                     cmbbx_Ts1_cmplt_cnd.Background = new SolidColorBrush( Windows.UI.Colors.White );
@@ -1051,7 +1051,7 @@ namespace ECToolSetup.Pages
         // 
         private void cmbbx_Ts1_stp_swtch_mthd_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
-            string  szMotControlBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szMotControlBits = Convert.ToString( m_pTransitParam.m_uMotorControlFlags, 2 ).PadLeft( 8, '0' ); // 2進数
             if( tgl_Ts1_stp_ctrl.IsOn ) {
                 if( cmbbx_Ts1_stp_swtch_mthd.SelectedIndex == Convert.ToInt32( szMotControlBits.Substring( 6, 1 ), 2 ) ) {
                     cmbbx_Ts1_stp_swtch_mthd.Background = new SolidColorBrush( Windows.UI.Colors.White );
@@ -1084,7 +1084,7 @@ namespace ECToolSetup.Pages
         // 
         private void cmbbx_Ts1_wait_cnd_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
-            string  szStepCompBits = Convert.ToString( ( Int64 )m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
+            string  szStepCompBits = Convert.ToString( m_pTransitParam.m_uStepCompleteConditionsFlags, 2 ).PadLeft( 8, '0' ); // 2進数
             if( tgl_Ts1_stp_ctrl.IsOn ) {
                 if( cmbbx_Ts1_wait_cnd.SelectedIndex == Convert.ToInt32( szStepCompBits.Substring( 4, 2 ), 2 ) ) {
                     cmbbx_Ts1_wait_cnd.Background = new SolidColorBrush( Windows.UI.Colors.White );
