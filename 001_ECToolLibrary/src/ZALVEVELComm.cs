@@ -158,8 +158,8 @@ namespace ECToolLibrary
                     {
                         Task sendTask = new Task(async () =>
                         {
-                            int iCheck_Test = 0;
-                            while (iCheck_Test < listSendFragment.Count)
+                            int iFragmentIndex = 0;
+                            while (iFragmentIndex < listSendFragment.Count)
                             {
                                 // NACK Receive
                                 bool bCheck = true;
@@ -186,7 +186,7 @@ namespace ECToolLibrary
                                     iRetryStartPackSequenceID = iRetryStartPackSequenceID + 1;
                                     if (iRetryStartPackSequenceID > 4095)
                                         iRetryStartPackSequenceID = 1;
-                                    iCheck_Test = iRetryStartPackSequenceID;
+                                    iFragmentIndex = iRetryStartPackSequenceID;
 
                                     // The next outgoing sequence number is set to follow the
                                     // failed one, wrapping from 4095 back to 1, so resent
@@ -199,9 +199,9 @@ namespace ECToolLibrary
                                 // Only the last fragment is sent as DATA_END and then waited on
                                 // for an ACK; earlier fragments are sent as DATA_REMAIN without
                                 // waiting.
-                                if (iCheck_Test == (listSendFragment.Count - 1))
+                                if (iFragmentIndex == (listSendFragment.Count - 1))
                                 {
-                                    await SendData_Serial(listSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
+                                    await SendData_Serial(listSendFragment[iFragmentIndex], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
 
                                     // Runs synchronously on the send task, so the loop does not
                                     // move past the last fragment until an ACK arrives or the
@@ -234,7 +234,7 @@ namespace ECToolLibrary
                                             // from the fragment the peer reported.
                                             if (bCheck3)
                                             {
-                                                iCheck_Test = -1;
+                                                iFragmentIndex = -1;
                                                 return;
                                             }
                                             else if (sStopwatch2.Elapsed.TotalSeconds >= UARTFramer.g_iTimeoutTime)
@@ -246,7 +246,7 @@ namespace ECToolLibrary
                                                     break;
                                                 UARTFramer.g_iCurrentRequestCount++;
 
-                                                SendData_Serial(listSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
+                                                SendData_Serial(listSendFragment[iFragmentIndex], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_END, 0, IN_CommandName);
                                                 sStopwatch2.Restart();
                                                 Task.Delay(1);
                                             }
@@ -259,12 +259,12 @@ namespace ECToolLibrary
                                     // The sequence number of fragment 0 is recorded here because
                                     // the NACK retry arithmetic above measures fragment offsets
                                     // from it.
-                                    if (iCheck_Test == 0)
+                                    if (iFragmentIndex == 0)
                                         m_iSend_StartSequenceNo = UARTFramer.CurrentPackSequenceID;
-                                    await SendData_Serial(listSendFragment[iCheck_Test], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_REMAIN, 0, IN_CommandName);
+                                    await SendData_Serial(listSendFragment[iFragmentIndex], RESPONSE.NEEDRESPONSE, END_OF_DATA.DATA_REMAIN, 0, IN_CommandName);
                                 }
                                 await Task.Delay(UARTFramer.g_iSendInterval);
-                                iCheck_Test++;
+                                iFragmentIndex++;
                             }
                         });
                         sendTask.Start();
@@ -794,19 +794,19 @@ namespace ECToolLibrary
                         // arrival order and then parsed as one message.
                         if (UARTFramer.CurrentUnpackBlockLastBit == true)
                         {
-                            List<byte> aaa = new List<byte>();
+                            List<byte> listMessage = new List<byte>();
                             foreach (UARTFramer_Fragment item in m_list_ReceivedFragment)
                             {
-                                foreach (byte bbb in item.m_szData)
+                                foreach (byte byData in item.m_szData)
                                 {
-                                    aaa.Add(bbb);
+                                    listMessage.Add(byData);
                                 }
                             }
 
                             m_list_ReceivedFragment.Clear();
                             m_iReceive_LastSequenceNo = 0;
 
-                            m_ZALVEVELReceive.TryRead(m_Transaction_Serial, aaa.ToArray());
+                            m_ZALVEVELReceive.TryRead(m_Transaction_Serial, listMessage.ToArray());
                             if (m_Transaction_Serial.m_listReceiveResult.Count > 0)
                             {
                                 List<ECTool_ReadResult> listResult = new List<ECTool_ReadResult>();
@@ -872,12 +872,12 @@ namespace ECToolLibrary
                                 else
                                     SendData_Serial_Response(unpackData, RESPONSE.ACK, END_OF_DATA.DATA_END);
 
-                                List<byte> aaa = new List<byte>();
+                                List<byte> listMessage = new List<byte>();
                                 foreach (UARTFramer_Fragment item in m_list_ReceivedFragment)
                                 {
-                                    foreach (byte bbb in item.m_szData)
+                                    foreach (byte byData in item.m_szData)
                                     {
-                                        aaa.Add(bbb);
+                                        listMessage.Add(byData);
                                     }
                                 }
 
@@ -885,7 +885,7 @@ namespace ECToolLibrary
                                 m_iReceive_LastSequenceNo = 0;
                                 m_iReceive_ErrorSequenceNo = 0;
 
-                                m_ZALVEVELReceive.TryRead(m_Transaction_Serial, aaa.ToArray());
+                                m_ZALVEVELReceive.TryRead(m_Transaction_Serial, listMessage.ToArray());
                                 if (m_Transaction_Serial.m_listReceiveResult.Count > 0)
                                 {
                                     List<ECTool_ReadResult> listResult = new List<ECTool_ReadResult>();
@@ -954,10 +954,10 @@ namespace ECToolLibrary
                 ////////////////////// ver1 Parsing ////////////////////
                 while (e.m_szData.Length > 0)
                 {
-                    byte[] aaa = UARTFramer_Ver1.UnpackFrame(ref e.m_szData);
-                    if (aaa != null)
+                    byte[] unpackData = UARTFramer_Ver1.UnpackFrame(ref e.m_szData);
+                    if (unpackData != null)
                     {
-                        m_ZALVEVELReceive.TryRead(m_Transaction_Serial, aaa);
+                        m_ZALVEVELReceive.TryRead(m_Transaction_Serial, unpackData);
                         if (m_Transaction_Serial.m_listReceiveResult.Count > 0)
                         {
                             List<ECTool_ReadResult> listResult = new List<ECTool_ReadResult>();

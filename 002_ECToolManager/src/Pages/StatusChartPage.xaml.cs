@@ -943,77 +943,77 @@ namespace ECToolManager.Pages
         /// </summary>
         public TextBlock createTextBlockForLabel(int TA, int HA, int VA, int wd, int ht, int tickness = 0)
         {
-            TextBlock tktkk = new TextBlock();
-            tktkk.MinWidth = 0;
-            tktkk.MinHeight = 0;
-            tktkk.MaxWidth = 100;
-            tktkk.MaxHeight = 100;
-            tktkk.Width = wd;
-            tktkk.Height = ht;
-            tktkk.FontSize = 11;
-            tktkk.FontFamily = new FontFamily("Bold");
+            TextBlock tblkLabel = new TextBlock();
+            tblkLabel.MinWidth = 0;
+            tblkLabel.MinHeight = 0;
+            tblkLabel.MaxWidth = 100;
+            tblkLabel.MaxHeight = 100;
+            tblkLabel.Width = wd;
+            tblkLabel.Height = ht;
+            tblkLabel.FontSize = 11;
+            tblkLabel.FontFamily = new FontFamily("Bold");
 
             switch (TA)
             {
                 case 1:
-                    tktkk.TextAlignment = TextAlignment.Center;
+                    tblkLabel.TextAlignment = TextAlignment.Center;
                     break;
                 case 2:
-                    tktkk.TextAlignment = TextAlignment.DetectFromContent;
+                    tblkLabel.TextAlignment = TextAlignment.DetectFromContent;
                     break;
                 case 3:
-                    tktkk.TextAlignment = TextAlignment.Justify;
+                    tblkLabel.TextAlignment = TextAlignment.Justify;
                     break;
                 case 4:
-                    tktkk.TextAlignment = TextAlignment.Left;
+                    tblkLabel.TextAlignment = TextAlignment.Left;
                     break;
                 case 5:
-                    tktkk.TextAlignment = TextAlignment.Right;
+                    tblkLabel.TextAlignment = TextAlignment.Right;
                     break;
                 default:
-                    tktkk.TextAlignment = TextAlignment.Right;
+                    tblkLabel.TextAlignment = TextAlignment.Right;
                     break;
             }
 
             switch (HA)
             {
                 case 1:
-                    tktkk.HorizontalAlignment = HorizontalAlignment.Center;
+                    tblkLabel.HorizontalAlignment = HorizontalAlignment.Center;
                     break;
                 case 2:
-                    tktkk.HorizontalAlignment = HorizontalAlignment.Left;
+                    tblkLabel.HorizontalAlignment = HorizontalAlignment.Left;
                     break;
                 case 3:
-                    tktkk.HorizontalAlignment = HorizontalAlignment.Right;
+                    tblkLabel.HorizontalAlignment = HorizontalAlignment.Right;
                     break;
                 case 4:
-                    tktkk.HorizontalAlignment = HorizontalAlignment.Stretch;
+                    tblkLabel.HorizontalAlignment = HorizontalAlignment.Stretch;
                     break;
                 default:
-                    tktkk.HorizontalAlignment = HorizontalAlignment.Right;
+                    tblkLabel.HorizontalAlignment = HorizontalAlignment.Right;
                     break;
             }
 
             switch (VA)
             {
                 case 1:
-                    tktkk.VerticalAlignment = VerticalAlignment.Bottom;
+                    tblkLabel.VerticalAlignment = VerticalAlignment.Bottom;
                     break;
                 case 2:
-                    tktkk.VerticalAlignment = VerticalAlignment.Center;
+                    tblkLabel.VerticalAlignment = VerticalAlignment.Center;
                     break;
                 case 3:
-                    tktkk.VerticalAlignment = VerticalAlignment.Stretch;
+                    tblkLabel.VerticalAlignment = VerticalAlignment.Stretch;
                     break;
                 case 4:
-                    tktkk.VerticalAlignment = VerticalAlignment.Top;
+                    tblkLabel.VerticalAlignment = VerticalAlignment.Top;
                     break;
                 default:
-                    tktkk.VerticalAlignment = VerticalAlignment.Bottom;
+                    tblkLabel.VerticalAlignment = VerticalAlignment.Bottom;
                     break;
             }
 
-            return tktkk;
+            return tblkLabel;
         }
 
         /// <summary>
