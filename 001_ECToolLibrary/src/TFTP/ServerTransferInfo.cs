@@ -88,7 +88,7 @@ namespace ECToolLibrary.TFTP
                             _readWriteData.AddRange(dataFmt.Data.ToList<Byte>());
                             // A block shorter than 512 bytes ends the upload, so a file whose size
                             // is a multiple of 512 ends with an empty block.
-                            if ((dataFmt.Data.Length == 0) || (dataFmt.Data.Length < 512))
+                            if ((dataFmt.Data.Length == 0) || (dataFmt.Data.Length < TransferFormat.DataFormat.DATA_LENGTH))
                             {
                                 //I—¹
                                 if (!_bFinishFlg)
@@ -183,7 +183,7 @@ namespace ECToolLibrary.TFTP
                     _uNextBlockNumber = 1;
                     // Whole blocks only, so a 1000-byte file gives 1 here although it is sent as 2
                     // blocks; progress is reported only up to this count.
-                    _uAllBlockCount = (ushort)(_readWriteData.Count / 512);
+                    _uAllBlockCount = (ushort)(_readWriteData.Count / TransferFormat.DataFormat.DATA_LENGTH);
                     sendBytes = GetNextDataForamtData(_uNextBlockNumber);
                 }
                 else
@@ -209,8 +209,8 @@ namespace ECToolLibrary.TFTP
         protected byte[] GetBlockData(ushort uBlockNum)
         {
             byte[] blockData = null;
-            int iSize = 512;
-            int iStart = (uBlockNum - 1) * 512;
+            int iSize = TransferFormat.DataFormat.DATA_LENGTH;
+            int iStart = (uBlockNum - 1) * TransferFormat.DataFormat.DATA_LENGTH;
             int iNowSize = _readWriteData.Count - iStart;
             if (iNowSize < iSize)
             {
@@ -233,7 +233,7 @@ namespace ECToolLibrary.TFTP
                 sendBytes = (new TransferFormat.DataFormat(uNextBlockNumber, blockData)).GetTransferData();
                 // A short or empty block is the last one, so the transfer is marked finished and
                 // successful as soon as it is built.
-                if (blockData.Length < 512)
+                if (blockData.Length < TransferFormat.DataFormat.DATA_LENGTH)
                 {
                     if (!_bFinishFlg)
                     {
