@@ -42,7 +42,7 @@ namespace ECToolManager.Pages
 		{
 			// In SemiAuto mode (3) the controls stay enabled whatever the controller's execute
 			// status is.
-			if(m_pPanel.m_pDevice.m_uAppOperationMode == 3U)
+			if(m_pPanel.m_pDevice.m_uAppOperationMode == Codes.ECToolManager.c_uOperatinModeValueSemiAuto)
             {
 				EnableControl(true);
 				return;
@@ -109,7 +109,7 @@ namespace ECToolManager.Pages
 
 				// Mirrors OnPLCExcuteStatusEvent so the initial state matches what later status
 				// events would set.
-				if (pDevice.m_uAppOperationMode == 3)
+				if (pDevice.m_uAppOperationMode == Codes.ECToolManager.c_uOperatinModeValueSemiAuto)
 				{
 					EnableControl(true);
 				}

@@ -272,7 +272,7 @@ namespace ECToolManager.Pages
                                     UInt32 uOperationMode = pPanelData.m_pDevice.m_uAppOperationMode;
 
                                     //制御モード 0x0000 と 0x0003 は不正
-                                    if(uOperationMode == 0x0000 || uOperationMode == 0x0003)
+                                    if(uOperationMode == Codes.ECToolManager.c_uOperatinModeValueAuto || uOperationMode == Codes.ECToolManager.c_uOperatinModeValueSemiAuto)
                                     {
                                         bControlModeNomatchFlg = true;
                                         strErrorDevice = uDeviceID.ToString("D5");
@@ -378,7 +378,7 @@ namespace ECToolManager.Pages
                             else
                             {
                                 //Job Start要求
-                                if (pDevice.m_uAppOperationMode == 2)
+                                if (pDevice.m_uAppOperationMode == Codes.ECToolManager.c_uOperatinModeValueSequenceJob)
                                 {
                                     if (!await pDevice.NextJobExecutionRequest(true))
                                     {
@@ -531,7 +531,7 @@ namespace ECToolManager.Pages
                             }
 
                             //Job Start要求
-                            if (pPanelData.m_uAppOperationMode == 2)
+                            if (pPanelData.m_uAppOperationMode == Codes.ECToolManager.c_uOperatinModeValueSequenceJob)
                             {
                                 if (!await pPanelData.NextJobExecutionRequest(true))
                                 {

@@ -363,7 +363,7 @@ namespace ECToolManager.Pages
 
                         // Sequence ID 65002 is written as "semi"; 0 and 65535 and anything above
                         // are written as an empty field.
-                        if (data.m_uSequenceID == 65002)
+                        if (data.m_uSequenceID == ECToolDevice.c_uSemiAutoID)
                         {
                             strSeqID = "semi";
                         }

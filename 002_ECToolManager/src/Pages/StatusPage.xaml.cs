@@ -62,7 +62,7 @@ namespace ECToolManager.Pages
             // The display is cleared when the PLC reports execution, or when the app operation
             // mode is 3, whatever the PLC flag says. Dropping the current tightening data makes
             // the later colour logic treat the panel as having no fresh result.
-            if (e.m_bPLCExcuteStatus == true || m_pPanel.m_pDevice.m_uAppOperationMode == 3)
+            if (e.m_bPLCExcuteStatus == true || m_pPanel.m_pDevice.m_uAppOperationMode == Codes.ECToolManager.c_uOperatinModeValueSemiAuto)
             {
                 m_pPanel.m_pDevice.m_pCurrentTighteningData = null;
                 Resetdisplay();

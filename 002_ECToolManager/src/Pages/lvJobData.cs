@@ -81,7 +81,7 @@ namespace ECToolManager.Pages
 
             // 65002 is matched before the range test, so it shows "semi" rather than its number.
             // Zero, 65535 and higher leave the sequence blank.
-            if (data.m_uSequenceID == 65002u) SequenceID = "semi";
+            if (data.m_uSequenceID == ECToolDevice.c_uSemiAutoID) SequenceID = "semi";
             else if (data.m_uSequenceID > 0 && data.m_uSequenceID < 65535u) SequenceID = $"{data.m_uSequenceID}";
             else SequenceID = "";
 
