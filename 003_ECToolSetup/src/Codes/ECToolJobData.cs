@@ -112,7 +112,7 @@ namespace ECToolSetup.Codes
 
                 // Loops over the 6 transit steps (m_iMaxTransitStep). The column names carry a
                 // 1-based suffix, so step index 0 reads TRANSIT_..._1.
-                for (int iTransitStep = 0; iTransitStep < 6; iTransitStep++)
+                for (int iTransitStep = 0; iTransitStep < m_iMaxTransitStep; iTransitStep++)
                 {
                     //Enableデータ
                     uint uTransitSet = uint.Parse(qResult.QueryReader[string.Format("TRANSIT_STEP_CTRL{0}", iTransitStep + 1)].ToString());

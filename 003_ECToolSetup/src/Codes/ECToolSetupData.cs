@@ -177,7 +177,7 @@ namespace ECToolSetup.Codes
     /// Always six transit steps; the constructor fills every slot and Equals compares all six by
     /// index.
     /// </summary>
-    public JobParameter_Transit[] m_arrTransit = new JobParameter_Transit[6];
+    public JobParameter_Transit[] m_arrTransit = new JobParameter_Transit[ECToolJobData.m_iMaxTransitStep];
 
     /// <summary>
     /// 設定フラグの初期化
@@ -193,7 +193,7 @@ namespace ECToolSetup.Codes
       this.m_uJobID = IN_uJobID;
       this.m_strJobDescription = IN_strJobDescription;
 
-      for (int iCounter = 0; iCounter < 6; iCounter++)
+      for (int iCounter = 0; iCounter < ECToolJobData.m_iMaxTransitStep; iCounter++)
       {
         m_arrTransit[iCounter] = new JobParameter_Transit();
       }
@@ -226,7 +226,7 @@ namespace ECToolSetup.Codes
       blResult &= this.m_uStepcmn_Integration_Tm_Lower == objJobParameter.m_uStepcmn_Integration_Tm_Lower;
       blResult &= this.m_uStepcmn_Integration_Tm_Upper == objJobParameter.m_uStepcmn_Integration_Tm_Upper;
 
-      for (int iCounter = 0; iCounter < 6; iCounter++)
+      for (int iCounter = 0; iCounter < ECToolJobData.m_iMaxTransitStep; iCounter++)
       {
         blResult &= this.m_arrTransit[iCounter].Equals(objJobParameter.m_arrTransit[iCounter]);
       }

@@ -266,7 +266,7 @@ namespace ECToolSetup.Pages
 
 
                 // 搬送ステップ
-                for (int step = 0; step < 6; ++step)
+                for (int step = 0; step < ECToolJobData.m_iMaxTransitStep; ++step)
                 {
                     // Each step takes 27 columns after the 11 common ones. Step 0 reads columns 11
                     // to 37, and step 5 reads columns 146 to 172, so a row must hold at least 173
