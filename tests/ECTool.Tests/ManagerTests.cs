@@ -13,7 +13,7 @@ namespace ECTool.Tests
 {
     /// <summary>
     /// The manager's plain .NET jobs: binding a LAN tool (eight one after another, a ninth refused), keeping it offline and hearing it again, refusing a tool of another
-    /// controller, storing tightening results and their curves (a resumed read appended),
+    /// controller, storing tightening results and their curves (a resumed read appended, a read ended when the lock is unanswered),
     /// assembling a curve, the app mode kept with the tool's row, the PLC settings kept and restored, the trend chart range.
     /// </summary>
     [Collection("DB")]
