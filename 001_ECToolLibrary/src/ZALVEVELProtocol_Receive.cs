@@ -491,6 +491,14 @@ namespace ECToolLibrary
                             bCommandRead = true;
                         }
                     }
+
+                    // A flush in a bad body can stop at a 4D 4C inside it; those bytes are read again from step 0.
+                    if (bFlush && IN_pTransaction.m_queueReadByte.Count > 0)
+                    {
+                        byte[] szRest = IN_pTransaction.m_queueReadByte.ToArray();
+                        IN_pTransaction.m_queueReadByte.Clear();
+                        bCommandRead |= TryRead(IN_pTransaction, szRest);
+                    }
                 }
             }
 

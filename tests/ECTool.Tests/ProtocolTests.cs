@@ -127,10 +127,15 @@ namespace ECTool.Tests
         }
 
         [Fact]
-        public void TelegramWithUnknownHeader_DoesNotStopTheLink()
+        public void TelegramWithUnknownHeaderOrGroup_DoesNotStopTheLink()
         {
             // A command no table lists, then an Operating State Upload Response.
             List<ECTool_ReadResult> results = ResultsFromTcpTool("4D4C0001FF02 0000 4D4C00010102 0008 0001 0000 0105 0003");
+
+            Assert.Equal(3u, results.Single(r => r.m_strGroupName == "Operating State").m_uData);
+
+            // A body whose group no table lists and that holds 4D 4C, then the same response.
+            results = ResultsFromTcpTool("4D4C00010102 0008 FFFF 4D4C 0001 0000 4D4C00010102 0008 0001 0000 0105 0003");
 
             Assert.Equal(3u, results.Single(r => r.m_strGroupName == "Operating State").m_uData);
         }
