@@ -142,11 +142,16 @@ namespace ECToolLibrary
         {
             if (!m_bIsOpen) return false;
 
-            foreach (Socket socket in m_ClientSocket)
+            // Under the lock, so receive callbacks that the shutdowns end cannot remove sockets
+            // while the list is walked.
+            lock (m_lockObject)
             {
-                // Only shuts down connected sockets. Disposing the server socket ends the pending
-                // accept, and Accept_Completed catches the resulting ObjectDisposedException.
-                if (socket.Connected) socket.Shutdown(SocketShutdown.Both);
+                foreach (Socket socket in m_ClientSocket)
+                {
+                    // Only shuts down connected sockets. Disposing the server socket ends the pending
+                    // accept, and Accept_Completed catches the resulting ObjectDisposedException.
+                    if (socket.Connected) socket.Shutdown(SocketShutdown.Both);
+                }
             }
 
             m_ServerSocket.Dispose();
@@ -221,11 +226,16 @@ namespace ECToolLibrary
 
                 if (TCPConnectedEvent != null)
                 {
-                    // The index is looked up again here, outside the lock, because other clients
+                    // The index is looked up again here, under the lock, because other clients
                     // may have been removed since the add.
-                    int number = m_ClientSocket.FindIndex(item => item == ClientSocket);
-                    int iExternalNum = m_iExternalNum[number];
-                    TCPConnectedEvent(this, new TCPEventArgs(iExternalNum, GetClientIP(number), GetClientPort(number)));
+                    TCPEventArgs connectedArgs;
+                    lock (m_lockObject)
+                    {
+                        int number = m_ClientSocket.FindIndex(item => item == ClientSocket);
+                        int iExternalNum = m_iExternalNum[number];
+                        connectedArgs = new TCPEventArgs(iExternalNum, GetClientIP(number), GetClientPort(number));
+                    }
+                    TCPConnectedEvent(this, connectedArgs);
                 }
 
                 // Receiving starts after the connected event, so data is never raised for a client not yet reported.
@@ -264,11 +274,17 @@ namespace ECToolLibrary
                     for (int i = 0; i < iReceviedByte; ++i) szReceivedData[i] = e.Buffer![i];//수신한 바이트만큼 건네주기 
 
                     // 데이터 수신 이벤트 처리
-                    int number = m_ClientSocket.FindIndex(item => item == CurrentClient);
-                    int iExternalNum = m_iExternalNum[number];
+                    // Looked up under the lock, so another client removed meanwhile cannot shift the index.
+                    TCPEventArgs receivedArgs;
+                    lock (m_lockObject)
+                    {
+                        int number = m_ClientSocket.FindIndex(item => item == CurrentClient);
+                        int iExternalNum = m_iExternalNum[number];
+                        receivedArgs = new TCPEventArgs(iExternalNum, GetClientIP(number), GetClientPort(number), szReceivedData);
+                    }
                     if (TCPDataReceivedEvent != null)
                     {
-                        TCPDataReceivedEvent(this, new TCPEventArgs(iExternalNum, GetClientIP(number), GetClientPort(number), szReceivedData));
+                        TCPDataReceivedEvent(this, receivedArgs);
                     }
 
                     // 다시 기존에 사용해던 버퍼 클리어
@@ -294,8 +310,9 @@ namespace ECToolLibrary
                         IP = GetClientIP(number);
                         Port = GetClientPort(number);
                         // IP and port are read before Dispose, because RemoteEndPoint cannot be
-                        // read from a disposed socket.
-                        CurrentClient.Shutdown(SocketShutdown.Both);
+                        // read from a disposed socket. A socket reset by the client is no longer
+                        // connected and cannot be shut down.
+                        if (CurrentClient.Connected) CurrentClient.Shutdown(SocketShutdown.Both);
                         CurrentClient.Dispose();
                         m_ClientSocket.Remove(CurrentClient);
                         // Removed by index so m_iExternalNum stays aligned with m_ClientSocket.
