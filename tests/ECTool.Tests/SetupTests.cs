@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using ECToolLibrary;
 using ECToolSetup.Codes;
 using Xunit;
@@ -9,7 +11,7 @@ using Xunit;
 namespace ECTool.Tests
 {
     /// <summary>
-    /// The setup app's database jobs, in a temporary DB folder holding the tables SettingSelectionPage.InitDB creates.
+    /// The setup app's database and device jobs, in a temporary DB folder holding the tables SettingSelectionPage.InitDB creates.
     /// </summary>
     [Collection("DB")]
     public class SetupTests
@@ -129,6 +131,34 @@ namespace ECTool.Tests
             Assert.Equal(TestDb.Hex("4D4C00011901 0034 0401 0007 01 41" + new string('0', 62)
                 + " 0402 01 0000 0014 0403 0001 000C 0003"),
                 SentToTool("(ZALVEVEL EC tool メッセージ仕様) Sequence data Registration Request", 60));
+        }
+
+        [Fact]
+        public void GetJobParametersFailsWhenAJobBeforeTheLastIsAnsweredNG()
+        {
+            // The setup's requests go to serial (no port here); the tool's responses arrive over TCP.
+            const string strMessage = "(ZALVEVEL EC tool メッセージ仕様) ";
+            ECToolJobData jobData = ECToolJobData.GetInstance();
+            ECTool_Parameter jobRequest = ZALVEVELComm.GetInstance().ParameterDictionary[strMessage + "Job parameter Upload Request"][1];
+            jobRequest.m_uValue = 0;
+            // Cleared when the upload starts.
+            jobData.m_Device_DicJobParameter[99] = null;
+            using SimulatedTool tool = new SimulatedTool(TestDb.ServerPort);
+            Task<bool> upload = Task.Run(jobData.GetJobParameters);
+
+            Assert.True(SpinWait.SpinUntil(() => jobData.m_Device_DicJobParameter.Count == 0, 5000));
+            tool.Send(strMessage + "Registered Job ID Upload Response", 0, ("0001", new object[] { 0u }), ("0002", new object[] { 2u, 1u, 1u }), ("0002", new object[] { 2u, 1u, 2u }));
+            tool.Send(strMessage + "Activated CW Job ID Upload Response", 0, ("0001", new object[] { 0u }));
+            tool.Send(strMessage + "Activated CCW Job ID Upload Response", 0, ("0001", new object[] { 0u }));
+            // Job 1 is answered NG, job 2 (if still asked for) OK.
+            Assert.True(SpinWait.SpinUntil(() => jobRequest.m_uValue == 1, 5000));
+            tool.Send(strMessage + "Job parameter Upload Response", 0, ("0001", new object[] { 1u }), ("0301", new object[] { 1u, 0u, "" }));
+            if (SpinWait.SpinUntil(() => jobRequest.m_uValue == 2 || upload.IsCompleted, 5000) && !upload.IsCompleted)
+            {
+                tool.Send(strMessage + "Job parameter Upload Response", 0, ("0001", new object[] { 0u }), ("0301", new object[] { 2u, 0u, "" }));
+            }
+
+            Assert.False(upload.Result);
         }
 
         [Fact]

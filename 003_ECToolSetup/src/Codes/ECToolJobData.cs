@@ -860,6 +860,10 @@ namespace ECToolSetup.Codes
 
                         Task.Delay(1);
                     }
+
+                    // A job not answered, or answered NG, ends the upload here, so the check below sees its flags.
+                    if (!m_bJobParameterUploaded || m_bJobparameterUploadRequestResultOK == false)
+                        break;
                 }
 
                 //results NG --> handle error and return
