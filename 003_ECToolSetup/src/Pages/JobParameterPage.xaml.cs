@@ -261,8 +261,8 @@ namespace ECToolSetup.Pages
                 m_pJobParam.m_uStepcmn_Integration_Agl_Trq_Threshold = double.Parse(list[1][2]);
                 m_pJobParam.m_uStepcmn_Integration_Agl_Lower = double.Parse(list[1][5]);
                 m_pJobParam.m_uStepcmn_Integration_Agl_Upper = double.Parse(list[1][6]);
-                m_pJobParam.m_uStepcmn_Integration_Tm_Lower = uint.Parse(list[1][9]);
-                m_pJobParam.m_uStepcmn_Integration_Tm_Upper = uint.Parse(list[1][10]);
+                m_pJobParam.m_uStepcmn_Integration_Tm_Lower = double.Parse(list[1][9]);
+                m_pJobParam.m_uStepcmn_Integration_Tm_Upper = double.Parse(list[1][10]);
 
 
                 // 搬送ステップ
@@ -356,9 +356,9 @@ namespace ECToolSetup.Pages
                     // 角度Threshold
                     transitPrm.m_uTransit_Angle_Threshold = double.Parse(list[1][iOffset + 9]);
                     // 時間Threshold
-                    transitPrm.m_uTransit_Time_Threshold = uint.Parse(list[1][iOffset + 10]);
+                    transitPrm.m_uTransit_Time_Threshold = double.Parse(list[1][iOffset + 10]);
                     // 静置時間
-                    transitPrm.m_uTransit_Wait_Time = uint.Parse(list[1][iOffset + 26]);
+                    transitPrm.m_uTransit_Wait_Time = double.Parse(list[1][iOffset + 26]);
                     // 積算トルク下限エラー値
                     transitPrm.m_uTransit_Torque_Lower_Err_Val = double.Parse(list[1][iOffset + 13]);
                     // 積算トルク上限エラー値
@@ -368,9 +368,9 @@ namespace ECToolSetup.Pages
                     // 積算角度上限エラー値
                     transitPrm.m_uTransit_Angle_Upper_Err_Val = double.Parse(list[1][iOffset + 18]);
                     // 積算時間下限エラー値
-                    transitPrm.m_uTransit_Time_Lower_Err_Val = uint.Parse(list[1][iOffset + 21]);
+                    transitPrm.m_uTransit_Time_Lower_Err_Val = double.Parse(list[1][iOffset + 21]);
                     // 積算時間上限エラー値
-                    transitPrm.m_uTransit_Time_Upper_Err_Val = uint.Parse(list[1][iOffset + 22]);
+                    transitPrm.m_uTransit_Time_Upper_Err_Val = double.Parse(list[1][iOffset + 22]);
 
                     // Each step gets a new object, which replaces the old one in the job's array.
                     m_pJobParam.m_arrTransit[step] = transitPrm;
