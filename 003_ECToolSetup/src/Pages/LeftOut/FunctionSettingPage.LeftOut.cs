@@ -633,6 +633,7 @@ namespace ECToolSetup.Pages
                 catch
                 {
                 ShowLoadingScreen(false);
+                ShowWriteFailedDlg(null);
                 }
         }
         #endregion
