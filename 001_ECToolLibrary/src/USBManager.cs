@@ -126,9 +126,9 @@ namespace ECToolLibrary
         /// </summary>
         private void watcher_Updated(DeviceWatcher sender, DeviceInformationUpdate devUpdate)
         {
-            // Starts as true, so an update whose Id matches no listed interface still raises
-            // USBConnected.
+            // USBConnected is raised only when a listed interface matches the Id.
             bool bActive = true;
+            bool bFound = false;
             lock (m_objLock)
             {
                 for (int i = 0; i < m_listInterfaces.Count; i++)
@@ -137,9 +137,10 @@ namespace ECToolLibrary
                     {
                         m_listInterfaces[i].Update(devUpdate);
                         bActive = bActive & m_listInterfaces[i].IsEnabled;
+                        bFound = true;
                     }
                 }
-                if (bActive)
+                if (bActive && bFound)
                 {
                     if (USBConnected != null)
                     {
